@@ -1,0 +1,100 @@
+using System;
+using IS.Helper;
+using System.Runtime.CompilerServices;
+using System.IO;
+using System.Xml.Serialization;
+
+namespace IS.Communication
+{
+    /// <summary>
+    /// Snapshot metadata. Every setter skips unchanged values, so OnChange fires only on a real
+    /// change.
+    /// </summary>
+    [Serializable]
+    public class APDynamicsSnapshot : Base
+    {
+        #region Fields
+
+        private string _Path;
+        private DateTime _CreationTime;
+        private int _Revision;
+        private bool _IsAutoSnapshot;
+
+        #endregion
+
+        #region Properties
+        /// <summary>
+        /// Marks a snapshot taken by the background recorder rather than by the operator.
+        /// </summary>
+        public bool IsAutoSnapshot
+        {
+            get
+            {
+                return _IsAutoSnapshot;
+            }
+            set
+            {
+                if (_IsAutoSnapshot == value) return;
+                _IsAutoSnapshot = value;
+                OnChange();
+            }
+        }
+
+        public string Path
+        {
+            get
+            {
+                return _Path;
+            }
+            set
+            {
+                if (_Path == value) return;
+                _Path = value;
+                OnChange();
+            }
+        }
+
+        public DateTime CreationTime
+        {
+            get
+            {
+                return _CreationTime;
+            }
+            set
+            {
+                if (_CreationTime == value) return;
+                _CreationTime = value;
+                OnChange();
+            }
+        }
+
+        /// <summary>
+        /// Revision is stored as given; this class does not increment it.
+        /// </summary>
+        public int Revision
+        {
+            get
+            {
+                return _Revision;
+            }
+            set
+            {
+                if (_Revision == value) return;
+                _Revision = value;
+                OnChange();
+            }
+        }
+
+        #endregion
+
+        #region Constructor
+
+        public APDynamicsSnapshot()
+        {
+
+        }
+
+        #endregion
+
+    }
+}

@@ -1,0 +1,8 @@
+using IS.Helper;
+
+namespace IS.Core
+{
+    public class Users : ThreadSafeCollection<User>
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace IS.Controls {
+    /// <summary>
+    /// Adds nothing to ISPropertyGridItemBase.
+    /// </summary>
+    public class ISPropertyGridItemBaseNotLive: ISPropertyGridItemBase {
+        public ISPropertyGridItemBaseNotLive() {
+        }
+    }
+}

@@ -1,0 +1,200 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Xml.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using IS.Controls;
+using IS.Helper;
+using Microsoft.Practices.Unity;
+using IS.Core;
+using System.Text;
+
+namespace IS.Editor
+{
+    /// <summary>
+    /// Editor-side on/off button: keeps its stored data item in step with the XML produced by
+    /// Serialize whenever a tracked property changes.
+    /// </summary>
+    public class ISEditorCanvasOnOffButton : ISCanvasOnOffButton
+    {
+        #region private properties
+
+        /// <summary>
+        /// Only changes to these property names cause a reserialize and data update; a property
+        /// left out here never reaches the stored data when edited alone.
+        /// </summary>
+        private readonly List<string> PropertyNames = new List<string>()
+        {
+            "Width", 
+            "Height", 
+            "X", 
+            "Y", 
+            "Foreground", 
+            "Background", 
+            "ActionTag", 
+            "StatusTag", 
+            "OnActionValue", 
+            "OnFillColour", 
+            "OnText", 
+            "OffActionValue", 
+            "OffFillColour", 
+            "OffText", 
+            "Text", 
+            "FontAutoSize", 
+            "FontSize", 
+            "ShapeName",
+            "FontFamily",
+            "StatusTag2"
+        };
+        #endregion
+
+        #region protected methods
+
+        protected override ISScreen GetScreen(string name)
+        {
+            // Screens are looked up only on an editor canvas; any other canvas, or an empty name,
+            // gives null.
+            if (string.IsNullOrEmpty(name) || !(this.Canvas is ISEditorCanvas))
+                return null;
+            return (this.Canvas as ISEditorCanvas).Screens.FirstOrDefault(
+                                    s => s.ID.ToString().ToLower() == name.ToLower());
+        }
+
+        protected override ISCanvasOnOffButton CreateInstance()
+        {
+            return new ISEditorCanvasOnOffButton();
+        }
+
+        protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
+        {
+            base.OnPropertyChanged(e);
+
+            // exit if unload is pending
+            if (e.Property.Name.Equals("UnloadedPending", StringComparison.InvariantCultureIgnoreCase))
+                return;
+
+            // make sure the shape name is up-to-date
+            if (!string.IsNullOrEmpty(this.ShapeName))
+            {
+                // A tag property changed: the shape name is rebuilt only from tags marked
+                // MasterTag, and kept as is when the result is empty.
+                if (typeof(Tag).IsAssignableFrom(e.Property.PropertyType))
+                {
+                    var property = this.GetType().GetProperty(e.Property.Name);
+                    if (property != null && property.GetCustomAttributes(typeof(MasterTagAttribute), true).Length > 0)
+                    {
+                        var shapeName = Tag.generateShapeName(this.ShapeName, property.GetValue(this, null) as Tag);
+                        if (!string.IsNullOrEmpty(shapeName))
+                            this.ShapeName = shapeName;
+                    }
+                }
+                else if (e.Property.Name == "ShapeName")
+                {
+                    // ShapeName itself changed: the first MasterTag tag property found decides the
+                    // name, and the loop stops there whether or not a name came back.
+                    foreach (var property in this.GetType().GetProperties())
+                    {
+                        if (typeof(Tag).IsAssignableFrom(property.PropertyType) && property.GetCustomAttributes(typeof(MasterTagAttribute), true).Length > 0)
+                        {
+                            var shapeName = Tag.generateShapeName(this.ShapeName, property.GetValue(this, null) as Tag);
+                            if (string.IsNullOrEmpty(shapeName))
+                                break;
+                            this.ShapeName = shapeName;
+                            break;
+                        }
+                    }
+                }
+            }
+
+
+            if (PropertyNames.Contains(e.Property.Name))
+            {
+                StringBuilder sb = new StringBuilder();
+                this.Serialize(sb);
+                var serializedShape = sb.ToString();
+                // The data item is rewritten only when this property's value differs between the
+                // stored data and the new XML.
+                if (new AOTXmlDataHelper().IsDifferentPropertyValue(e.Property.Name, this.DataItem.Data, serializedShape))
+                    this.UpdateDataItem(serializedShape);
+            }
+        }
+        #endregion
+
+        #region Overrides of ISCanvasShape
+
+        public override void Serialize(StringBuilder sb)
+        {
+            // Size and position are stored as fractions of the canvas. With no canvas, or a zero
+            // size, the divisor is 1, e.g. Width=100 on a 400-wide canvas gives 0.25.
+            var canvasWidth = this.Canvas == null ? 1 : this.Canvas.ActualWidth;
+            var canvasHeight = this.Canvas == null ? 1 : this.Canvas.ActualHeight;
+            if (canvasWidth == 0)
+                canvasWidth = 1;
+            if (canvasHeight == 0)
+                canvasHeight = 1;
+
+
+            // need to copy colours
+            string tempFolderPath = null;
+            ISProjectCanvas projectCanvas = this.Canvas as ISProjectCanvas;
+            if (projectCanvas != null && projectCanvas.Project != null)
+            {
+                tempFolderPath = projectCanvas.Project.TempFolderImagesPath;
+            }
+
+            // Placeholders run out of order in the format string: ShapeName is {17}, StatusTag2 is
+            // {19} and FontFamily is {18}. The argument list below must keep its index order, not
+            // the attribute order. The Text property is written as the Content attribute.
+            sb.AppendLine(
+                string.Format(
+                    "<OnOffButton Width=\"{0}\" Height=\"{1}\" X=\"{2}\" Y=\"{3}\" ShapeName=\"{17}\" Foreground=\"{4}\" Background=\"{5}\" ActionTag=\"{6}\" StatusTag=\"{7}\" StatusTag2=\"{19}\" OnActionValue=\"{8}\" OnFillColour=\"{9}\" OnText=\"{10}\" OffActionValue=\"{11}\" OffFillColour=\"{12}\" OffText=\"{13}\"  Content=\"{14}\" FontAutoSize=\"{15}\" FontSize=\"{16}\" FontFamily=\"{18}\" />",
+                    // width
+                    (this.Width/canvasWidth).ToString(CultureInfo.InvariantCulture),
+                    // height
+                    (this.Height/canvasHeight).ToString(CultureInfo.InvariantCulture),
+                    // x
+                    (this.X/canvasWidth).ToString(CultureInfo.InvariantCulture),
+                    // y
+                    (this.Y/canvasHeight).ToString(CultureInfo.InvariantCulture),
+                    // foreground
+                    Injection.Serialize(this.Foreground, tempFolderPath),
+                    // background
+                    Injection.Serialize(this.Background, tempFolderPath),
+                    // actiontag
+                    this.ActionTag == null ? "" : this.ActionTag.ID.ToString(),
+                    // statustag
+                    this.StatusTag == null ? "" : this.StatusTag.ID.ToString(),
+                    // OnActionValue
+                    this.OnActionValue.ToString(CultureInfo.InvariantCulture),
+                    // OnFillColour
+                    Injection.Serialize(this.OnFillColour, tempFolderPath),
+                    // OnText
+                    this.OnText,
+                    // OffActionValue
+                    this.OffActionValue.ToString(CultureInfo.InvariantCulture),
+                    // OffFillColour
+                    Injection.Serialize(this.OffFillColour, tempFolderPath),
+                    // OffText
+                    this.OffText,
+                    // Text
+                    Injection.ChangeSpecialCharacters(this.Text, true),
+                    // FontAutoSize
+                    this.FontAutoSize.ToString(),
+                    // FontSize
+                    this.FontSize.ToString(CultureInfo.InvariantCulture),
+                    // ShapeName
+                    Injection.ChangeSpecialCharacters(this.ShapeName, true),
+                    // FontFamily
+                    this.FontFamily,
+                    // StatusTag2
+                    this.StatusTag2 == null ? "" : this.StatusTag2.ID.ToString()
+                ));
+        }
+        #endregion
+    }
+}
