@@ -1,5 +1,4 @@
 using IS.Helper;
-using IS.Helper.Interfaces;
 
 namespace IS.Core
 {

@@ -82,6 +82,7 @@ namespace IS.Core
     {
         OPCDA = 0,
         OPCUA = 1,
+        OPCXMLDA = 2,
     }
 
     public enum PerformanceIndicatorTypes

@@ -1,4 +1,4 @@
-using BelneLia.AspenOperatorTraining.Localization;
+using AspenTech.AspenOperatorTraining.Localization;
 using IS.Helper;
 using Microsoft.Win32;
 using System;

@@ -1,7 +1,6 @@
 using IS.Helper;
-using IS.Helper.Interfaces;
 using Microsoft.Practices.Composite.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.IO;
 using System.Reflection;

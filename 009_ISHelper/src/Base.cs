@@ -1,0 +1,31 @@
+using System;
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
+using System.Windows.Threading;
+
+namespace IS.Helper
+{
+    /// <summary>
+    /// Base of the model classes: raises PropertyChanged for the setters that call OnChange.
+    /// </summary>
+    [Serializable]
+    public class Base : INotifyPropertyChanged, IDisposable
+    {
+        [field: NonSerialized]
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>
+        /// Dispatcher of the user interface thread, set by the host.
+        /// </summary>
+        public static Dispatcher Dispatcher { get; set; }
+
+        protected void OnChange([CallerMemberName] string propertyName = null)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+        }
+
+        public virtual void Dispose()
+        {
+        }
+    }
+}
