@@ -228,8 +228,8 @@ namespace IS.Core
 		private double _DesiredRealTimeFactor;
 
 		/// <summary>
-		/// The public name differs from the field and from the change notification, which is raised
-		/// as "DesiredRealTimeFactor"; the XML attribute uses that same older name.
+		/// The public name differs from the field; the XML attribute uses the older name
+		/// "DesiredRealTimeFactor".
 		/// </summary>
 		public double Acceleration
 		{
@@ -242,7 +242,7 @@ namespace IS.Core
 				}
 
 				_DesiredRealTimeFactor = value;
-				this.OnChange("DesiredRealTimeFactor");
+				this.OnChange("Acceleration");
 			}
 		}
 

@@ -144,7 +144,7 @@ namespace IS.Core
 		public string PAR1
 		{
 			get { return _PAR1; }
-			set { _PAR1 = "ProcessDataTable";OnChange("PAR1"); }
+			set { _PAR1 = value;OnChange("PAR1"); }
 		}
 
         public string PAR2
@@ -711,7 +711,7 @@ namespace IS.Core
                 }
                 PI_IsPartOf = dValue7;
 
-                PI_Type = (PerformanceIndicatorTypes)Enum.Parse(typeof(PerformanceIndicatorTypes), parms[14]);
+                PI_Type = (PerformanceIndicatorTypes)Enum.Parse(typeof(PerformanceIndicatorTypes), parms[13]);
 
                 double dValue8 = 0;
                 if (double.TryParse(parms[14], out dValue8) == false)
@@ -740,7 +740,7 @@ namespace IS.Core
                     return false;
                 }
                 IsMaster = dValue11;
-                if (parms.Length > 18)
+                if (parms.Length > 17)
                 {
 
                     Tooltip = parms[17];

@@ -6,7 +6,7 @@ using AspenTech.Visualisation.CommonShell.Infrastructure.Wpf;
 using Infragistics.Windows.Controls;
 using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Composite.Presentation.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.ComponentModel;
 using System.Windows;

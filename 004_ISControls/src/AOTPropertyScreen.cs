@@ -8,7 +8,7 @@ using AspenTech.AspenOperatorTraining.Localization;
 using AspenTech.Visualisation.CommonShell;
 using IS.Core;
 using Microsoft.Practices.Composite.Presentation.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace IS.Controls
 {

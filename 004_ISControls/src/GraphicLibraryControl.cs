@@ -8,10 +8,10 @@ using System.Xml.XPath;
 using System.Reflection;
 using System.Windows.Input;
 using Microsoft.Practices.Composite.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 using IS.Core;
-using BelneLia.AspenOperatorTraining.Infrastructure;
-using BelneLia.AspenOperatorTraining.Localization;
+using AspenTech.AspenOperatorTraining.Infrastructure;
+using AspenTech.AspenOperatorTraining.Localization;
 
 namespace IS.Controls
 {

@@ -10,8 +10,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Media;
 using System.Xml;
-using IS.Core.Annotations;
-using IS.Core.Helpers;
 
 namespace IS.Controls
 {

@@ -9,7 +9,7 @@ using System.Windows;
 using System.Windows.Media;
 using AspenTech.AspenOperatorTraining.Infrastructure;
 using Microsoft.Practices.Composite.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace IS.Controls
 {

@@ -3,10 +3,6 @@ using System.Windows;
 using System.Windows.Documents;
 using IS.Helper;
 using IS.Core;
-using IS.Helper.Abstractions.Interfaces;
-using IS.Helper.Services;
-using IS.Core.Annotations;
-using IS.Core.Helpers;
 
 namespace IS.Controls
 {

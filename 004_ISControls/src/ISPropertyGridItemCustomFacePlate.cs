@@ -3,7 +3,7 @@ using System.ComponentModel;
 using AspenTech.AspenOperatorTraining.Infrastructure;
 using IS.Core;
 using Microsoft.Practices.Composite.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace IS.Controls
 {

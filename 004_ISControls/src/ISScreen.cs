@@ -1,7 +1,5 @@
 using System;
 using System.Windows;
-using IS.Core.Annotations;
-using IS.Core.Helpers;
 
 namespace IS.Controls
 {

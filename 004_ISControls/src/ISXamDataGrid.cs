@@ -15,7 +15,6 @@ using System.Windows.Media.Imaging;
 using AspenTech.AspenOperatorTraining.Localization;
 using IS.Core;
 using IS.Helper;
-using IS.Helper.ClipBoard;
 
 namespace IS.Controls
 {

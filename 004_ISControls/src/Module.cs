@@ -1,7 +1,6 @@
 using AspenTech.Visualisation.CommonShell;
 using Microsoft.Practices.Composite.Modularity;
-using Microsoft.Practices.Composite.Regions;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -16,14 +16,14 @@ namespace IS.Controls
     {
         #region Dependency constructor
 
-        [Microsoft.Practices.Unity.Dependency]
-        public Microsoft.Practices.Unity.IUnityContainer UnityContainer
+        [Unity.Dependency]
+        public Unity.IUnityContainer UnityContainer
         {
             get;
             set;
         }
 
-        [Microsoft.Practices.Unity.Dependency]
+        [Unity.Dependency]
         public Microsoft.Practices.Composite.Events.IEventAggregator EventAggregator
         {
             get;

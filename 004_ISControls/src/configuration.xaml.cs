@@ -1,6 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using BelneLia.AspenOperatorTraining.Localization;
+using AspenTech.AspenOperatorTraining.Localization;
 using IS.Core;
 
 namespace IS.Controls

@@ -1,6 +1,5 @@
 using Infragistics.Windows;
 using IS.Core;
-using IS.Helper.UIHelper;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -159,7 +158,7 @@ namespace IS.Controls
             string path = Path.Combine(ImagesPath, new FileInfo(fileName).Name);
             if (Path.GetFileName(fileName) != Path.GetFileName(path))
             {
-                MessageBox.Show("Filename must be the same.", BelneLia.AspenOperatorTraining.Localization.AOTResource.PROGRAM_NAME, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                MessageBox.Show("Filename must be the same.", AspenTech.AspenOperatorTraining.Localization.AOTResource.PROGRAM_NAME, MessageBoxButton.OK, MessageBoxImage.Exclamation);
                 return;
             }
             //FB 9535
@@ -168,12 +167,12 @@ namespace IS.Controls
                 // Brushes already built keep the pixels decoded when they were loaded, so they do
                 // not show the new file until the project is reopened.
                 File.Copy(fileName, path, true);
-                MessageBox.Show("You have to save the project and reopen it for refreshing all references.", BelneLia.AspenOperatorTraining.Localization.AOTResource.PROGRAM_NAME, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                MessageBox.Show("You have to save the project and reopen it for refreshing all references.", AspenTech.AspenOperatorTraining.Localization.AOTResource.PROGRAM_NAME, MessageBoxButton.OK, MessageBoxImage.Exclamation);
                 this.CreateBrush(path);
             }
             else
             {
-                MessageBox.Show("This image doesn't exist in your project.", BelneLia.AspenOperatorTraining.Localization.AOTResource.PROGRAM_NAME, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                MessageBox.Show("This image doesn't exist in your project.", AspenTech.AspenOperatorTraining.Localization.AOTResource.PROGRAM_NAME, MessageBoxButton.OK, MessageBoxImage.Exclamation);
             }
 
         }
@@ -434,7 +433,7 @@ namespace IS.Controls
                     // and the brush then uses it. Either way the method stops here.
                     if (File.Exists(savePath) && isImageChanged)
                     {
-                        if (MessageBox.Show("This file name has already been used in this project. Do you want to save it to gallery?", BelneLia.AspenOperatorTraining.Localization.AOTResource.PROGRAM_NAME, MessageBoxButton.YesNo, MessageBoxImage.Exclamation) == MessageBoxResult.Yes)
+                        if (MessageBox.Show("This file name has already been used in this project. Do you want to save it to gallery?", AspenTech.AspenOperatorTraining.Localization.AOTResource.PROGRAM_NAME, MessageBoxButton.YesNo, MessageBoxImage.Exclamation) == MessageBoxResult.Yes)
                         {
                             SaveToGallery(savePath);
                             this.CreateBrush(savePath);
@@ -464,7 +463,7 @@ namespace IS.Controls
             {
                 // Raised when the file cannot be decoded as an image; the selection falls back to
                 // white.
-                MessageBox.Show(BelneLia.AspenOperatorTraining.Localization.AOTResource.MESSAGE_NOT_VALID_IMAGE, BelneLia.AspenOperatorTraining.Localization.AOTResource.PROGRAM_NAME, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+                MessageBox.Show(AspenTech.AspenOperatorTraining.Localization.AOTResource.MESSAGE_NOT_VALID_IMAGE, AspenTech.AspenOperatorTraining.Localization.AOTResource.PROGRAM_NAME, MessageBoxButton.OK, MessageBoxImage.Exclamation);
                 this.SelectedBrush = Brushes.White;
             }
             catch (Exception ex)

@@ -5,12 +5,12 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Controls;
 
-using Microsoft.Practices.Unity;
+using Unity;
 using Microsoft.Practices.Composite.Events;
 
-using BelneLia.AspenOperatorTraining.Infrastructure;
-using BelneLia.AspenOperatorTraining.Localization;
-using BelneLia.Visualisation.CommonShell;
+using AspenTech.AspenOperatorTraining.Infrastructure;
+using AspenTech.AspenOperatorTraining.Localization;
+using AspenTech.Visualisation.CommonShell;
 
 using IS.Core;
 using IS.Helper;
@@ -123,7 +123,7 @@ namespace IS.Editor
         /// when their tabs are shown.
         /// </summary>
         public override bool AllowMultiple => true;
-        public override ImageSource Icon => new BitmapImage(new Uri("pack://application:,,,/BelneLia.AspenOperatorTraining.Localization;component/Resources/AOT_Editor.png", UriKind.Absolute));
+        public override ImageSource Icon => new BitmapImage(new Uri("pack://application:,,,/AspenTech.AspenOperatorTraining.Localization;component/Resources/AOT_Editor.png", UriKind.Absolute));
         public override bool ForceLoad => false;
 
         #endregion
@@ -503,7 +503,7 @@ namespace IS.Editor
                 SubGroupOrder = 10,
                 HeaderID = "MENU_OPEN_SYNCHRO",
                 Order = 30,
-                Image = new BitmapImage(new System.Uri("pack://application:,,,/BelneLia.AspenOperatorTraining.Localization;component/Resources/AOT_New_Synchro.png")),
+                Image = new BitmapImage(new System.Uri("pack://application:,,,/AspenTech.AspenOperatorTraining.Localization;component/Resources/AOT_New_Synchro.png")),
                 ToolTipID = "MENU_FILE_EDITOR_BASIC_NEW_SYNCHRO_DESCRIPTION",
                 Plugin = null
             });

@@ -4,8 +4,8 @@ using System.Windows.Controls;
 using Infragistics.Windows.Controls;
 using Infragistics.Windows.Ribbon;
 using IS.Core;
-using Microsoft.Practices.Unity;
-using BelneLia.Visualisation.CommonShell;
+using Unity;
+using AspenTech.Visualisation.CommonShell;
 
 namespace IS.Editor
 {

@@ -8,7 +8,7 @@ using IS.Core.Command;
 using IS.Core.Commands;
 using IS.Editor.Commands;
 using Microsoft.Practices.Composite.Presentation.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -132,7 +132,7 @@ namespace IS.Editor
                     return;
                 }
 
-                if (editControl.Project == null || editControl.Project.ProjectType == ProjectTypes.Master)
+                if (editControl.Project == null || editControl.Project.ProjectType == ProjectTypes.Synchro)
                 {
                     return;
                 }
@@ -187,7 +187,7 @@ namespace IS.Editor
                     return;
                 }
 
-                if (editControl.Project == null || editControl.Project.ProjectType == ProjectTypes.Master)
+                if (editControl.Project == null || editControl.Project.ProjectType == ProjectTypes.Synchro)
                 {
                     return;
                 }
@@ -276,7 +276,7 @@ namespace IS.Editor
                     {
                         if (control.Project != null)
                         {
-                            if (control.Project.ProjectType == ProjectTypes.Master)
+                            if (control.Project.ProjectType == ProjectTypes.Synchro)
                             {
                                 ViewModel.RunCommand("CloseChildrenProjects", null);
                             }
@@ -378,7 +378,7 @@ namespace IS.Editor
 
             // Deferred to application idle so the ribbon is set up after the screen has finished
             // loading.
-            Dispatcher.BeginInvoke((Action)(() =>
+            Dispatcher.BeginInvoke((System.Action)(() =>
                 {
                     this.Ribbon = new AOTEditorRibbon();
                     // Any other contextual tabs are cleared only when the editor tab is not

@@ -5,7 +5,7 @@ using IS.Core;
 using IS.Helper;
 using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Composite.Presentation.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
@@ -119,13 +119,13 @@ namespace IS.Editor
                 case "InitializeProject":
                     var projecttype = args as Core.ProjectTypes?;
                     if (!projecttype.HasValue)
-                        projecttype = Core.ProjectTypes.OPC;
+                        projecttype = Core.ProjectTypes.Normal;
 
                     this.Project = new ProjectEditor() { ProjectType = projecttype.Value };
 
                     //OPC Servers initialization
                     var editor = this.Project as ProjectEditor;
-                    if (editor.Globals.OPCServerType == OPCServerTypes.OPCDAServer)
+                    if (editor.Globals.OPCServerType == OPCServerTypes.OPCDA)
                         editor.Globals.OPCIPAddress = "Aspen.AOT.OPCDA.11";
                     else
                         editor.Globals.OPCUAServerAddress = "http://localhost:3438/AOT/OpcUAServer";
@@ -336,7 +336,7 @@ namespace IS.Editor
                 // Save As, which asks for one.
                 if (!string.IsNullOrEmpty(this._LastFileOpened))
                 {
-                    if (this.Project.ProjectType == ProjectTypes.TracerTest)
+                    if (this.Project.ProjectType == ProjectTypes.Synchro)
                         this.SaveChildrenProjects();
 
                     //Save HYSYS case if already exits
@@ -379,7 +379,7 @@ namespace IS.Editor
                 Mouse.OverrideCursor = System.Windows.Input.Cursors.AppStarting;//Load the hour cursor
 
                 //Open the dialog to save the file
-                if (this.Project.ProjectType == ProjectTypes.TracerTest)
+                if (this.Project.ProjectType == ProjectTypes.Synchro)
                     this.SaveChildrenProjects();
                 var sfd = new SaveFileDialog();
                 sfd.CheckFileExists = false;

@@ -50,7 +50,7 @@ namespace IS.Editor
                 appProgID = "ACM Application";     
             }
                         
-            if (_project.Globals.ConnectionType == ConnectionTypes.AD)
+            if (_project.Globals.ConnectionType == ConnectionTypes.AspenDynamics)
             {
                 this.appName = "Aspen Dynamics";                
                 appProgID = "AD Application";                    

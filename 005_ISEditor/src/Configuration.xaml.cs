@@ -2,8 +2,8 @@ using System.Windows;
 using Infragistics.Windows.Controls;
 using IS.Core;
 using IS.Helper;
-using BelneLia.AspenOperatorTraining.Localization;
-using BelneLia.AspenOperatorTraining.Infrastructure;
+using AspenTech.AspenOperatorTraining.Localization;
+using AspenTech.AspenOperatorTraining.Infrastructure;
 
 namespace IS.Editor {
     public partial class Configuration : IS.Core.IConfiguration {

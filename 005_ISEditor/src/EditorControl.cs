@@ -15,7 +15,7 @@ using IS.Helper;
 using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Composite.Presentation.Commands;
 using Microsoft.Practices.Composite.Presentation.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 using AspenTech.AspenOperatorTraining.Infrastructure.Event;
 using System.IO;
 using AspenTech.AspenOperatorTraining.Infrastructure.DataMap;
@@ -387,7 +387,7 @@ namespace IS.Editor
         {
             if (Project != null)
             {
-                if (Project.ProjectType == ProjectTypes.MasterEditor)
+                if (Project.ProjectType == ProjectTypes.Synchro)
                 {
                     this.IsSynchro = true;
                     // An ordinary editor collapses the panes and publishes an all-null palette
@@ -440,12 +440,8 @@ namespace IS.Editor
             get { return (bool)GetValue(IsSynchroProperty); }
             set { SetValue(IsSynchroProperty, value); }
         }
-        /// <summary>
-        /// The default given is null for a bool property. WPF checks a default against the property
-        /// type when it registers, so this metadata has to be kept consistent with the type.
-        /// </summary>
         public static readonly DependencyProperty IsSynchroProperty = DependencyProperty.Register(
-         "IsSynchro", typeof(bool), typeof(EditorControl), new UIPropertyMetadata(null));
+         "IsSynchro", typeof(bool), typeof(EditorControl), new UIPropertyMetadata(false));
 
         public ObservableCollection<ISScreen> Screens
         {
@@ -488,7 +484,7 @@ namespace IS.Editor
                 return;
             }
             // A master project clears the shared palette rather than handing it a canvas.
-            if (Project != null && Project.ProjectType == ProjectTypes.MasterEditor)
+            if (Project != null && Project.ProjectType == ProjectTypes.Synchro)
             {
                 EventAggregator.GetEvent<AOTUpdatePaletteEvent>().Publish(new AOTUpdatePaletteEventArgs()
                 {
@@ -766,7 +762,7 @@ namespace IS.Editor
                     // Results are added by position (canvas, selected control, assembly), so the
                     // caller reads them by index. Nothing is added for a master project or when no
                     // project is loaded.
-                    if (cmd != null && Project != null && Project.ProjectType != ProjectTypes.MasterEditor)
+                    if (cmd != null && Project != null && Project.ProjectType != ProjectTypes.Synchro)
                     {
                         cmd.Results.Add(this.CurrentCanvas);
                         cmd.Results.Add(this.CurrentSelectedControl);
@@ -790,7 +786,7 @@ namespace IS.Editor
                     CommandGeneralParameter cmdResult = args as CommandGeneralParameter;
                     if (cmdResult != null)
                     {
-                        if (Project != null && Project.ProjectType != ProjectTypes.MasterEditor)
+                        if (Project != null && Project.ProjectType != ProjectTypes.Synchro)
                         {
                             cmdResult.Result = true;
                         }
@@ -925,7 +921,7 @@ namespace IS.Editor
                 ISEditorTab ISEditorTab = new ISEditorTab();
                 // InitializeProject must run before Initialise, because the project object is read
                 // back from the view model with the empty key.
-                ViewModel.RunCommand("InitializeProject", ProjectTypes.UserFacePlateEditor);
+                ViewModel.RunCommand("InitializeProject", ProjectTypes.Normal);
                 ISEditorTab.Initialise(ViewModel, ViewModel.GetDataObject(string.Empty) as ProjectEditor);
                 this.SetBinding(ProjectProperty, new Binding() { Path = new PropertyPath("Project"), Source = ISEditorTab, Mode = BindingMode.OneWay });
                 this.SetBinding(ScreensProperty, new Binding() { Path = new PropertyPath("Screens"), Source = ISEditorTab, Mode = BindingMode.OneWay });
@@ -954,7 +950,7 @@ namespace IS.Editor
                 ISEditorTab ISEditorTab = new ISEditorTab();
                 UnityContainer.BuildUp(ISEditorTab);
 
-                ViewModel.RunCommand("InitializeProject", ProjectTypes.MasterEditor);
+                ViewModel.RunCommand("InitializeProject", ProjectTypes.Synchro);
                 ISEditorTab.Initialise(ViewModel, ViewModel.GetDataObject(string.Empty) as ProjectEditor);
 
                 this.SetBinding(ProjectProperty, new Binding() { Path = new PropertyPath("Project"), Source = ISEditorTab, Mode = BindingMode.OneWay });
@@ -1097,7 +1093,7 @@ namespace IS.Editor
         }
         private bool CanFindTagCommand(object args)
         {
-            if (Project == null || Project.ProjectType == ProjectTypes.MasterEditor)
+            if (Project == null || Project.ProjectType == ProjectTypes.Synchro)
             {
                 return false;
             }
@@ -1377,7 +1373,7 @@ namespace IS.Editor
             PART_Editor_Container.Content = null;
 
             ISEditorTab ISEditorTab = new ISEditorTab();
-            ISEditorTab.Initialise(ViewModel, ProjectTypes.InProcessFacePlateEditor);
+            ISEditorTab.Initialise(ViewModel, ProjectTypes.OnlyCanvasEditor);
             ISEditorTab.Project.Tags = project.Tags;
             ISEditorTab.Project.TempFolderPath = project.TempFolderPath;
             ISEditorTab.Project.TempFolderImagesPath = project.TempFolderImagesPath;
@@ -1597,7 +1593,7 @@ namespace IS.Editor
                 // ISEditorTab is not null-checked. With no tab loaded this throws, and the catch
                 // logs the error.
                 if (ISEditorTab.Project.Globals.ConnectionType != ConnectionTypes.Hysys
-                && ISEditorTab.Project.Globals.ConnectionType != ConnectionTypes.ApcSim
+                && ISEditorTab.Project.Globals.ConnectionType != ConnectionTypes.ACM
                 && ISEditorTab.Project.Globals.ConnectionType != ConnectionTypes.AspenDynamics
                     && ISEditorTab.Project.Globals.ConnectionType != ConnectionTypes.OPC)
                 {

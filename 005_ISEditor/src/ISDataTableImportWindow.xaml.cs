@@ -84,9 +84,9 @@ namespace IS.Editor
       if(xdg.SelectedItems == null || xdg.SelectedItems.Count() == 0 || xdg.SelectedItems.Records.Count == 0)
         return;
       // Any other connection type imports nothing, and the dialog still closes.
-      if (_project.Globals.ConnectionType == ConnectionTypes.HYSYS)
+      if (_project.Globals.ConnectionType == ConnectionTypes.Hysys)
         ImportTagsFromHYSYS();
-      else if (_project.Globals.ConnectionType == ConnectionTypes.UniSim || _project.Globals.ConnectionType == ConnectionTypes.ACM)
+      else if (_project.Globals.ConnectionType == ConnectionTypes.AspenDynamics || _project.Globals.ConnectionType == ConnectionTypes.ACM)
         ImportTagsFromACM();      
     }
 

@@ -11,12 +11,12 @@ namespace IS.Editor
     using System.Windows.Controls;
     using System.Windows.Data;
     using System.Windows.Input;
-    using BelneLia.AspenOperatorTraining.Infrastructure;
-    using BelneLia.AspenOperatorTraining.Localization;
+    using AspenTech.AspenOperatorTraining.Infrastructure;
+    using AspenTech.AspenOperatorTraining.Localization;
     using IS.Controls;
     using IS.Core;
     using IS.Helper;
-    using Microsoft.Practices.Unity;
+    using Unity;
     using Forms = System.Windows.Forms;
 
     /// <summary>
@@ -493,7 +493,7 @@ namespace IS.Editor
         {
             try
             {
-                if (this.Project != null && this.Project.ProjectType != ProjectTypes.SOP)
+                if (this.Project != null && this.Project.ProjectType != ProjectTypes.Synchro)
                 {
                     // Even click counts raise the double-click event, so rapid clicking raises it
                     // once per pair. SOP projects never raise it.

@@ -66,7 +66,7 @@ namespace IS.Editor
                     PropertyInfo pi = (this.GetType()).GetProperty(e.Property.Name);
                     if (pi != null && pi.GetCustomAttributes(typeof(MasterTagAttribute), true).Length > 0)
                     {
-                        string name = Tag.generateShapeName(this.ShapeName, (pi.GetValue(this, null) as Tag));
+                        string name = IS.Core.Tag.generateShapeName(this.ShapeName, (pi.GetValue(this, null) as Tag));
                         if (!String.IsNullOrEmpty(name))
                             this.ShapeName = name;
                     }
@@ -83,7 +83,7 @@ namespace IS.Editor
                             if (typeof(Tag).IsAssignableFrom(item.PropertyType)
                             && item.GetCustomAttributes(typeof(MasterTagAttribute), true).Length > 0)
                             {
-                                string name = Tag.generateShapeName(this.ShapeName, (item.GetValue(this, null) as Tag));
+                                string name = IS.Core.Tag.generateShapeName(this.ShapeName, (item.GetValue(this, null) as Tag));
                                 if (String.IsNullOrEmpty(name))
                                     break;
                                 this.ShapeName = name;

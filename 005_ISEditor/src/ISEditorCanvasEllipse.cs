@@ -72,7 +72,7 @@ namespace IS.Editor
                     {
                         // An empty result means the name could not be generated, and the current
                         // name is kept.
-                        string temp = Tag.generateShapeName(ShapeName, info.GetValue(this, null) as Tag);
+                        string temp = IS.Core.Tag.generateShapeName(ShapeName, info.GetValue(this, null) as Tag);
                         if (!string.IsNullOrEmpty(temp))
                         {
                             //property name is Master tag value
@@ -94,7 +94,7 @@ namespace IS.Editor
                             // Only the first master tag property found is used; the loop stops
                             // whether or not a name came back. Setting ShapeName here raises this
                             // handler again.
-                            string temp = Tag.generateShapeName(ShapeName, info.GetValue(this, null) as Tag);
+                            string temp = IS.Core.Tag.generateShapeName(ShapeName, info.GetValue(this, null) as Tag);
                             if (string.IsNullOrEmpty(temp))
                             {
                                 break;//format is not correct.

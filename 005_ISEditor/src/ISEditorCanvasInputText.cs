@@ -121,7 +121,7 @@ namespace IS.Editor
                 // attribute name.
                 if (string.Equals(e.Property.Name, "HysysTag")) propertyName = "Tag";
                 if (helper.IsDifferentPropertyValue(propertyName,
-                    @base.DataItem.Data,
+                    base.DataItem.Data,
                     newData))
                 {
                     UpdateDataItem(newData);
@@ -136,8 +136,8 @@ namespace IS.Editor
         /// </summary>
         public override void Serialize(StringBuilder sb)
         {
-            double scaleWidth = @base.Canvas == null ? 1.0 : @base.Canvas.ActualWidth;
-            double scaleHeight = @base.Canvas == null ? 1.0 : @base.Canvas.ActualHeight;
+            double scaleWidth = base.Canvas == null ? 1.0 : base.Canvas.ActualWidth;
+            double scaleHeight = base.Canvas == null ? 1.0 : base.Canvas.ActualHeight;
             if (scaleWidth == 0) scaleWidth = 1.0;
             if (scaleHeight == 0) scaleHeight = 1.0;
 

@@ -10,7 +10,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using IS.Controls;
 using IS.Helper;
-using Microsoft.Practices.Unity;
+using Unity;
 using IS.Core;
 using System.Text;
 
@@ -83,7 +83,7 @@ namespace IS.Editor
                     var property = this.GetType().GetProperty(e.Property.Name);
                     if (property != null && property.GetCustomAttributes(typeof(MasterTagAttribute), true).Length > 0)
                     {
-                        var shapeName = Tag.generateShapeName(this.ShapeName, property.GetValue(this, null) as Tag);
+                        var shapeName = IS.Core.Tag.generateShapeName(this.ShapeName, property.GetValue(this, null) as Tag);
                         if (!string.IsNullOrEmpty(shapeName))
                             this.ShapeName = shapeName;
                     }
@@ -96,7 +96,7 @@ namespace IS.Editor
                     {
                         if (typeof(Tag).IsAssignableFrom(property.PropertyType) && property.GetCustomAttributes(typeof(MasterTagAttribute), true).Length > 0)
                         {
-                            var shapeName = Tag.generateShapeName(this.ShapeName, property.GetValue(this, null) as Tag);
+                            var shapeName = IS.Core.Tag.generateShapeName(this.ShapeName, property.GetValue(this, null) as Tag);
                             if (string.IsNullOrEmpty(shapeName))
                                 break;
                             // Setting ShapeName raises this handler again; it settles once

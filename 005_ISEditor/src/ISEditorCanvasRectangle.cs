@@ -71,7 +71,7 @@ namespace IS.Editor
                     if (info != null && info.GetCustomAttributes(typeof(MasterTagAttribute), true).Length > 0)
                     {
                         // An empty result keeps the current name.
-                        string temp = Tag.generateShapeName(ShapeName, info.GetValue(this, null) as Tag);
+                        string temp = IS.Core.Tag.generateShapeName(ShapeName, info.GetValue(this, null) as Tag);
                         if (!string.IsNullOrEmpty(temp))
                         {
                             //property name is Master tag value
@@ -92,7 +92,7 @@ namespace IS.Editor
                         {
                             // Only the first master tag property is used, whatever the result.
                             // Assigning ShapeName raises this handler again.
-                            string temp = Tag.generateShapeName(ShapeName, info.GetValue(this, null) as Tag);
+                            string temp = IS.Core.Tag.generateShapeName(ShapeName, info.GetValue(this, null) as Tag);
                             if (string.IsNullOrEmpty(temp))
                             {
                                 break;//format is not correct.

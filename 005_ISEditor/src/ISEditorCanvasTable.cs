@@ -116,7 +116,7 @@ namespace IS.Editor
             //then here will execute update with CollectionChanged, the UpdateDataItem will execute twice.
             if (!string.IsNullOrEmpty(name) && 
                 helper.IsDifferentSubNodeValue(name,
-                @base.DataItem.Data,
+                base.DataItem.Data,
                 newData))
             {
                 UpdateDataItem(sb.ToString());
@@ -150,7 +150,7 @@ namespace IS.Editor
             //then here will execute update with CollectionChanged, the UpdateDataItem will execute twice.
             if (!string.IsNullOrEmpty(name) &&
                 helper.IsDifferentSubNodeValue(name,
-                @base.DataItem.Data,
+                base.DataItem.Data,
                 newData))
             {
                 UpdateDataItem(sb.ToString());
@@ -328,7 +328,7 @@ namespace IS.Editor
 
                     if (info != null && info.GetCustomAttributes(typeof(MasterTagAttribute), true).Length != 0)
                     {
-                        var name = Tag.generateShapeName(ShapeName, info.GetValue(this, null) as Tag);
+                        var name = IS.Core.Tag.generateShapeName(ShapeName, info.GetValue(this, null) as Tag);
                         if (!string.IsNullOrEmpty(name))
                             ShapeName = name;
                     }
@@ -339,7 +339,7 @@ namespace IS.Editor
                     {
                         if (typeof(Tag).IsAssignableFrom(info.PropertyType) && info.GetCustomAttributes(typeof(MasterTagAttribute), true).Length != 0)
                         {
-                            var name = Tag.generateShapeName(ShapeName, info.GetValue(this, null) as Tag);
+                            var name = IS.Core.Tag.generateShapeName(ShapeName, info.GetValue(this, null) as Tag);
                             if (string.IsNullOrEmpty(name))
                                 break;
                             // Setting ShapeName here fires this handler again; it stops once the
@@ -368,7 +368,7 @@ namespace IS.Editor
                 var helper = new AOTXmlDataHelper();
 
                 if (helper.IsDifferentPropertyValue(e.Property.Name,
-                    @base.DataItem.Data,
+                    base.DataItem.Data,
                     newData))
                 {
                     UpdateDataItem(sb.ToString());
@@ -389,7 +389,7 @@ namespace IS.Editor
 
                 string newChildNodeOuterXml = helper.GetNodeOuterXml(newData, nodeName);
 
-                string oldChildNodeOuterXml = helper.GetNodeOuterXml(@base.DataItem.Data, nodeName);
+                string oldChildNodeOuterXml = helper.GetNodeOuterXml(base.DataItem.Data, nodeName);
 
                 if (!string.Equals(newChildNodeOuterXml, oldChildNodeOuterXml))
                 {
@@ -412,7 +412,7 @@ namespace IS.Editor
 
                 string newChildNodeOuterXml = helper.GetNodeOuterXml(newData, nodeName);
 
-                string oldChildNodeOuterXml = helper.GetNodeOuterXml(@base.DataItem.Data, nodeName);
+                string oldChildNodeOuterXml = helper.GetNodeOuterXml(base.DataItem.Data, nodeName);
 
                 if (!string.Equals(newChildNodeOuterXml, oldChildNodeOuterXml))
                 {
@@ -429,8 +429,8 @@ namespace IS.Editor
         /// </summary>
         public override void Serialize(StringBuilder sb)
         {
-            double scaleWidth = @base.Canvas == null ? 1.0 : @base.Canvas.ActualWidth;
-            double scaleHeight = @base.Canvas == null ? 1.0 : @base.Canvas.ActualHeight;
+            double scaleWidth = base.Canvas == null ? 1.0 : base.Canvas.ActualWidth;
+            double scaleHeight = base.Canvas == null ? 1.0 : base.Canvas.ActualHeight;
             if (scaleWidth == 0) scaleWidth = 1.0;
             if (scaleHeight == 0) scaleHeight = 1.0;
 

@@ -41,7 +41,7 @@ namespace IS.Editor
 
                     if (info != null && info.GetCustomAttributes(typeof(MasterTagAttribute), true).Length != 0)
                     {
-                        var name = Tag.generateShapeName(ShapeName, info.GetValue(this, null) as Tag);
+                        var name = IS.Core.Tag.generateShapeName(ShapeName, info.GetValue(this, null) as Tag);
                         if (!string.IsNullOrEmpty(name))
                             ShapeName = name;
                     }
@@ -52,7 +52,7 @@ namespace IS.Editor
                     {
                         if (typeof(Tag).IsAssignableFrom(info.PropertyType) && info.GetCustomAttributes(typeof(MasterTagAttribute), true).Length != 0)
                         {
-                            var name = Tag.generateShapeName(ShapeName, info.GetValue(this, null) as Tag);
+                            var name = IS.Core.Tag.generateShapeName(ShapeName, info.GetValue(this, null) as Tag);
                             if (string.IsNullOrEmpty(name))
                                 break;
                             ShapeName = name;
@@ -78,7 +78,7 @@ namespace IS.Editor
                 // The property name is passed on without mapping, but HysysTag is written as Tag,
                 // so a HysysTag change is compared under its own name.
                 if (helper.IsDifferentPropertyValue(e.Property.Name, 
-                    @base.DataItem.Data,
+                    base.DataItem.Data,
                     newData))
                 {
                     UpdateDataItem(sb.ToString());
@@ -91,8 +91,8 @@ namespace IS.Editor
         {
             // Canvas-relative scaling: a 100-wide button on a 400-wide canvas is written as Width
             // 0.25. A missing canvas or a zero size uses a divisor of 1.
-            double scaleWidth = @base.Canvas == null ? 1.0 : @base.Canvas.ActualWidth;
-            double scaleHeight = @base.Canvas == null ? 1.0 : @base.Canvas.ActualHeight;
+            double scaleWidth = base.Canvas == null ? 1.0 : base.Canvas.ActualWidth;
+            double scaleHeight = base.Canvas == null ? 1.0 : base.Canvas.ActualHeight;
             if (scaleWidth == 0) scaleWidth = 1.0;
             if (scaleHeight == 0) scaleHeight = 1.0;
 

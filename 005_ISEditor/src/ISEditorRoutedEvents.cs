@@ -5,7 +5,7 @@ namespace IS.Editor
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Data;
-    using BelneLia.AspenOperatorTraining.Localization;
+    using AspenTech.AspenOperatorTraining.Localization;
 
     /// <summary>
     /// The customed event in isceditorcanvas.

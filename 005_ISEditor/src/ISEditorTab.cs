@@ -13,7 +13,7 @@ using AspenTech.AspenOperatorTraining.Localization;
 using IS.Controls;
 using IS.Core;
 using IS.Helper;
-using Microsoft.Practices.Unity;
+using Unity;
 using Microsoft.Win32;
 using AOTInjection	= IS.Helper.Injection;
 using SelectionChangedEventArgs = IS.Controls.SelectionChangedEventArgs;
@@ -179,7 +179,7 @@ namespace IS.Editor
 
 				Background = Brushes.Transparent;
 
-				if (Project.ProjectType == ProjectTypes.MimicDiagram)
+				if (Project.ProjectType == ProjectTypes.Normal)
 				{
 					Screens			= new ObservableCollection<ISScreen>();
 
@@ -190,7 +190,7 @@ namespace IS.Editor
 
 					// The stream tab is always created so that other code can use it, but it is
 					// only shown for ISS connections.
-					if (Project.Globals.ConnectionType == ConnectionTypes.ISS)
+					if (Project.Globals.ConnectionType == ConnectionTypes.Hysys)
 					{
 						Items.Add(NewStreamTab);
 					}
@@ -207,14 +207,14 @@ namespace IS.Editor
 					CanvasTabs	= new List<ISEditorTabItemCanvas>();
 					AddCanvasTab();
 				}
-				else if (Project.ProjectType == ProjectTypes.SynchroSummaryControls)
+				else if (Project.ProjectType == ProjectTypes.Synchro)
 				{
 					SynchrosTab	= new ISEditorTabItemSynchros(Project);
 					// This tab is built by hand, so Unity injects its dependencies here.
 					UnityContainer.BuildUp(SynchrosTab);
 					Items.Add(SynchrosTab);
 				}
-				else if (Project.ProjectType == ProjectTypes.Popup)
+				else if (Project.ProjectType == ProjectTypes.OnlyCanvasEditor)
 				{
 					Screens = new ObservableCollection<ISScreen>();
 					CanvasTabs = new List<ISEditorTabItemCanvas>();
@@ -238,7 +238,7 @@ namespace IS.Editor
 
 		public void AddNewWindow()
 		{
-			if (Project.ProjectType == ProjectTypes.MimicDiagram)
+			if (Project.ProjectType == ProjectTypes.Normal)
 			{
 				AddCanvasTab();
 
@@ -322,7 +322,7 @@ namespace IS.Editor
 
 				Initialise(vm, project);
 
-				if (project.ProjectType == ProjectTypes.MimicDiagram)
+				if (project.ProjectType == ProjectTypes.Normal)
 				{
 					// Stored canvases are cleared before the windows node rebuilds them, so a
 					// reload never duplicates them.
@@ -424,7 +424,7 @@ namespace IS.Editor
 		/// </summary>
 		public string ExportTags(int exportMode = 0)
 		{
-			if (Project.ProjectType == ProjectTypes.MimicDiagram)
+			if (Project.ProjectType == ProjectTypes.Normal)
 			{
 				if (NewTagTab == null)
 					return	"MODULE_EDITOR_MESSAGES_EXPORT_TAGS_FAIL";
@@ -452,7 +452,7 @@ namespace IS.Editor
 
 		public void ImportTags()
 		{
-			if (Project.ProjectType == ProjectTypes.MimicDiagram)
+			if (Project.ProjectType == ProjectTypes.Normal)
 				if (NewTagTab != null)
 					NewTagTab.ImportFromCSV();
 		}
@@ -463,7 +463,7 @@ namespace IS.Editor
 		/// </summary>
 		public string ExportAlarms(int exportMode = 0)
 		{
-			if (Project.ProjectType == ProjectTypes.MimicDiagram)
+			if (Project.ProjectType == ProjectTypes.Normal)
 			{
 				if (NewAlarmTab == null)
 					return	"MODULE_EDITOR_MESSAGES_EXPORT_ALARMS_FAIL";
@@ -491,7 +491,7 @@ namespace IS.Editor
 
 		public void ImportAlarms()
 		{
-			if (Project.ProjectType == ProjectTypes.MimicDiagram)
+			if (Project.ProjectType == ProjectTypes.Normal)
 				if (NewAlarmTab != null)
 					NewAlarmTab.ImportFromCSV();
 		}
@@ -582,7 +582,7 @@ namespace IS.Editor
 		{
 			base								.OnSelectionChanged(e);
 
-			if (Project.ProjectType == ProjectTypes.MimicDiagram)
+			if (Project.ProjectType == ProjectTypes.Normal)
 			{
 				// Selection state is reset on every window whenever the active tab changes.
 				if (CanvasTabs != null)
@@ -594,7 +594,7 @@ namespace IS.Editor
 				//Notify selection of canvas/window.
 				NotifySelectionChanged(this, new SelectionChangedEventArgs(SelectedItem as IISCanvasControl));
 			}
-			else if (Project.ProjectType == ProjectTypes.SynchroSummaryControls)
+			else if (Project.ProjectType == ProjectTypes.Synchro)
 			{
 				//Notify selection of canvas/window.
 				NotifySelectionChanged(this, new SelectionChangedEventArgs(SelectedItem as IISCanvasControl));
@@ -647,7 +647,7 @@ namespace IS.Editor
 										// Selecting the shape is deferred at input priority so the
 										// tab switch finishes first. Selecting it at once could be
 										// overridden by that switch.
-										Dispatcher.BeginInvoke((Action)(() =>
+										Dispatcher.BeginInvoke((System.Action)(() =>
 										{
 											canvasTab._Canvas.CurrentSelectedShape	= figure as UIElement;
 											NotifySelectionChanged(canvasTab, new SelectionChangedEventArgs(figure as IISCanvasControl));
@@ -670,7 +670,7 @@ namespace IS.Editor
 
 		private void Canvas_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
-			if (Project.ProjectType == ProjectTypes.MimicDiagram || Project.ProjectType == ProjectTypes.Popup)
+			if (Project.ProjectType == ProjectTypes.Normal || Project.ProjectType == ProjectTypes.OnlyCanvasEditor)
 			{
 				NotifySelectionChanged(sender, e);
 			}

@@ -11,12 +11,12 @@ using System.Windows.Input;
 using System.Windows.Media;
 using IS.Controls;
 using System.Reflection;
-using BelneLia.AspenOperatorTraining.Localization;
+using AspenTech.AspenOperatorTraining.Localization;
 using System.Xml;
 using IS.Helper;
 using IS.Core;
 using System.Runtime.InteropServices;
-using BelneLia.AspenOperatorTraining.Infrastructure;
+using AspenTech.AspenOperatorTraining.Infrastructure;
 
 
 namespace IS.Editor
@@ -48,7 +48,7 @@ namespace IS.Editor
 
     public static readonly DependencyProperty IDProperty =
       DependencyProperty.Register("ID", typeof(Guid), typeof(ISEditorTabItemCanvas),
-      new UIPropertyMetadata(null));
+      new UIPropertyMetadata(Guid.Empty));
 
     public static readonly DependencyProperty AllowDraggingProperty =
     DependencyProperty.Register("AllowDragging", typeof(bool), typeof(ISEditorTabItemCanvas),

@@ -18,7 +18,7 @@ using System.Windows.Data;
 using Microsoft.Practices.Composite.Presentation.Commands;
 using System.Windows.Media;
 using Microsoft.Practices.Composite.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace IS.Editor
 {

@@ -220,27 +220,27 @@ namespace IS.Editor
             this.IsHysysConnection = (Project.Globals.ConnectionType == ConnectionTypes.Hysys);
             // IsAspenConnection covers all three simulator types and drives the case-file rows.
             // IsHysysConnection alone drives the runtime option.
-            this.IsAspenConnection = (Project.Globals.ConnectionType == ConnectionTypes.Hysys || Project.Globals.ConnectionType == ConnectionTypes.Aspen_Plus_Dynamics
-                                                || Project.Globals.ConnectionType == ConnectionTypes.Acm);
+            this.IsAspenConnection = (Project.Globals.ConnectionType == ConnectionTypes.Hysys || Project.Globals.ConnectionType == ConnectionTypes.AspenDynamics
+                                                || Project.Globals.ConnectionType == ConnectionTypes.ACM);
 
             // The connection types here show the OPC group's DA and UA fields according to the
             // server type.
             this.IsOPCConnection = (Project.Globals.ConnectionType == ConnectionTypes.OPC 
-                                            || Project.Globals.ConnectionType == ConnectionTypes.DataHighway
-                                            || Project.Globals.ConnectionType == ConnectionTypes.ABB_800xA
-                                            || Project.Globals.ConnectionType == ConnectionTypes.MSA
-                                            || Project.Globals.ConnectionType == ConnectionTypes.SimitConnection
-                                            || Project.Globals.ConnectionType == ConnectionTypes.Tps);
+                                            || Project.Globals.ConnectionType == ConnectionTypes.OPCServer
+                                            || Project.Globals.ConnectionType == ConnectionTypes.ABB
+                                            || Project.Globals.ConnectionType == ConnectionTypes.JSSim
+                                            || Project.Globals.ConnectionType == ConnectionTypes.Simit
+                                            || Project.Globals.ConnectionType == ConnectionTypes.PCXSim);
 
             // The DA and UA flags are set only for OPC-type connections. Otherwise they keep their
             // false defaults, hiding both field sets.
             if (this.IsOPCConnection)
             {
-                this.IsOPCDAConnection = (Project.Globals.OPCServerType == OPCServerTypes.OPCDAServer);
-                this.IsOPCUAConnection = (Project.Globals.OPCServerType == OPCServerTypes.OPCUAServer);
+                this.IsOPCDAConnection = (Project.Globals.OPCServerType == OPCServerTypes.OPCDA);
+                this.IsOPCUAConnection = (Project.Globals.OPCServerType == OPCServerTypes.OPCUA);
             }
-            this.IsABBConnection = (Project.Globals.ConnectionType == ConnectionTypes.ABB_800xA);
-            this.IsSimitConnection = Project.Globals.ConnectionType == ConnectionTypes.SimitConnection;
+            this.IsABBConnection = (Project.Globals.ConnectionType == ConnectionTypes.ABB);
+            this.IsSimitConnection = Project.Globals.ConnectionType == ConnectionTypes.Simit;
             this.IsExternalConnection = Project.Globals.ConnectionType == ConnectionTypes.External;
             this.IsDeltaVConnection = Project.Globals.ConnectionType == ConnectionTypes.DeltaV;
 
@@ -1026,8 +1026,8 @@ namespace IS.Editor
                 this.Project.Globals.ConnectionType = (ConnectionTypes)((EnumDisplayHelper)e.NewValue).Value;
 
                 if ((Project.Globals.ConnectionType == ConnectionTypes.Hysys)
-                                || (Project.Globals.ConnectionType == ConnectionTypes.Acm)
-                                || (Project.Globals.ConnectionType == ConnectionTypes.Aspen_Plus_Dynamics)
+                                || (Project.Globals.ConnectionType == ConnectionTypes.ACM)
+                                || (Project.Globals.ConnectionType == ConnectionTypes.AspenDynamics)
                 )
                 {
                     // The OPC group is meaningless for the three simulator connection types, so it
@@ -1065,7 +1065,7 @@ namespace IS.Editor
                 // including the first selection made when the page is built. A first selection
                 // within those three keeps the loaded case file.
                 if ((e.OldValue!=null) && (e.NewValue != e.OldValue)    // changes from opc to hysys or vice versa
-                    || (Project.Globals.ConnectionType != ConnectionTypes.Hysys) && (Project.Globals.ConnectionType != ConnectionTypes.Acm) && (Project.Globals.ConnectionType != ConnectionTypes.Aspen_Plus_Dynamics))
+                    || (Project.Globals.ConnectionType != ConnectionTypes.Hysys) && (Project.Globals.ConnectionType != ConnectionTypes.ACM) && (Project.Globals.ConnectionType != ConnectionTypes.AspenDynamics))
                 {                                     // or set to opc or set to another connection
 
                     if (vm == null)
@@ -1084,9 +1084,9 @@ namespace IS.Editor
 
                 // DataHighway needs a fixed server, so its defaults are written as soon as it is
                 // selected. Which field gets the default depends on the current OPC server type.
-                if (Project.Globals.ConnectionType == ConnectionTypes.DataHighway)
+                if (Project.Globals.ConnectionType == ConnectionTypes.OPCServer)
                 {
-                    if (Project.Globals.OPCServerType == OPCServerTypes.OPCDAServer)
+                    if (Project.Globals.OPCServerType == OPCServerTypes.OPCDA)
                     {
                         // For DataHighway with an OPC DA server, the server name is overwritten
                         // unconditionally, replacing any name the user typed.
@@ -1143,7 +1143,7 @@ namespace IS.Editor
             OPCGroup.Foreground = new SolidColorBrush(Colors.White);
             OPCGroup.FontFamily = new FontFamily("Lucida Fax");
             OPCGroup.FontWeight = FontWeights.Bold;
-            if (Project.Globals.ConnectionType == ConnectionTypes.Hysys || (Project.Globals.ConnectionType == ConnectionTypes.Aspen_Plus_Dynamics || Project.Globals.ConnectionType == ConnectionTypes.Acm))
+            if (Project.Globals.ConnectionType == ConnectionTypes.Hysys || (Project.Globals.ConnectionType == ConnectionTypes.AspenDynamics || Project.Globals.ConnectionType == ConnectionTypes.ACM))
             {
                 OPCGroup.Visibility = Visibility.Collapsed;
             }
@@ -1469,8 +1469,8 @@ namespace IS.Editor
 
                 // Both flags are derived from the same value, so at most one of the DA and UA
                 // field sets is visible.
-                this.IsOPCDAConnection = (Project.Globals.OPCServerType == OPCServerTypes.OPCDAServer);
-                this.IsOPCUAConnection = (Project.Globals.OPCServerType == OPCServerTypes.OPCUAServer);
+                this.IsOPCDAConnection = (Project.Globals.OPCServerType == OPCServerTypes.OPCDA);
+                this.IsOPCUAConnection = (Project.Globals.OPCServerType == OPCServerTypes.OPCUA);
             }
 
             if ((IsOPCDAConnection) && (string.IsNullOrEmpty(Project.Globals.OPCServerName)))
@@ -1637,10 +1637,10 @@ namespace IS.Editor
                 case ConnectionTypes.Hysys:
                     dlg.Filter = "Hysys files (*.hsc)|*.hsc";
                     break;
-                case ConnectionTypes.Aspen_Plus_Dynamics:
+                case ConnectionTypes.AspenDynamics:
                     dlg.Filter = "Aspen Plus Dynamics (*.dynf)|*.dynf";
                     break;
-                case ConnectionTypes.Acm:
+                case ConnectionTypes.ACM:
                     dlg.Filter = "ACM files (*.acmf)|*.acmf";
                     break;
                 default:
@@ -1677,8 +1677,8 @@ namespace IS.Editor
             if (e.PropertyName == "ConnectionType")
             {
                 this.IsHysysConnection = (this.Project.Globals.ConnectionType == ConnectionTypes.Hysys);
-                this.IsAspenConnection = (Project.Globals.ConnectionType == ConnectionTypes.Hysys || Project.Globals.ConnectionType == ConnectionTypes.Aspen_Plus_Dynamics
-                                                || Project.Globals.ConnectionType == ConnectionTypes.Acm);
+                this.IsAspenConnection = (Project.Globals.ConnectionType == ConnectionTypes.Hysys || Project.Globals.ConnectionType == ConnectionTypes.AspenDynamics
+                                                || Project.Globals.ConnectionType == ConnectionTypes.ACM);
 
                 // An empty External_Module_Name means the match is made by type alone, and the
                 // first entry with that type wins.
@@ -1698,21 +1698,21 @@ namespace IS.Editor
                 // The connection types here, including External, use the OPC server type to choose
                 // between the DA and UA fields.
                 this.IsOPCConnection = (Project.Globals.ConnectionType == ConnectionTypes.OPC
-                                            || Project.Globals.ConnectionType == ConnectionTypes.DataHighway
-                                            || Project.Globals.ConnectionType == ConnectionTypes.ABB_800xA
-                                            || Project.Globals.ConnectionType == ConnectionTypes.MSA
-                                            || Project.Globals.ConnectionType == ConnectionTypes.SimitConnection
-                                            || Project.Globals.ConnectionType == ConnectionTypes.Tps
+                                            || Project.Globals.ConnectionType == ConnectionTypes.OPCServer
+                                            || Project.Globals.ConnectionType == ConnectionTypes.ABB
+                                            || Project.Globals.ConnectionType == ConnectionTypes.JSSim
+                                            || Project.Globals.ConnectionType == ConnectionTypes.Simit
+                                            || Project.Globals.ConnectionType == ConnectionTypes.PCXSim
                                             || Project.Globals.ConnectionType == ConnectionTypes.External);
 
                 if (this.IsOPCConnection)
                 {
-                    this.IsOPCDAConnection = (Project.Globals.OPCServerType == OPCServerTypes.OPCDAServer);
-                    this.IsOPCUAConnection = (Project.Globals.OPCServerType == OPCServerTypes.OPCUAServer);
+                    this.IsOPCDAConnection = (Project.Globals.OPCServerType == OPCServerTypes.OPCDA);
+                    this.IsOPCUAConnection = (Project.Globals.OPCServerType == OPCServerTypes.OPCUA);
                 }
 
-                this.IsABBConnection = (Project.Globals.ConnectionType == ConnectionTypes.ABB_800xA);
-                this.IsSimitConnection = Project.Globals.ConnectionType == ConnectionTypes.SimitConnection;
+                this.IsABBConnection = (Project.Globals.ConnectionType == ConnectionTypes.ABB);
+                this.IsSimitConnection = Project.Globals.ConnectionType == ConnectionTypes.Simit;
                 this.IsExternalConnection = Project.Globals.ConnectionType == ConnectionTypes.External;
                 this.IsDeltaVConnection = Project.Globals.ConnectionType == ConnectionTypes.DeltaV;
 
@@ -1786,15 +1786,15 @@ namespace IS.Editor
 
 
             ConnectionTypesOrder.Add(ConnectionTypes.Hysys);
-            ConnectionTypesOrder.Add(ConnectionTypes.Acm);
-            ConnectionTypesOrder.Add(ConnectionTypes.Aspen_Plus_Dynamics);
+            ConnectionTypesOrder.Add(ConnectionTypes.ACM);
+            ConnectionTypesOrder.Add(ConnectionTypes.AspenDynamics);
 
             ConnectionTypesOrder.Add(ConnectionTypes.OPC);
-            ConnectionTypesOrder.Add(ConnectionTypes.DataHighway);
-            ConnectionTypesOrder.Add(ConnectionTypes.Tps);
-            ConnectionTypesOrder.Add(ConnectionTypes.MSA);
-            ConnectionTypesOrder.Add(ConnectionTypes.SimitConnection);
-            ConnectionTypesOrder.Add(ConnectionTypes.ABB_800xA);
+            ConnectionTypesOrder.Add(ConnectionTypes.OPCServer);
+            ConnectionTypesOrder.Add(ConnectionTypes.PCXSim);
+            ConnectionTypesOrder.Add(ConnectionTypes.JSSim);
+            ConnectionTypesOrder.Add(ConnectionTypes.Simit);
+            ConnectionTypesOrder.Add(ConnectionTypes.ABB);
             ConnectionTypesOrder.Add(ConnectionTypes.DeltaV);
 
             return ConnectionTypesOrder;

@@ -14,7 +14,7 @@ using Infragistics.Collections;
 using Infragistics.Windows.DataPresenter;
 using Infragistics.Windows.DataPresenter.Events;
 using Infragistics.Windows.Editors;
-using Microsoft.Practices.Unity;
+using Unity;
 
 using IS.Controls;
 using IS.Core;
@@ -525,11 +525,11 @@ namespace IS.Editor
 						// are added.
 						if (xdg.IsRecordSelected)
 						{
-							flag = GridCommandHelper.ImportToRecords(xdg, recordText, overwrite: true);
+							flag = GridCommandHelper.ImportToRecords(xdg, recordText, isInsert: true);
 						}
 						else
 						{
-							flag = GridCommandHelper.ImportToRecords(xdg, recordText, overwrite: false);
+							flag = GridCommandHelper.ImportToRecords(xdg, recordText, isInsert: false);
 						}
 
 						if (flag == true)

@@ -10,7 +10,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Media;
 using Microsoft.Practices.Composite.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Windows.Controls.Primitives;
@@ -439,12 +439,12 @@ namespace IS.Editor
             }
         }
         /// <summary>
-        /// True only when the file's detected type is ProjectTypes.Project; false when there is no
+        /// True only when the file's detected type is ProjectTypes.Synchro; false when there is no
         /// project.
         /// </summary>
         private bool IsSynchroFile(string path)
         {
-            return Project != null && Project.GetProjectTypes(path) == ProjectTypes.Project ? true : false;
+            return Project != null && Project.GetProjectTypes(path) == ProjectTypes.Synchro ? true : false;
         }
 
         /// <summary>

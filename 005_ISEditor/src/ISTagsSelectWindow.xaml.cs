@@ -9,7 +9,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.ComponentModel;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace IS.Editor
 {

@@ -1,6 +1,6 @@
 using AspenTech.AspenOperatorTraining.Infrastructure;
 using Microsoft.Practices.Composite.Modularity;
-using Microsoft.Practices.Unity;
+using Unity;
 using IS.Core;
 using AspenTech.Visualisation.CommonShell.Infrastructure;
 using AspenTech.Visualisation.CommonShell;

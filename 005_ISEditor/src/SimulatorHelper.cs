@@ -19,12 +19,12 @@ namespace IS.Editor
 			if (project == null)
 				return;
 
-			if (project.Globals.ConnectionType == ConnectionTypes.USAFPHYSYS)
+			if (project.Globals.ConnectionType == ConnectionTypes.Hysys)
 			{
 				_SimulatorCase = new HYSYSCaseHelper();
 			}
-			else if (project.Globals.ConnectionType == ConnectionTypes.ASPENOTSGENERIC
-				|| project.Globals.ConnectionType == ConnectionTypes.INTOOLSGENERIC)
+			else if (project.Globals.ConnectionType == ConnectionTypes.ACM
+				|| project.Globals.ConnectionType == ConnectionTypes.AspenDynamics)
 			{
 				_SimulatorCase = new APDynamicsCaseHelper();
 			}

@@ -2,7 +2,7 @@ using IS.Controls;
 using IS.Core;
 using IS.Helper.Localisation;
 using Microsoft.Practices.Composite.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.ComponentModel;
 using System.IO.Packaging;
 using System.Text;

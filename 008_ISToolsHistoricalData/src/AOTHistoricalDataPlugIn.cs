@@ -7,7 +7,7 @@ using IS.Helper;
 using IS.Tools.HistoricalData;
 using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Composite.Presentation.Commands;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -78,7 +78,7 @@ namespace IS.Tools.HistoricalData
                 ViewModel = viewmodel
             };
 
-            base.ShowScreen("AOTHistoricalDataScreenFactory", subject, options);
+            base.ShowScreen(AOTScreenType.AOTHistoricalDataScreenFactoryKey, subject, options);
         }
 
         /// <summary>

@@ -3,7 +3,7 @@ using AspenTech.Visualisation.CommonShell;
 using IS.Core;
 using IS.Helper;
 using IS.Tools.HistoricalData;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.ComponentModel;
 using System.Windows;

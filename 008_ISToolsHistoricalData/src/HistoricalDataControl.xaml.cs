@@ -22,7 +22,7 @@ using IS.Core;
 using IS.Helper;
 using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Composite.Presentation.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 using MessageBox = System.Windows.MessageBox;
 using WindowState = System.Windows.WindowState;
 

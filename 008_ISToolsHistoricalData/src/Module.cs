@@ -1,8 +1,8 @@
 using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Composite.Modularity;
 using Microsoft.Practices.Composite.Presentation.Commands;
-using Microsoft.Practices.Composite.Presentation.Regions;
-using Microsoft.Practices.Unity;
+using IS.Core;
+using Unity;
 using AspenTech.Visualisation.CommonShell;
 using AspenTech.AspenOperatorTraining.Infrastructure;
 using AspenTech.AspenOperatorTraining.Localization;

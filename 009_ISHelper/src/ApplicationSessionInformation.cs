@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 
@@ -67,6 +68,16 @@ namespace IS.Helper
         /// Set once the user has done work that should be kept.
         /// </summary>
         public static bool AnyJobMade { get; set; }
+
+        /// <summary>
+        /// Set by the host for an administrator, who may open every module.
+        /// </summary>
+        public static bool IsAdmin { get; set; }
+
+        /// <summary>
+        /// IDs of the modules the current user is licensed for, filled by the host.
+        /// </summary>
+        public static List<Guid> CurrentUser_LicensedModules { get; set; } = new List<Guid>();
 
         /// <summary>
         /// Files recently opened.

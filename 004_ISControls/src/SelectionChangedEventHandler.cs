@@ -1,0 +1,4 @@
+namespace IS.Controls
+{
+    public delegate void SelectionChangedEventHandler(object sender, SelectionChangedEventArgs e);
+}
