@@ -4,7 +4,7 @@ using System.Windows.Media;
 using AspenTech.AspenOperatorTraining.Infrastructure;
 using IS.Core;
 using IS.Helper;
-using Microsoft.Practices.Unity;
+using Unity;
 using Microsoft.Practices.Composite.Presentation.Commands;
 using AspenTech.Visualisation.CommonShell;
 using Microsoft.Practices.Composite.Events;

@@ -1,6 +1,6 @@
 using System;
 using Infragistics.Windows.Ribbon;
-using Microsoft.Practices.Unity;
+using Unity;
 using AspenTech.Visualisation.CommonShell;
 
 namespace IS.Communication

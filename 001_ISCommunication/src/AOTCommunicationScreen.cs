@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using IS.Core;
-using Microsoft.Practices.Unity;
+using Unity;
 using AspenTech.Visualisation.CommonShell;
 using System.Windows.Data;
 using AspenTech.AspenOperatorTraining.Infrastructure;
@@ -158,7 +158,7 @@ namespace IS.Communication
         {
             // Deferred to ApplicationIdle so the contextual tab is requested after the screen is
             // shown and active.
-            Dispatcher.BeginInvoke(new Action(() =>
+            Dispatcher.BeginInvoke(new System.Action(() =>
             {
                 // Set the ribbon contents
                 Ribbon = new AOTCommunicationRibbon();

@@ -6,7 +6,7 @@ using System.Threading;
 using System.Windows.Threading;
 
 using Microsoft.Practices.Composite.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 
 using AspenTech.AspenOperatorTraining.Localization;
 using AspenTech.AspenOperatorTraining.Infrastructure;
@@ -221,11 +221,11 @@ namespace IS.Communication
 
                 switch (project.ProjectType)
                 {
-                    case ProjectTypes.COMMUNICATION:
+                    case ProjectTypes.Normal:
 
                         switch (project.Globals.ConnectionType)
                         {
-                            case ConnectionTypes.Polling:
+                            case ConnectionTypes.OPC:
                                 // A server type other than OPCDA or OPCUA falls through without
                                 // throwing and leaves communication null. The same applies in the
                                 // OPCServer case.
@@ -250,10 +250,10 @@ namespace IS.Communication
 
                                 break;
 
-                            case ConnectionTypes.APDynamicsFile:
-                            case ConnectionTypes.APDynamics:
+                            case ConnectionTypes.ACM:
+                            case ConnectionTypes.AspenDynamics:
 
-                                communication = new CommunicationAPDynamics(project, true);
+                                communication = UnityContainer == null ? new CommunicationAPDynamics(project, true) : UnityContainer.BuildUp(new CommunicationAPDynamics(project, true));
                                 if (_menuIntegrator != null)
                                     _menuIntegrator.CurrentToggleValue = ((communication as CommunicationAPDynamics).IsIntegratorRunning);
 
@@ -265,7 +265,7 @@ namespace IS.Communication
 
                         break;
 
-                    case ProjectTypes.MANAGER:
+                    case ProjectTypes.Synchro:
 
                         communication = new CommunicationManager(project, true);
                         // BuildUp runs before Initialise so that members injected by the container

@@ -19,6 +19,7 @@ namespace IS.Communication
         private DateTime _CreationTime;
         private int _Revision;
         private bool _IsAutoSnapshot;
+        private double _SimulationTime;
 
         #endregion
 
@@ -81,6 +82,20 @@ namespace IS.Communication
             {
                 if (_Revision == value) return;
                 _Revision = value;
+                OnChange();
+            }
+        }
+
+        public double SimulationTime
+        {
+            get
+            {
+                return _SimulationTime;
+            }
+            set
+            {
+                if (_SimulationTime == value) return;
+                _SimulationTime = value;
                 OnChange();
             }
         }

@@ -62,10 +62,10 @@ namespace IS.Communication
             // an empty application part.
             switch (communication._Project.Globals.ConnectionType)
             {
-                case Core.ConnectionTypes.ACMServer:
+                case Core.ConnectionTypes.ACM:
                     appName = "ACM";
                     break;
-                case Core.ConnectionTypes.DynamicsServer:
+                case Core.ConnectionTypes.AspenDynamics:
                     appName = "Aspen Dynamics";
                     break;
                 default:
@@ -128,9 +128,8 @@ namespace IS.Communication
             {
                 // Indicates the save is finished.
                 Interlocked.Decrement(ref _snapshotCount);
-                // Reset in finally so the next run is scheduled even when the save throws. The
-                // value passed back is in minutes, unconverted.
-                e.NextInterval = ACMSnapshotRecordEvery;
+                // Reset in finally so the next run is scheduled even when the save throws.
+                e.NextInterval = ACMSnapshotRecordEvery * 60 * 1000;
             }
         }
 

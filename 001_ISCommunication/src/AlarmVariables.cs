@@ -418,7 +418,7 @@ namespace IS.Communication
             // Comparisons are strict: a value equal to the threshold does not trigger the alarm.
             var value = (double)variable.Value;
 
-            if (Condition == AlarmConditions.LesserThan)
+            if (Condition == AlarmConditions.Low)
             {
                 if (value < Threshold.Value)
                 {
@@ -436,7 +436,7 @@ namespace IS.Communication
                     return;
                 }
             }
-            else if (Condition == AlarmConditions.GreaterThan)
+            else if (Condition == AlarmConditions.High)
             {
                 if (value > Threshold.Value)
                 {

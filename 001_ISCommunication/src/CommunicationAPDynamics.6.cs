@@ -1,9 +1,6 @@
 using System;
 using System.IO;
 using System.Timers;
-using AspenTech.AspenOperatorTraining.Utilities;
-using EasyUA;
-using IS.Controls.Control;
 using IS.Helper;
 using Color = System.Windows.Media.Color;
 using Task = System.Threading.Tasks.Task;

@@ -2,13 +2,9 @@ using System;
 using System.IO;
 using System.Windows;
 using AspenTech.AspenOperatorTraining.Infrastructure;
-using AspenTech.AspenOperatorTraining.Infrastructure.Data.Adlg;
 using AspenTech.AspenOperatorTraining.Localization;
-using IS.Communication.Properties;
 using IS.Core;
 using IS.Helper;
-using EasyUA;
-using IS.Communication.Helper;
 
 namespace IS.Communication
 {

@@ -2,17 +2,16 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using AspenTech.AspenOperatorTraining.Infrastructure;
-using IS.ProcessDataService.Common;
 using System.Collections.Generic;
 using System.Linq;
 using System.Diagnostics;
 using System.Threading;
 using IS.Helper;
-using IS.Helper.JobPool;
+using static IS.Helper.JobPool;
 using System.ComponentModel;
-using Microsoft.Practices.Unity;
+using Unity;
 using Microsoft.Practices.Composite.Events;
-using CommunicationHysys;
+using static IS.Communication.CommunicationHysys;
 
 namespace IS.Communication
 {
@@ -53,7 +52,7 @@ namespace IS.Communication
             {
                 try
                 {
-                    allValues = appACM.Simulation.Flowsheet(dataTable).GetVariableValues(variables);
+                    allValues = appACM.Simulation.Flowsheet.Forms(dataTable).GetVariableValues(variables);
                     // Values are matched to definitions by position, so a count mismatch drops the
                     // whole table for this cycle rather than risk assigning values to the wrong
                     // variables.
@@ -163,6 +162,7 @@ namespace IS.Communication
                     // only its own values.
                     Values.Clear();
                 }
+                if (ActionLogEnabled && ActionLogs != null) ActionLogs.AddActions(Actions);
             }
             catch (Exception ex)
             {
@@ -224,7 +224,7 @@ namespace IS.Communication
                 }
                 try
                 {
-                    appACM.Simulation.Flowsheet(DatatableKey).SetVariableValues(allDefinitions, values.ToArray());
+                    appACM.Simulation.Flowsheet.Forms(DatatableKey).SetVariableValues(allDefinitions, values.ToArray());
                 }
                 catch (Exception ex)
                 {

@@ -1,10 +1,6 @@
 using AspenTech.AspenOperatorTraining;
-using IS.Bridge;
-using IS.Core.Configuration;
 using IS.Core;
-using IS.Interfaces;
-using IS.RO;
-using Microsoft.Practices.Unity;
+using Unity;
 using Newtonsoft.Json;
 
 namespace IS.Communication

@@ -27,7 +27,7 @@ namespace IS.Communication
                 string app = "";
                 if (project.Globals.ConnectionType == ConnectionTypes.ACM)
                     app = "ACM Application";
-                else if (project.Globals.ConnectionType == ConnectionTypes.AD)
+                else if (project.Globals.ConnectionType == ConnectionTypes.AspenDynamics)
                     app = "AD Application";
 
                 // With no version, the bare application name is requested, so whichever instance

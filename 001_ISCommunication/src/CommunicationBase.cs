@@ -5,7 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using BelneLia.AspenOperatorTraining.Localization;
+using AspenTech.AspenOperatorTraining.Localization;
 using IS.Core;
 using IS.Helper;
 
@@ -751,7 +751,7 @@ namespace IS.Communication
             // This only sets the volatile flag that the worker loops read. It does not wait for
             // the threads to finish their current pass.
             _stopThreads = true;
-            Logs.CurrentLog.AddNew(AOTResource.MESSAGE_COMMUNICATION_THREADS_START, LogType.OPERATION_RESULT);
+            Logs.CurrentLog.AddNew(AOTResource.MESSAGE_COMMUNICATION_THREADS_STOP, LogType.OPERATION_RESULT);
         }
 
         /// <summary>
@@ -760,7 +760,7 @@ namespace IS.Communication
         protected void StartThreads()
         {
             _stopThreads = false;
-            Logs.CurrentLog.AddNew(AOTResource.MESSAGE_COMMUNICATION_THREADS_STOP, LogType.OPERATION_RESULT);
+            Logs.CurrentLog.AddNew(AOTResource.MESSAGE_COMMUNICATION_THREADS_START, LogType.OPERATION_RESULT);
         }
 
         /// <summary>
@@ -951,23 +951,23 @@ namespace IS.Communication
 
             // Depending on connection type, use one folder or the other
             string snapshotPath;
-            // The folder is chosen only by connection type. Both HYSYS types share one root, and
-            // every other type shares the other.
-            if (type == ConnectionTypes.HYSYSLOCAL || type == ConnectionTypes.HYSYSREMOTE)
+            // The folder is chosen only by connection type. HYSYS has one root, and every other
+            // type shares the other.
+            if (type == ConnectionTypes.Hysys)
             {
-                snapshotPath = ApplicationSessionInformation.APDynamicsSnapshotsFolderPath;
+                snapshotPath = ApplicationSessionInformation.HysysSnapshotsFolderPath;
             }
             else
             {
-                snapshotPath = ApplicationSessionInformation.HysysSnapshotsFolderPath;
+                snapshotPath = ApplicationSessionInformation.APDynamicsSnapshotsFolderPath;
             }
 
             // Calculate new path for the new simulation segment
             string newSnapshotPath = Path.Combine(snapshotPath, identifier);
             // Candidates are tried in order: identifier, then identifier-1, identifier-2 and so
-            // on. The first name for which File.Exists is false is returned.
+            // on. The first name for which Directory.Exists is false is returned.
             int incremental = 1;
-            while (System.IO.File.Exists(newSnapshotPath))
+            while (System.IO.Directory.Exists(newSnapshotPath))
             {
                 newSnapshotPath = Path.Combine(snapshotPath, String.Format("{0}-{1}", identifier, incremental));
                 incremental++;

@@ -5,7 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Composite.Presentation.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 using IS.Core;
 using System.IO.Compression;
 using System.IO;
@@ -100,7 +100,7 @@ namespace IS.Communication
         /// The Dependency attribute makes Unity fill this when it builds the control. Closing a
         /// pane relies on it being set.
         /// </summary>
-        [Dependency]
+        [Unity.Dependency]
         public IEventAggregator EventAggregator { get; set; }
 
         #endregion

@@ -1,5 +1,4 @@
 using AspenTech.AspenOperatorTraining.Localization;
-using OpcLabs.EasyOpc.DataAccess;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -384,12 +383,12 @@ namespace IS.Communication
                 // The two status texts are captured before the base read so that changes can be
                 // logged. Dictionary.Add throws on a duplicate name, and the catch then skips the
                 // base read for this cycle.
-                var varsLookfor = this.Variables.Where(v => v.Name == "SCR.SimControl/CurrentStateTxt" ||
-                                                         v.Name == "SCR.SimControl/UserMessage");
+                var varsLookfor = this.Variables.Where(v => v.HysysVar == "SCR.SimControl/CurrentStateTxt" ||
+                                                         v.HysysVar == "SCR.SimControl/UserMessage");
                 Dictionary<string, object> dictValues = new Dictionary<string, object>();
                 foreach (var item in varsLookfor)
                 {
-                    dictValues.Add(item.Name, item.Value);
+                    dictValues.Add(item.HysysVar, item.Value);
                 }
 
                 // The base read uses its own fresh token, not the caller's token.
@@ -397,7 +396,7 @@ namespace IS.Communication
 
                 foreach (var sv in dictValues)
                 {
-                    Variable v = this.Variables.Where(x => x.Name == sv.Key).First();
+                    Variable v = this.Variables.Where(x => x.HysysVar == sv.Key).First();
 
                     if (!object.Equals(sv.Value, v.Value))
                     {

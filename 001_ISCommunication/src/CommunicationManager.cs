@@ -1,5 +1,5 @@
 using Microsoft.Practices.Composite.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -114,10 +114,10 @@ namespace IS.Communication
         public string SnapshotPath_Manual { get; set; }
         public string SnapshotPath_Automatic { get; set; }
 
-        [Dependency]
+        [Unity.Dependency]
         public IUnityContainer UnityContainer { get; set; }
 
-        [Dependency]
+        [Unity.Dependency]
         public IEventAggregator EventAggregator { get; set; }
 
         public CommunicationBase MasterCommunication
@@ -525,8 +525,8 @@ namespace IS.Communication
                             UnityContainer.BuildUp(hysys);
                             com = hysys;
                             break;
-                        case ConnectionTypes.AP:
-                        case ConnectionTypes.APDynamics:
+                        case ConnectionTypes.ACM:
+                        case ConnectionTypes.AspenDynamics:
                             var apDynamics = new CommunicationAPDynamics(synchroProject, connect);
                             UnityContainer.BuildUp(apDynamics);
                             com = apDynamics;
@@ -543,7 +543,10 @@ namespace IS.Communication
                         case ConnectionTypes.ABB:
                             com = new CommunicationABB(synchroProject);
                             break;
-                        case ConnectionTypes.Ext:
+                        case ConnectionTypes.DeltaV:
+                            com = new CommunicationDeltaV(synchroProject);
+                            break;
+                        case ConnectionTypes.External:
                             com = new CommunicationExt(synchroProject);
                             break;
                         default:

@@ -1,6 +1,6 @@
 using IS.Core;
 using IS.Helper;
-using IS.Helper.JobPool;
+using static IS.Helper.JobPool;
 using IS.OpcServerShared;
 using System;
 using System.Collections.Generic;

@@ -6,7 +6,7 @@ using IS.Helper;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Diagnostics;
-using BravilioTech.BravilioOperatorTraining.Localization;
+using AspenTech.AspenOperatorTraining.Localization;
 using Advosol.EasyUA;
 
 namespace IS.Communication

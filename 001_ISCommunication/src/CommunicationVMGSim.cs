@@ -1,7 +1,7 @@
 namespace IS.Communication
 {
     using IS.Helper;
-    using IS.Helper.JobPool;
+    using static IS.Helper.JobPool;
     using System;
     using System.IO;
     using System.Linq;

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using AspenTech.AspenOperatorTraining.Localization;
 using IS.Core;
 using IS.Helper;
-using OpcDaNet;
 using ComboBox = System.Windows.Controls.ComboBox;
 using TextBox = System.Windows.Controls.TextBox;
 using UserControl = System.Windows.Controls.UserControl;

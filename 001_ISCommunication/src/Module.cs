@@ -1,7 +1,7 @@
 using AspenTech.AspenOperatorTraining.Infrastructure;
 using AspenTech.Visualisation.CommonShell;
 using Microsoft.Practices.Composite.Modularity;
-using Microsoft.Practices.Unity;
+using Unity;
 using IS.Core;
 
 namespace IS.Communication

@@ -1,7 +1,5 @@
 using AspenTech.AspenOperatorTraining;
-using IS.Bridge;
 using IS.Core;
-using IS.Interfaces;
 using Newtonsoft.Json;
 using System.Windows;
 

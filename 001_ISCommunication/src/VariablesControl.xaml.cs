@@ -97,10 +97,10 @@ namespace IS.Communication
         {
             try
             {
-                // Write-back keys on the field Name, so this string must stay equal to the Name
-                // given to the value field in the layout. Renaming that field silently stops edits
-                // from reaching the variable.
-                if (e.Cell.Field.Name != "DisplayValue") return;
+                // Write-back keys on the field Name, so these strings must stay equal to the Names
+                // given to the value fields in the layouts (DisplayValue, and Value for OPC).
+                // Renaming those fields silently stops edits from reaching the variable.
+                if (e.Cell.Field.Name != "DisplayValue" && e.Cell.Field.Name != "Value") return;
 
                 Variable v = e.Cell.Record.DataItem as Variable;
                 if (v == null) return;

@@ -11,7 +11,7 @@ using IS.Core;
 using IS.Helper;
 using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Composite.Presentation.Commands;
-using Microsoft.Practices.Unity;
+using Unity;
 using Microsoft.Win32;
 
 // ReSharper disable once CheckNamespace

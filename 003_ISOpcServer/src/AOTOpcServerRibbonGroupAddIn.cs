@@ -1,6 +1,6 @@
 using AspenTech.Visualisation.CommonShell;
 using Infragistics.Windows.Ribbon;
-using Microsoft.Practices.Unity;
+using Unity;
 
 // ReSharper disable once CheckNamespace
 namespace IS.OpcServer

@@ -6,7 +6,8 @@ using System.Windows.Data;
 using AspenTech.AspenOperatorTraining.Infrastructure;
 using AspenTech.Visualisation.CommonShell;
 using IS.Core;
-using Microsoft.Practices.Unity;
+using Unity;
+using Action = System.Action;
 
 // ReSharper disable once CheckNamespace
 namespace IS.OpcServer

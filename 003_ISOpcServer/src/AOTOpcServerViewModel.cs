@@ -5,7 +5,7 @@ using IS.Core;
 using IS.Helper;
 using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Composite.Presentation.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.IO;
 using System.ComponentModel;
@@ -264,13 +264,13 @@ namespace IS.OpcServer
 
             // For other communications, the project's OPCServerType decides which held instance is
             // disposed. The field is cleared either way, so the next start builds a new instance.
-            if (((CommunicationBase)communication)._Project.Globals.OPCServerType == OPCServerTypes.Daopc)
+            if (((CommunicationBase)communication)._Project.Globals.OPCServerType == OPCServerTypes.OPCDA)
             {
                 if (_opc_server != null)
                     _opc_server.Dispose();
                 _opc_server = null;
             }
-            else if (((CommunicationBase)communication)._Project.Globals.OPCServerType == OPCServerTypes.Uaopc)
+            else if (((CommunicationBase)communication)._Project.Globals.OPCServerType == OPCServerTypes.OPCUA)
             {
                 if (_opc_uaserver != null)
                     _opc_uaserver.Dispose();

@@ -2,7 +2,7 @@ using AspenTech.AspenOperatorTraining.Infrastructure;
 using AspenTech.Visualisation.CommonShell;
 using IS.Core;
 using Microsoft.Practices.Composite.Modularity;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace IS.OpcServer
 {

@@ -172,7 +172,7 @@ namespace IS.Controls
 					{
 						bool bname = !string.IsNullOrEmpty(item.Name) && item.Name.ToLower().Contains(filter) ? true : false;
 						bool barea = !string.IsNullOrEmpty(item.Area) && item.Area.ToLower().Contains(filter) ? true : false;
-						bool btag = !string.IsNullOrEmpty(item.Tag.ToString()) && item.Tag.ToString().ToLower().Contains(filter) ? true : false;
+						bool btag = item.Tag != null && !string.IsNullOrEmpty(item.Tag.ToString()) && item.Tag.ToString().ToLower().Contains(filter) ? true : false;
 
 						if(bname || barea || btag)
 						{
@@ -206,7 +206,7 @@ namespace IS.Controls
 		/// SetIsOpenFalseTime属性
 		/// </summary>
 		public static readonly DependencyProperty SetIsOpenFalseTimeProperty =
-			DependencyProperty.Register("SetIsOpenFalseTime", typeof(DateTime), typeof(AOTComboBoxAlarmPopup), new UIPropertyMetadata(null));
+			DependencyProperty.Register("SetIsOpenFalseTime", typeof(DateTime), typeof(AOTComboBoxAlarmPopup), new UIPropertyMetadata(DateTime.MinValue));
 
 		/// <summary>
 		/// Popup关闭时间

@@ -206,7 +206,7 @@ namespace IS.Controls
 		/// SetIsOpenFalseTime属性
 		/// </summary>
 		public static readonly DependencyProperty SetIsOpenFalseTimeProperty =
-			DependencyProperty.Register("SetIsOpenFalseTime", typeof(DateTime), typeof(AOTComboBoxTagPopup), new UIPropertyMetadata(null));
+			DependencyProperty.Register("SetIsOpenFalseTime", typeof(DateTime), typeof(AOTComboBoxTagPopup), new UIPropertyMetadata(DateTime.MinValue));
 
 		/// <summary>
 		/// Popup关闭时间

@@ -299,7 +299,7 @@ namespace IS.Controls
 
         }
 
-        private void ISPalette_SelectionChanged(Object sender, SelectionChangedEventArgs e)
+        private void ISPalette_SelectionChanged(Object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
             // The selection state is reset on every item before the newly selected one is marked.
             // A selection change to nothing leaves all items unmarked and raises no event.

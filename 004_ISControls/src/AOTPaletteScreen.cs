@@ -7,6 +7,7 @@ using Infragistics.Windows.Controls;
 using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Composite.Presentation.Events;
 using Unity;
+using Unity.Resolution;
 using System;
 using System.ComponentModel;
 using System.Windows;

@@ -100,7 +100,7 @@ namespace IS.Controls
         /// exact ID.
         /// </summary>
         public static readonly DependencyProperty CustomFacePlateIDProperty =
-            DependencyProperty.Register("CustomFacePlateID", typeof(Guid), typeof(GraphicLibraryControl), new UIPropertyMetadata(null));
+            DependencyProperty.Register("CustomFacePlateID", typeof(Guid), typeof(GraphicLibraryControl), new UIPropertyMetadata(Guid.Empty));
         public Guid CustomFacePlateID
         {
             get { return (Guid)GetValue(CustomFacePlateIDProperty); }
@@ -221,7 +221,7 @@ namespace IS.Controls
         /// Uses the same canvas and face plate gate as the palette handler. It ignores changes
         /// raised while the browser is still loading and looks only at the first added item.
         /// </summary>
-        private void PART_Browser_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void PART_Browser_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
             if (CurrentCanvas == null)
                 return;

@@ -195,7 +195,7 @@ namespace IS.Controls
         /// <summary>
         /// Only the selected item stays highlighted; with no selection none is.
         /// </summary>
-        private void ISBrowser_SelectionChanged(object sender, SelectionChangedEventArgs e) {
+        private void ISBrowser_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e) {
             if (SourceOfItems != null) {
                 ISBrowserItem browserItem = SelectedItem as ISBrowserItem;
                 foreach(ISBrowserItem b_item in SourceOfItems) {

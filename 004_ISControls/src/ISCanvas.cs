@@ -445,7 +445,7 @@ namespace IS.Controls
             if (aLayer != null && HighLightedShape != null)
             {
                 var adorners = aLayer.GetAdorners(HighLightedShape);
-                this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
+                this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new System.Action(() =>
                 {
                     if (adorners != null && adorners.Length > 0)
                         aLayer.Remove(adorners.First());

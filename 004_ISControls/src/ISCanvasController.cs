@@ -200,7 +200,7 @@ namespace IS.Controls
         private System.Windows.Controls.Label _LabelFooter { get; set; }
         #endregion
         #region Shape
-        public static readonly DependencyProperty IDProperty = DependencyProperty.Register("ID", typeof(Guid), typeof(ISCanvasController), new UIPropertyMetadata(null));
+        public static readonly DependencyProperty IDProperty = DependencyProperty.Register("ID", typeof(Guid), typeof(ISCanvasController), new UIPropertyMetadata(Guid.Empty));
         public Guid ID
         {
             get { return (Guid)GetValue(IDProperty); }
@@ -398,7 +398,7 @@ namespace IS.Controls
             clone.Fill = this.Fill;
             clone.Header = this.Header;
             clone.Footer = this.Footer;
-            clone.Tag = this.Tag;
+            clone.HysysTag = this.HysysTag;
             clone.ControllerDescription = this.ControllerDescription;
             // Each panel is cloned with the new controller as its owner. Sharing this instance's
             // panels would tie the copy's detail views to the original.
@@ -428,7 +428,7 @@ namespace IS.Controls
             clone.Fill = this.Fill;
             clone.Header = this.Header;
             clone.Footer = this.Footer;
-            clone.Tag = this.Tag;
+            clone.HysysTag = this.HysysTag;
             clone.ControllerDescription = this.ControllerDescription;
             clone.FacePlate = this.FacePlate.Clone(clone);
             clone.CustomFacePlate = this.CustomFacePlate.Clone(clone);

@@ -649,7 +649,7 @@ namespace IS.Controls
            DependencyProperty.Register("Period",
            typeof(double),
            typeof(ISCanvasPulseButton),
-           new UIPropertyMetadata(null));
+           new UIPropertyMetadata(0.0));
         public static readonly DependencyProperty TriggerTagProperty =
            DependencyProperty.Register("TriggerTag",
            typeof(IS.Core.Tag),

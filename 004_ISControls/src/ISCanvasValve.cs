@@ -77,7 +77,7 @@ namespace IS.Controls
         private Ellipse _Ellipse { get; set; }
         private Label _Label { get; set; }
 
-        public static readonly DependencyProperty IDProperty = DependencyProperty.Register("ID", typeof(Guid), typeof(ISCanvasValve), new UIPropertyMetadata(null));
+        public static readonly DependencyProperty IDProperty = DependencyProperty.Register("ID", typeof(Guid), typeof(ISCanvasValve), new UIPropertyMetadata(Guid.Empty));
 		public Guid ID
 		{
 			get { return (Guid)GetValue(IDProperty); }

@@ -421,7 +421,7 @@ namespace IS.Controls
 		/// </summary>
 		/// <param name="n">the number of colors</param>
 		/// <param name="avoid">the color which must not be returned</param>
-		protected IList<Color> GenerateColors(int n, Color? avoid)
+		protected IList<Color> GenerateColors(int n, Color? avoid = null)
 		{
 			var result = new List<Color>();
 

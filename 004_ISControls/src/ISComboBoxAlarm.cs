@@ -38,7 +38,7 @@ namespace IS.Controls {
         /// <summary>
         /// Keeps the current item of the view matching the selection.
         /// </summary>
-        protected override void OnSelectionChanged(SelectionChangedEventArgs e) {
+        protected override void OnSelectionChanged(System.Windows.Controls.SelectionChangedEventArgs e) {
             base.OnSelectionChanged(e);
 
             if (FilteredView != null) {

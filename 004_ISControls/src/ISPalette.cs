@@ -21,7 +21,7 @@ namespace IS.Controls
 		{
 			// Selecting an item highlights it. A mouse move with the left button held starts a
 			// drag of the selected item.
-			this.SelectionChanged += new SelectionChangedEventHandler(ISPalette_SelectionChanged);
+			this.SelectionChanged += new System.Windows.Controls.SelectionChangedEventHandler(ISPalette_SelectionChanged);
             this.MouseMove += new MouseEventHandler(OnMouseMove);            
         }
 		#endregion
@@ -194,7 +194,7 @@ namespace IS.Controls
             DragDrop.DoDragDrop(ItemContainerGenerator.ContainerFromItem(SelectedItem), SelectedItem, DragDropEffects.Copy | DragDropEffects.Move);
         }
 
-        private void ISPalette_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void ISPalette_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
             ISPaletteItem selectedPaletteItem = SelectedItem as ISPaletteItem;
 

@@ -1,5 +1,5 @@
 using IS.Core;
-using System.Windows.Controls.Ribbon;
+using Microsoft.Windows.Controls.Ribbon;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Media;

@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using IS.Core;
+using IS.Helper;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -15,6 +16,11 @@ namespace IS.Controls
     /// </summary>
     public class ISTabItem : TabItem, IDisposable
     {
+        static ISTabItem()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(ISTabItem), new FrameworkPropertyMetadata(typeof(ISTabItem)));
+        }
+
         #region VisibleWindow
 
         public static readonly DependencyProperty VisibleWindowProperty =

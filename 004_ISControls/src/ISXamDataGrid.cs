@@ -411,7 +411,7 @@ namespace IS.Controls
                 // Posted to the dispatcher so the grid finishes its own Enter handling first; then
                 // focus moves on as Tab would. Enter is not marked handled, so the base grid still
                 // sees it.
-                this.Dispatcher.BeginInvoke(new Action(() =>
+                this.Dispatcher.BeginInvoke(new System.Action(() =>
                 {
                     ExecuteCommand(DataPresenterCommands.CellNextByTab);
                 }));

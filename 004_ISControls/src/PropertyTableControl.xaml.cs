@@ -5,6 +5,7 @@ using System.Windows.Data;
 using System.Windows.Shapes;
 
 using AspenTech.AspenOperatorTraining.Localization;
+using Unity;
 using System.Collections.ObjectModel;
 
 namespace IS.Controls
@@ -34,7 +35,7 @@ namespace IS.Controls
 
         #region Properties
 
-        public static readonly DependencyProperty IsSequencerProperty = DependencyProperty.Register("IsSequencer", typeof(Boolean), typeof(PropertyTableControl), new UIPropertyMetadata(null));
+        public static readonly DependencyProperty IsSequencerProperty = DependencyProperty.Register("IsSequencer", typeof(Boolean), typeof(PropertyTableControl), new UIPropertyMetadata(false));
 
         public Boolean IsSequencer
         {
@@ -74,7 +75,7 @@ namespace IS.Controls
             set { SetValue(TagsProperty, value); }
         }
 
-        public static readonly DependencyProperty VMDataIDProperty = DependencyProperty.Register("VMDataID", typeof(Guid), typeof(PropertyTableControl), new UIPropertyMetadata(null));
+        public static readonly DependencyProperty VMDataIDProperty = DependencyProperty.Register("VMDataID", typeof(Guid), typeof(PropertyTableControl), new UIPropertyMetadata(Guid.Empty));
 
         public Guid VMDataID 
         {
@@ -83,7 +84,7 @@ namespace IS.Controls
         }
 
 
-        public static readonly DependencyProperty CustomFacePlateIDProperty = DependencyProperty.Register("CustomFacePlateID", typeof(Guid), typeof(PropertyTableControl), new UIPropertyMetadata(null));
+        public static readonly DependencyProperty CustomFacePlateIDProperty = DependencyProperty.Register("CustomFacePlateID", typeof(Guid), typeof(PropertyTableControl), new UIPropertyMetadata(Guid.Empty));
         public Guid CustomFacePlateID
         {
             get { return (Guid)GetValue(CustomFacePlateIDProperty); }

@@ -536,7 +536,7 @@ namespace IS.Controls
         /// Uses the gallery file directly; the project copy waits for OK, so Cancel leaves the
         /// project folder untouched.
         /// </summary>
-        private void Gallery_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void Gallery_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
             try
             {
@@ -658,7 +658,7 @@ namespace IS.Controls
         }
         #endregion
 
-        private void ListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void ListBox_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
             var c = (sender as ListBox).SelectedItem as ColourItem;
             // SelectedItem is null when the selection is cleared.
@@ -681,7 +681,7 @@ namespace IS.Controls
             }
         }
 
-        private void ComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void ComboBox_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
             var c = (sender as ComboBox).SelectedItem as ColourItem;
             if (c == null) return;

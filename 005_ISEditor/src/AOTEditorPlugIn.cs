@@ -97,7 +97,8 @@ namespace IS.Editor
             AOTPlugInScreenSubject screenSubject = new AOTPlugInScreenSubject()
             {
                 PlugIn = this,
-                ViewModel = editorViewModel
+                ViewModel = editorViewModel,
+                CommandParameter = "NewProject"
             };
 
             base.ShowScreen("AOTEditScreenFactory", screenSubject, showScreenOptions);
@@ -523,6 +524,25 @@ namespace IS.Editor
                 ToolTipID = "MENU_FILE_EDITOR_BASIC_OPEN_DESCRIPTION",
                 Plugin = null
             });
+
+            // The entries that act on the active editor screen.
+            group = "MENU_MODULES_EDITOR";
+            var editorEntries = new List<KeyValuePair<string, RoutedEventHandler>>()
+            {
+                new KeyValuePair<string, RoutedEventHandler>("MENU_EDITOR_SAVE", this.PART_Ribbon_Save_Click),
+                new KeyValuePair<string, RoutedEventHandler>("MENU_EDITOR_SAVEAS", this.PART_Ribbon_SaveAs_Click),
+                new KeyValuePair<string, RoutedEventHandler>("MENU_EDITOR_CLOSE", this.PART_Ribbon_Close_Click),
+                new KeyValuePair<string, RoutedEventHandler>("MENU_EDITOR_ADD_CANVAS", this.PART_Ribbon_AddCanvasTab_Click),
+                new KeyValuePair<string, RoutedEventHandler>("MENU_EDITOR_TAGS_EXPORT", this.PART_Ribbon_ExportTags_Click),
+                new KeyValuePair<string, RoutedEventHandler>("MENU_EDITOR_TAGS_IMPORT", this.PART_Ribbon_ImportTags_Click),
+                new KeyValuePair<string, RoutedEventHandler>("MENU_EDITOR_VALIDATE_INPUTS", this.PART_Ribbon_ValidateInputs_Click),
+                new KeyValuePair<string, RoutedEventHandler>("MENU_EDITOR_VALIDATE_SCREENS", this.PART_Ribbon_ValidateScreens_Click),
+                new KeyValuePair<string, RoutedEventHandler>("MENU_EDITOR_RUNTIME_TEST", this.PART_Ribbon_Runtime_Test_Click)
+            };
+            for (int i = 0; i < editorEntries.Count; i++)
+            {
+                this._MenuItems.Add(new MenuContainer() { Click = editorEntries[i].Value, GroupID = group, GroupOrder = 30, SubGroupID = group, SubGroupOrder = 30, HeaderID = editorEntries[i].Key, Order = (i + 1) * 10, Plugin = null });
+            }
         }
 
         /// <summary>

@@ -1,12 +1,8 @@
 using AspenTech.AspenOperatorTraining.Infrastructure;
-using AspenTech.AspenOperatorTraining.Infrastructure.Screens;
 using AspenTech.AspenOperatorTraining.Localization;
 using AspenTech.Visualisation.CommonShell;
 using AspenTech.Visualisation.CommonShell.Infrastructure;
 using IS.Core;
-using IS.Core.Command;
-using IS.Core.Commands;
-using IS.Editor.Commands;
 using Microsoft.Practices.Composite.Presentation.Events;
 using Unity;
 using System;

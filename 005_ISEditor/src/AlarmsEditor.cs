@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using IS.Core;
-using IS.Core.Interfaces;
 using IS.Controls;
 
 using System.Collections.Specialized;

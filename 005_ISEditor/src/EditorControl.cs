@@ -18,7 +18,6 @@ using Microsoft.Practices.Composite.Presentation.Events;
 using Unity;
 using AspenTech.AspenOperatorTraining.Infrastructure.Event;
 using System.IO;
-using AspenTech.AspenOperatorTraining.Infrastructure.DataMap;
 using System.Xml;
 using AspenTech.AspenOperatorTraining.Localization;
 using System.Windows.Media.Imaging;
@@ -27,9 +26,7 @@ using IS.Helper.Localisation;
 using System.Runtime.InteropServices;
 using AspenTech.Visualisation.CommonShell;
 using AspenTech.Visualisation.Controls.Support.Commands;
-using IS.Helper.Security;
 using System.Security.Cryptography;
-using IS.Controls.Events;
 
 namespace IS.Editor
 {
@@ -798,6 +795,10 @@ namespace IS.Editor
                     break;
                 case "EditProjectFromSync":
                     this.EditProjectFromSync(args); 
+                    break;
+                case "Save":
+                case "SaveAs":
+                    ViewModel.RunCommand(commandname, args);
                     break;
                 default:
                     break;

@@ -189,7 +189,7 @@ namespace IS.Editor
 					NewStreamTab = new ISEditorTabItemStreams(Project, Screens);
 
 					// The stream tab is always created so that other code can use it, but it is
-					// only shown for ISS connections.
+					// only shown for Hysys connections.
 					if (Project.Globals.ConnectionType == ConnectionTypes.Hysys)
 					{
 						Items.Add(NewStreamTab);

@@ -162,7 +162,7 @@ namespace IS.Editor
         Grid.SetRow(panel1, 0);
 
         string NameSpace = typeof(AlarmEditor).ToString();
-        xdg = new ISXamDataGrid(ISXamDataGrid.ItemType.Alarms, NameSpace, Project);
+        xdg = new ISXamDataGrid(ISXamDataGrid.ItemType.Alarm, NameSpace, Project);
         FieldLayout fl = CreateFieldLayout();
         xdg.FieldLayouts.Add(fl);
         xdg.FieldLayoutSettings.AllowAddNew = true;

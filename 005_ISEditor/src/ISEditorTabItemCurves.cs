@@ -835,7 +835,7 @@ namespace IS.Editor
 
             // The dynamic-variable grid gets the Project in its constructor, unlike the map grid,
             // which is created without it.
-            xdgTrend = new ISXamDataGrid(ISXamDataGrid.ItemType.DynamicVariable, typeof(DynamicVariable).ToString(), Project);
+            xdgTrend = new ISXamDataGrid(ISXamDataGrid.ItemType.TrendCurve, typeof(DynamicVariable).ToString(), Project);
             xdgTrend.FieldSettings.AllowRecordFiltering = false;
             // Record selectors show each item's index in the data source.
             xdgTrend.FieldLayoutSettings.RecordSelectorNumberType = RecordSelectorNumberType.DataItemIndex;
@@ -1640,7 +1640,7 @@ namespace IS.Editor
 
             // Clicking a cell selects the whole record instead of entering edit mode. Names are
             // edited in the grid, and points are edited through the Editor button.
-            xdgMap = new ISXamDataGrid(ISXamDataGrid.ItemType.StaticVariable, typeof(StaticVariable).ToString());
+            xdgMap = new ISXamDataGrid(ISXamDataGrid.ItemType.MapCurve, typeof(StaticVariable).ToString());
             xdgMap.FieldSettings.CellClickAction = CellClickAction.SelectRecord;
             xdgMap.FieldSettings.AllowRecordFiltering = false;
             xdgMap.FieldLayoutSettings.RecordSelectorNumberType = RecordSelectorNumberType.DataItemIndex;

@@ -17,6 +17,7 @@ using Infragistics.Windows.Editors;
 using Unity;
 
 using IS.Controls;
+using Images = IS.Controls.Images;
 using IS.Core;
 using IS.Helper;
 
@@ -245,7 +246,7 @@ namespace IS.Editor
 				Grid.SetRow(streamsButtonsPanel, 0);
                 // Desde acá comienza el datagrid de streams
                 string streamsType = typeof(EditorStream).ToString();
-				xdg = new ISXamDataGrid(ISXamDataGrid.ItemType.EditorStreams, streamsType, null);
+				xdg = new ISXamDataGrid(ISXamDataGrid.ItemType.Stream, streamsType, null);
 				FieldLayout lo = CreateFieldLayout();
 				xdg.FieldLayouts.Add(lo);
 

@@ -1,5 +1,6 @@
 using Infragistics.Windows.DataPresenter.Events;
 using IS.Controls;
+using Images = IS.Controls.Images;
 using IS.Core;
 using IS.Helper;
 using Microsoft.Win32;
@@ -12,7 +13,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
 using Infragistics.Windows.DataPresenter;
-using AspenTech.Visualisation.CommonShell.Wpf.Commands;
 using System.IO;
 using System.ComponentModel;
 using Infragistics.Windows.Controls;
@@ -178,7 +178,7 @@ namespace IS.Editor
                     stackPanel.Children.Add(btnImportDatatables);
                 }
 
-                this.xdg = new IS.Controls.ISXamDataGrid(ISXamDataGrid.ItemType.Tags, typeof(TagEditor).ToString(), null);
+                this.xdg = new IS.Controls.ISXamDataGrid(ISXamDataGrid.ItemType.Tag, typeof(TagEditor).ToString(), null);
                 var fl = CreateFieldLayout();
                 this.xdg.FieldLayouts.Add(fl);
                 this.xdg.FieldLayoutSettings.AllowAddNew = true;

@@ -124,7 +124,7 @@ namespace IS.Editor
             {
               // Every imported stream gets the same link table name, zero decimals and history
               // turned off; only the name and type come from the simulator.
-              SimStream ss = new SimStream()
+              SimStream ss = new EditorStream()
               {
                 Name = tSimStream.Name,
                 StreamTableName = "AOT_StreamLinkTable",

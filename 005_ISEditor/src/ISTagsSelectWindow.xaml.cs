@@ -74,6 +74,8 @@ namespace IS.Editor
             InitializeComponent();
             FieldLayout fl = fieldLayout;
 
+            // The tick of each row, which btnOk_Click reads.
+            fl.Fields.Insert(0, new CheckBoxField() { Name = "IsChecked", Label = "" });
             xdg.FieldLayouts.Add(fl);
             xdg.ContextMenuVisibility = Visibility.Collapsed;
             xdg.UserSelectAllHeaderPrefixAreaStyle = false;

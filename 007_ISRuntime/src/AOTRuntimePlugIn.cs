@@ -1,10 +1,10 @@
-using BelneLia.GalvaLia.Infrastructure;
-using BelneLia.GalvaLia.Localization;
-using BelneLia.Visualisation.CommonShell;
+using AspenTech.AspenOperatorTraining.Infrastructure;
+using AspenTech.AspenOperatorTraining.Localization;
+using AspenTech.Visualisation.CommonShell;
 using IS.Core;
 using IS.Helper;
 using Microsoft.Practices.Composite.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -23,7 +23,7 @@ namespace IS.Runtime
     public class AOTRuntimePlugIn : AOTBasicPlugIn
     {
         private MenusContainer _MenuItems;
-        private const string RuntimeIcon = "pack://application:,,,/BelneLia.GalvaLia.Localization;component/Resources/AOT_RuntimeIcon.png";
+        private const string RuntimeIcon = "pack://application:,,,/AspenTech.AspenOperatorTraining.Localization;component/Resources/AOT_RuntimeIcon.png";
         private Guid _MenuID_Open = Guid.NewGuid();
 
         #region Constructors and Initializarion

@@ -1,7 +1,7 @@
 using System;
-using BelneLia.Visualisation.CommonShell;
+using AspenTech.Visualisation.CommonShell;
 using Infragistics.Windows.Ribbon;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace IS.Runtime
 {

@@ -1,8 +1,8 @@
-using BelneLia.GalvaLia.Infrastructure;
-using BelneLia.GalvaLia.Localization;
-using BelneLia.Visualisation.CommonShell;
+using AspenTech.AspenOperatorTraining.Infrastructure;
+using AspenTech.AspenOperatorTraining.Localization;
+using AspenTech.Visualisation.CommonShell;
 using IS.Core;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.ComponentModel;
 using System.Windows;

@@ -1,4 +1,6 @@
 using IS.Communication;
+using Variable = IS.Communication.Variable;
+using Variables = IS.Communication.Variables;
 using IS.Core;
 using IS.Helper;
 using Infragistics;
@@ -13,14 +15,13 @@ using System.Threading.Tasks;
 using System.Timers;
 using System.Windows;
 using Microsoft.Practices.Composite.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 using AspenTech.AspenOperatorTraining.Infrastructure;
 using AspenTech.AspenOperatorTraining.Localization;
-using IS.Helper.HistoryObj;
+using static IS.Helper.HistoryObj;
 using System.Xml;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
-using IS.Core.Files;
 using Timer = System.Timers.Timer;
 
 namespace IS.Runtime

@@ -1,4 +1,6 @@
 using IS.Communication;
+using Variable = IS.Communication.Variable;
+using Variables = IS.Communication.Variables;
 using IS.Controls;
 using IS.Core;
 using IS.Helper;

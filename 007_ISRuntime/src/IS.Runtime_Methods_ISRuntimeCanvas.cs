@@ -10,7 +10,7 @@ using IS.Communication;
 
 using Microsoft.Practices.Composite.Presentation.Events;
 
-using Microsoft.Practices.Unity;
+using Unity;
 using Microsoft.Practices.Composite.Events;
 using AspenTech.AspenOperatorTraining.Infrastructure;
 using System.Windows.Controls;

@@ -8,13 +8,11 @@ using IS.Controls;
 using IS.Core;
 
 using AspenTech.AspenOperatorTraining.Infrastructure;
-using AspenTech.AspenOperatorTraining.Infrastructure.Interfaces;
 using AspenTech.AspenOperatorTraining.Localization;
 using Microsoft.Practices.Composite.Presentation.Events;
 
-using Microsoft.Practices.Unity;
+using Unity;
 using Microsoft.Practices.Composite.Events;
-using AspenTech.AspenOperatorTraining.Infrastructure.Events;
 using System.Text;
 
 namespace IS.Runtime

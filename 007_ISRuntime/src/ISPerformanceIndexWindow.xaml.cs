@@ -11,7 +11,7 @@ using IS.Controls;
 using IS.Core;
 using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Composite.Presentation.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace IS.Runtime
 {

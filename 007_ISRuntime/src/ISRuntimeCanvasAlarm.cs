@@ -4,6 +4,8 @@ using System.Text;
 using System.Windows;
 using System.Windows.Media;
 using IS.Communication;
+using Variable = IS.Communication.Variable;
+using Variables = IS.Communication.Variables;
 using IS.Controls;
 using IS.Core;
 using IS.Helper;

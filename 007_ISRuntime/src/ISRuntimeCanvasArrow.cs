@@ -9,6 +9,8 @@ using System.Windows.Media;
 using System.Windows.Input;
 using IS.Helper;
 using IS.Communication;
+using Variable = IS.Communication.Variable;
+using Variables = IS.Communication.Variables;
 
 namespace IS.Runtime
 {

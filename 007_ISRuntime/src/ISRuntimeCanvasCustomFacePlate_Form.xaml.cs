@@ -1,11 +1,8 @@
-using AspenTech.AspenOperatorTraining;
 using AspenTech.AspenOperatorTraining.Infrastructure;
 using IS.Helper;
-using IS.Types;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Windows;
-using IS.Interface;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using IS.Communication;

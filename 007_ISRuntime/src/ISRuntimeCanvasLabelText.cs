@@ -7,6 +7,8 @@ using System.Windows.Data;
 using System.Globalization;
 using System.Text;
 using IS.Communication;
+using Variable = IS.Communication.Variable;
+using Variables = IS.Communication.Variables;
 using IS.Controls;
 using System.Windows.Media;
 using IS.Core;

@@ -8,6 +8,8 @@ using System.Windows.Media;
 using System.Globalization;
 using System.Text;
 using IS.Communication;
+using Variable = IS.Communication.Variable;
+using Variables = IS.Communication.Variables;
 using IS.Controls;
 using IS.Core;
 using IS.Helper;

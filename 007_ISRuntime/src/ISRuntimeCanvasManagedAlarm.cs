@@ -12,6 +12,8 @@ using System.Windows.Markup;
 using System.Globalization;
 using System.Windows.Controls.Primitives;
 using IS.Communication;
+using Variable = IS.Communication.Variable;
+using Variables = IS.Communication.Variables;
 using IS.Controls;
 using System.Windows.Documents;
 using System.Windows.Threading;

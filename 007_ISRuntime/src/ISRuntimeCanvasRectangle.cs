@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Text;
 using System.Windows;
 using IS.Communication;
+using Variable = IS.Communication.Variable;
+using Variables = IS.Communication.Variables;
 using IS.Controls;
 using IS.Core;
 using IS.Helper;

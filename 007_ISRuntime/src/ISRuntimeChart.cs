@@ -13,7 +13,6 @@ using AspenTech.Visualisation.Controls.Plot;
 using IS.Communication;
 using IS.Core;
 using IS.Helper;
-using IS.Helper.JobPool;
 
 namespace IS.Runtime
 {

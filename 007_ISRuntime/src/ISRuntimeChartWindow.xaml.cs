@@ -5,7 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
-using BelneLia.AspenOperatorTraining.Localization;
+using AspenTech.AspenOperatorTraining.Localization;
 using Infragistics.Controls;
 using IS.Communication;
 using IS.Controls;

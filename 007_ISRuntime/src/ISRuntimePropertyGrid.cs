@@ -7,14 +7,14 @@ namespace IS.Runtime
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Media;
-    using BelneLia.GalvaLia.Infrastructure;
-    using BelneLia.GalvaLia.Localization;
+    using AspenTech.AspenOperatorTraining.Infrastructure;
+    using AspenTech.AspenOperatorTraining.Localization;
     using Communication;
     using Infragistics.Controls.Charts;
     using IS.Controls;
     using IS.Core;
     using IS.Helper;
-    using Microsoft.Practices.Unity;
+    using Unity;
     using Runtime;
 
     public partial class ISRuntimePropertyGrid : UserControl, IDisposable

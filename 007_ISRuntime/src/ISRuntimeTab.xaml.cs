@@ -4,7 +4,7 @@ using IS.Controls;
 using IS.Core;
 using IS.Helper;
 using Microsoft.Practices.Composite.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Collections.Generic;
 using System.Linq;

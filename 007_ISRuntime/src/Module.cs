@@ -5,7 +5,7 @@ using IS.Controls;
 using IS.Core;
 using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Composite.Modularity;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace IS.Runtime
 {

@@ -1,11 +1,9 @@
 using System.Windows.Controls;
 using IS.Core;
 using IS.Helper;
-using Microsoft.Practices.Unity;
+using Unity;
 using AspenTech.Visualisation.CommonShell;
-using AspenTech.Visualisation;
 using IS.Communication;
-using AspenTech.Visualisation.Wpf;
 
 namespace IS.Runtime
 {

@@ -1,7 +1,6 @@
 using AspenTech.AspenOperatorTraining.Infrastructure;
 using AspenTech.AspenOperatorTraining.Localization;
 using AspenTech.Visualisation.CommonShell;
-using AspenTech.Visualisation.CommonShell.Infrastructure.Wpf;
 using IS.Core;
 using IS.Helper;
 using IS.Tools.HistoricalData;

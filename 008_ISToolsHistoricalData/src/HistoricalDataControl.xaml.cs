@@ -25,6 +25,7 @@ using Microsoft.Practices.Composite.Presentation.Events;
 using Unity;
 using MessageBox = System.Windows.MessageBox;
 using WindowState = System.Windows.WindowState;
+using Action = System.Action;
 
 namespace IS.Tools.HistoricalData
 {

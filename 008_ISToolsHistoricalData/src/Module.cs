@@ -6,7 +6,6 @@ using Unity;
 using AspenTech.Visualisation.CommonShell;
 using AspenTech.AspenOperatorTraining.Infrastructure;
 using AspenTech.AspenOperatorTraining.Localization;
-using AspenTech.Visualisation.CommonShell.Presenter;
 
 namespace IS.Tools.HistoricalData
 {

@@ -6,5 +6,9 @@ namespace IS.Helper
     public static class Help
     {
         public static string suffix;
+
+        public static bool Is32BitProcess { get { return System.IntPtr.Size == 4; } }
+
+        public static bool Is64BitProcess { get { return System.IntPtr.Size == 8; } }
     }
 }

@@ -35,9 +35,15 @@ namespace IS.Helper
             return type == null ? null : Activator.CreateInstance(type);
         }
 
-        public static object Get(object target, string property, Type expected)
+        /// <summary>
+        /// Reads a property; the third argument is the type to convert the value to, or else an
+        /// index passed to the property (Item, name).
+        /// </summary>
+        public static object Get(object target, string property, object expectedOrIndex)
         {
-            object value = target.GetType().InvokeMember(property, BindingFlags.GetProperty, null, target, null);
+            Type expected = expectedOrIndex as Type;
+            object[] index = expected == null && expectedOrIndex != null ? new[] { expectedOrIndex } : null;
+            object value = target.GetType().InvokeMember(property, BindingFlags.GetProperty, null, target, index);
             if (value == null || expected == null || expected == typeof(object) || expected.IsInstanceOfType(value))
                 return value;
             return Convert.ChangeType(value, expected);

@@ -127,6 +127,12 @@ namespace Infragistics.Windows.DataPresenter
             }
         }
 
+        /// <summary>True when the field's cells cannot be edited.</summary>
+        public bool? IsReadOnly
+        {
+            get { return !CanEdit; }
+        }
+
         internal Style ResolvedCellStyle
         {
             get
@@ -232,8 +238,9 @@ namespace Infragistics.Windows.DataPresenter
         public string FieldName { get; set; }
         public ObservableCollection<ComparisonCondition> Conditions { get; } = new ObservableCollection<ComparisonCondition>();
 
-        internal bool Matches(object value)
+        internal bool Matches(object item)
         {
+            var value = TypeDescriptor.GetProperties(item)[FieldName ?? string.Empty]?.GetValue(item);
             return Conditions.All(c => c.IsMatch(value));
         }
     }
@@ -300,7 +307,7 @@ namespace Infragistics.Windows.DataPresenter
         }
     }
 
-    public class RecordCollection : ObservableCollection<Record>
+    public class RecordCollection : SelectionCollection<Record>
     {
     }
 
@@ -397,7 +404,11 @@ namespace Infragistics.Windows.DataPresenter
                     {
                         return;
                     }
-                    if (value != null && !prop.PropertyType.IsInstanceOfType(value))
+                    if (value == null && prop.PropertyType.IsValueType)
+                    {
+                        value = Activator.CreateInstance(prop.PropertyType);
+                    }
+                    else if (value != null && !prop.PropertyType.IsInstanceOfType(value))
                     {
                         value = prop.Converter.ConvertFrom(null, System.Globalization.CultureInfo.CurrentCulture, value);
                     }

@@ -44,6 +44,13 @@ namespace AspenTech.AspenOperatorTraining.Localization
         public static string MENU_EDITOR_ALARMS_EXPORT_DESCRIPTION => "Export the selected alarms to a file.";
         public static string MENU_EDITOR_ALARMS_IMPORT => "Import alarms";
         public static string MENU_EDITOR_ALARMS_IMPORT_DESCRIPTION => "Import alarms from a file.";
+        public static string MENU_EDITOR_ADD_CANVAS => "Add window";
+        public static string MENU_EDITOR_CLOSE => "Close editor";
+        public static string MENU_EDITOR_RUNTIME_TEST => "Runtime test";
+        public static string MENU_EDITOR_SAVE => "Save";
+        public static string MENU_EDITOR_SAVEAS => "Save as";
+        public static string MENU_EDITOR_VALIDATE_INPUTS => "Validate inputs";
+        public static string MENU_EDITOR_VALIDATE_SCREENS => "Validate screens";
         public static string MENU_EDITOR_STREAMS_EXPORT => "Export streams";
         public static string MENU_EDITOR_STREAMS_EXPORT_DESCRIPTION => "Export the selected streams to a file.";
         public static string MENU_EDITOR_STREAMS_IMPORT => "Import streams";

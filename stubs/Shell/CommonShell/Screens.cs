@@ -7,10 +7,27 @@ using Microsoft.Practices.Composite.Presentation.Events;
 namespace AspenTech.Visualisation.CommonShell
 {
     /// <summary>
-    /// A screen the shell hosts in a pane; Header is the pane's caption.
+    /// A screen the shell hosts in a pane; Header is the pane's caption, so the screen itself shows
+    /// only its content within its border and background.
     /// </summary>
     public class ScreenContentControl : HeaderedContentControl
     {
+        private static readonly ControlTemplate _PaneTemplate = CreatePaneTemplate();
+
+        public ScreenContentControl()
+        {
+            Template = _PaneTemplate;
+        }
+
+        private static ControlTemplate CreatePaneTemplate()
+        {
+            var border = new FrameworkElementFactory(typeof(Border));
+            border.SetValue(Border.BackgroundProperty, new TemplateBindingExtension(BackgroundProperty));
+            border.SetValue(Border.BorderBrushProperty, new TemplateBindingExtension(BorderBrushProperty));
+            border.SetValue(Border.BorderThicknessProperty, new TemplateBindingExtension(BorderThicknessProperty));
+            border.AppendChild(new FrameworkElementFactory(typeof(ContentPresenter)));
+            return new ControlTemplate(typeof(ScreenContentControl)) { VisualTree = border };
+        }
     }
 
     public class ScreenSubject
@@ -84,8 +101,23 @@ namespace AspenTech.Visualisation.CommonShell
     /// <summary>
     /// The shell window's data context: the screen of the selected pane.
     /// </summary>
-    public class CommonShellWindow
+    public class CommonShellWindow : System.ComponentModel.INotifyPropertyChanged
     {
-        public object ActiveScreen { get; set; }
+        private object _ActiveScreen;
+
+        /// <summary>
+        /// Raises PropertyChanged, so ribbon bindings through it follow the selected pane.
+        /// </summary>
+        public object ActiveScreen
+        {
+            get { return _ActiveScreen; }
+            set
+            {
+                _ActiveScreen = value;
+                PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs("ActiveScreen"));
+            }
+        }
+
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
     }
 }

@@ -54,3 +54,10 @@ namespace AspenTech.Visualisation.CommonShell
         }
     }
 }
+
+namespace AspenTech.Visualisation.CommonShell.Infrastructure.Wpf
+{
+    internal static class NamespaceMarker
+    {
+    }
+}

@@ -32,7 +32,6 @@ namespace AspenTech.AspenOperatorTraining.Infrastructure
     {
         private readonly Guid _DataId = Guid.NewGuid();
         private readonly ObservableCollection<IAOTViewModel> _Children = new ObservableCollection<IAOTViewModel>();
-        private string _State;
 
         public IUnityContainer UnityContainer { get; set; }
 
@@ -79,9 +78,11 @@ namespace AspenTech.AspenOperatorTraining.Infrastructure
             return true;
         }
 
+        /// <summary>
+        /// Called when the view model's state changes; view models with states override it.
+        /// </summary>
         public virtual void ChangeState(string state)
         {
-            _State = state;
         }
 
         /// <summary>

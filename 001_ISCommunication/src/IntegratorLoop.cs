@@ -1,0 +1,36 @@
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using IS.Helper;
+
+namespace IS.Communication
+{
+    /// <summary>
+    /// Runs Reader, Writer and AlarmChecker of a communication, one after the other, every
+    /// ThreadReadDelay ms until the returned source is cancelled.
+    /// </summary>
+    internal static class IntegratorLoop
+    {
+        public static CancellationTokenSource Start(CommunicationBase communication)
+        {
+            var cts = new CancellationTokenSource();
+            var ct = cts.Token;
+            Task.Factory.StartNew(() =>
+            {
+                var args = new JobPool.JobArguments();
+                while (!ct.IsCancellationRequested)
+                {
+                    if (!communication._stopThreads)
+                    {
+                        communication.Reader(args, ct);
+                        communication.Writer(args, ct);
+                        if (communication.Alarms != null && communication.Alarms.Any())
+                            communication.AlarmChecker(args, ct);
+                    }
+                    ct.WaitHandle.WaitOne(ConfigurationData.CurrentConfiguration.ThreadReadDelay);
+                }
+            }, ct, TaskCreationOptions.LongRunning, TaskScheduler.Default);
+            return cts;
+        }
+    }
+}

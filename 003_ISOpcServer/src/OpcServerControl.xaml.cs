@@ -1,0 +1,149 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Windows;
+using System.Windows.Controls;
+using AspenTech.AspenOperatorTraining.Infrastructure;
+using IS.Communication;
+using IS.Core;
+
+namespace IS.OpcServer
+{
+    /// <summary>
+    /// The OPC server tab: the communication whose variables are served, and buttons that start
+    /// and stop the DA or UA server through the view model.
+    /// </summary>
+    public partial class OpcServerControl : UserControl, IAOTCommonControl
+    {
+        private readonly ServerConfig _Config = new ServerConfig();
+
+        public OpcServerControl()
+        {
+            InitializeComponent();
+        }
+
+        public static readonly DependencyProperty ViewModelProperty = DependencyProperty.Register("ViewModel", typeof(IAOTViewModel), typeof(OpcServerControl), new PropertyMetadata(null));
+
+        public IAOTViewModel ViewModel
+        {
+            get { return (IAOTViewModel)GetValue(ViewModelProperty); }
+            set { SetValue(ViewModelProperty, value); }
+        }
+
+        public static readonly DependencyProperty TabTitleProperty = DependencyProperty.Register("TabTitle", typeof(string), typeof(OpcServerControl), new UIPropertyMetadata("OPC Server"));
+
+        public string TabTitle
+        {
+            get { return (string)GetValue(TabTitleProperty); }
+            set { SetValue(TabTitleProperty, value); }
+        }
+
+        private ICommunication Communication
+        {
+            get { return PART_Communication.Communication; }
+        }
+
+        /// <summary>
+        /// "NEW" and "OPEN" take [file or "", communication view model]; "OPEN" loads the file's
+        /// communication.
+        /// </summary>
+        public void RunCommand(string commandname, object args)
+        {
+            switch (commandname)
+            {
+                case "NEW":
+                case "OPEN":
+                    List<object> parameters = args as List<object>;
+                    if (parameters == null || parameters.Count < 2) return;
+
+                    PART_Communication.ViewModel = parameters[1] as IAOTViewModel;
+                    string file = parameters[0] as string;
+                    if (commandname == "OPEN" && !string.IsNullOrEmpty(file))
+                    {
+                        TabTitle = Path.GetFileNameWithoutExtension(file);
+                        PART_Communication.RunCommand("OPEN", file);
+                    }
+                    break;
+                case "DISPOSE":
+                    Dispose();
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Serves a communication that is already open (the runtime's), starting the server kind
+        /// its project names when asked to.
+        /// </summary>
+        public void LoadCommunication(ICommunication communication, bool startAutomatically)
+        {
+            PART_Communication.ViewModel.SetDataObject("Communication", communication);
+            if (startAutomatically && communication != null)
+            {
+                CommunicationManager manager = communication as CommunicationManager;
+                bool ua = manager != null ? manager.InternalOPCServerName() == "OPCUA"
+                                          : ((CommunicationBase)communication)._Project.Globals.OPCServerType == OPCServerTypes.OPCUA;
+                if (ua)
+                    StartUA();
+                else
+                    StartDA();
+            }
+        }
+
+        private void StartDA()
+        {
+            CommandComplexParameter parameter = new CommandComplexParameter();
+            parameter.Parameters.Add(Communication);
+            parameter.Parameters.Add(_Config.PrgidServer);
+            parameter.Parameters.Add(_Config.PrgidCurrServer);
+            parameter.Parameters.Add(_Config.NameServer);
+            parameter.Parameters.Add(_Config.NameCurrServer);
+            parameter.Parameters.Add(PART_ExportTagsByName.IsChecked == true);
+            ViewModel.RunCommand("StartDAserver", parameter);
+            ShowResult(parameter, "OPC DA");
+        }
+
+        private void StartUA()
+        {
+            CommandComplexParameter parameter = new CommandComplexParameter();
+            parameter.Parameters.Add(Communication);
+            parameter.Parameters.Add(PART_ExportTagsByName.IsChecked == true);
+            ViewModel.RunCommand("StartUAserver", parameter);
+            ShowResult(parameter, "OPC UA");
+        }
+
+        private void ShowResult(CommandComplexParameter parameter, string kind)
+        {
+            bool started = parameter.Results.Count > 0 && (bool)parameter.Results[0];
+            PART_Status.Text = string.Format(started ? "{0} server started." : "{0} server could not be started (see log).", kind);
+        }
+
+        private void btnStartDA_Click(object sender, RoutedEventArgs e)
+        {
+            StartDA();
+        }
+
+        private void btnStartUA_Click(object sender, RoutedEventArgs e)
+        {
+            StartUA();
+        }
+
+        private void btnStop_Click(object sender, RoutedEventArgs e)
+        {
+            Dispose();
+            PART_Status.Text = "Server stopped.";
+        }
+
+        public void Closing()
+        {
+            Dispose();
+        }
+
+        /// <summary>
+        /// Stops the server started for the communication; the communication itself is left open.
+        /// </summary>
+        public void Dispose()
+        {
+            if (ViewModel != null && Communication != null)
+                ViewModel.RunCommand("StopServer", Communication);
+        }
+    }
+}

@@ -1,0 +1,133 @@
+// Stand-in for the OPC DA client library (OPCDA.NET): an in-process server per host and ProgID
+// that holds item values. The simulator side defines items with Publish; clients add, read and
+// write them through a group. Results are HRESULTs: 0 = S_OK.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace OPCDA.NET
+{
+    public class OpcServer
+    {
+        public const int E_FAIL = unchecked((int)0x80004005);
+        public const int E_UNKNOWNITEMID = unchecked((int)0xC0040007);
+
+        private static readonly Dictionary<string, Dictionary<string, object>> _Servers = new Dictionary<string, Dictionary<string, object>>(StringComparer.OrdinalIgnoreCase);
+
+        internal Dictionary<string, object> Items { get; private set; }
+
+        public bool IsConnected { get { return Items != null; } }
+
+        private static string Key(string host, string progId)
+        {
+            return string.Format("{0}/{1}", string.IsNullOrEmpty(host) ? "localhost" : host, progId);
+        }
+
+        /// <summary>
+        /// Defines or sets an item of the server (the simulator side).
+        /// </summary>
+        public static void Publish(string host, string progId, string itemId, object value)
+        {
+            lock (_Servers)
+            {
+                Dictionary<string, object> items;
+                if (!_Servers.TryGetValue(Key(host, progId), out items))
+                    _Servers.Add(Key(host, progId), items = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase));
+                lock (items)
+                    items[itemId] = value;
+            }
+        }
+
+        public int Connect(string host, string progId)
+        {
+            if (string.IsNullOrEmpty(progId)) return E_FAIL;
+            lock (_Servers)
+            {
+                Dictionary<string, object> items;
+                if (!_Servers.TryGetValue(Key(host, progId), out items)) return E_FAIL;
+                Items = items;
+            }
+            return 0;
+        }
+
+        public OpcGroup AddGroup(string name, bool active, int updateRate)
+        {
+            if (!IsConnected) throw new InvalidOperationException("Not connected.");
+            return new OpcGroup(this, name, active, updateRate);
+        }
+
+        public void Disconnect()
+        {
+            Items = null;
+        }
+    }
+
+    public class OpcGroup
+    {
+        private readonly OpcServer _Server;
+        private readonly HashSet<string> _Added = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+
+        internal OpcGroup(OpcServer server, string name, bool active, int updateRate)
+        {
+            _Server = server;
+            Name = name;
+            Active = active;
+            UpdateRate = updateRate;
+        }
+
+        public string Name { get; private set; }
+
+        public bool Active { get; set; }
+
+        public int UpdateRate { get; set; }
+
+        private Dictionary<string, object> Items
+        {
+            get
+            {
+                var items = _Server.Items;
+                if (items == null) throw new InvalidOperationException("Not connected.");
+                return items;
+            }
+        }
+
+        public int[] AddItems(string[] itemIds)
+        {
+            var items = Items;
+            lock (items)
+            {
+                return itemIds.Select(id =>
+                {
+                    if (!items.ContainsKey(id)) return OpcServer.E_UNKNOWNITEMID;
+                    _Added.Add(id);
+                    return 0;
+                }).ToArray();
+            }
+        }
+
+        public object[] Read(string[] itemIds, out int[] errors)
+        {
+            var items = Items;
+            lock (items)
+            {
+                errors = itemIds.Select(id => _Added.Contains(id) ? 0 : OpcServer.E_UNKNOWNITEMID).ToArray();
+                return itemIds.Select(id => _Added.Contains(id) ? items[id] : null).ToArray();
+            }
+        }
+
+        public int[] Write(string[] itemIds, object[] values)
+        {
+            var items = Items;
+            lock (items)
+            {
+                var errors = new int[itemIds.Length];
+                for (int i = 0; i < itemIds.Length; i++)
+                {
+                    if (_Added.Contains(itemIds[i])) items[itemIds[i]] = values[i];
+                    else errors[i] = OpcServer.E_UNKNOWNITEMID;
+                }
+                return errors;
+            }
+        }
+    }
+}

@@ -1,0 +1,190 @@
+// Stand-in for the OPC UA client library (Advosol.EasyUA): sessions to in-process servers, one
+// per endpoint URL, each holding variable nodes in namespace 2 under one root object. The server
+// side defines nodes with Publish; clients browse, read and write them.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Opc.Ua;
+
+namespace Advosol.EasyUA
+{
+    public class UaClient
+    {
+        public const ushort NamespaceIndex = 2;
+
+        internal static readonly Dictionary<string, Dictionary<string, object>> Servers = new Dictionary<string, Dictionary<string, object>>(StringComparer.OrdinalIgnoreCase);
+
+        public static string UaAppConfigFileAutoCreate { get; set; }
+
+        public UaClient(object owner)
+        {
+        }
+
+        public bool CertificateDomainMustMatch { get; set; }
+
+        public void LoadConfiguration()
+        {
+        }
+
+        /// <summary>
+        /// Defines or sets a variable node of the server at url (the server side).
+        /// </summary>
+        public static void Publish(string url, string name, object value)
+        {
+            lock (Servers)
+            {
+                Dictionary<string, object> nodes;
+                if (!Servers.TryGetValue(url, out nodes)) Servers.Add(url, nodes = new Dictionary<string, object>());
+                lock (nodes) nodes[name] = value;
+            }
+        }
+
+        public Session CreateSession(string url, bool secure, string name)
+        {
+            return new Session(url, name);
+        }
+    }
+
+    public class StatusCheckEventArgs : EventArgs
+    {
+        public ServiceResult Status { get; set; }
+
+        public string CurrentState { get; set; }
+
+        public DateTime CurrentTime { get; set; }
+    }
+
+    public delegate void StatusChangeEventHandler(Session session, StatusCheckEventArgs e);
+
+    public delegate int NotifyUntrustedCertificateEventHandler(string subjectName);
+
+    public class Session : IDisposable
+    {
+        private readonly string _Url;
+        private Dictionary<string, object> _Nodes;
+
+        internal Session(string url, string name)
+        {
+            _Url = url;
+            Name = name;
+        }
+
+        public string Name { get; private set; }
+
+        public int ReconnectPeriod { get; set; }
+
+        public int SessionTimeout { get; set; }
+
+        public bool NamespaceIndexManagement { get; set; }
+
+        public event StatusChangeEventHandler StatusChange;
+
+        public event NotifyUntrustedCertificateEventHandler NotifyUntrustedCertificate;
+
+        internal Dictionary<string, object> Nodes
+        {
+            get
+            {
+                if (_Nodes == null) throw new InvalidOperationException("Session not connected.");
+                return _Nodes;
+            }
+        }
+
+        public void Connect(UserIdentity user)
+        {
+            lock (UaClient.Servers)
+            {
+                if (!UaClient.Servers.TryGetValue(_Url, out _Nodes))
+                    throw new InvalidOperationException(string.Format("No server at '{0}'.", _Url));
+            }
+            if (StatusChange != null)
+                StatusChange(this, new StatusCheckEventArgs { CurrentState = "Connected", CurrentTime = DateTime.Now });
+        }
+
+        public Browser CreateBrowser()
+        {
+            return new Browser(this);
+        }
+
+        public Node ReadNode(string nodeId)
+        {
+            return ReadNode(NodeId.Parse(nodeId));
+        }
+
+        public Node ReadNode(NodeId nodeId)
+        {
+            var nodes = Nodes;
+            lock (nodes)
+            {
+                if (nodeId.NamespaceIndex != UaClient.NamespaceIndex || !nodes.ContainsKey(nodeId.Identifier)) return null;
+            }
+            return new VariableNode { NodeId = nodeId, NodeClass = NodeClass.Variable };
+        }
+
+        public DataValue ReadValue(NodeId nodeId)
+        {
+            var nodes = Nodes;
+            lock (nodes)
+            {
+                object value;
+                if (nodeId == null || !nodes.TryGetValue(nodeId.Identifier, out value))
+                    throw new ArgumentException(string.Format("Unknown node '{0}'.", nodeId));
+                return new DataValue { Value = value };
+            }
+        }
+
+        public WriteValue MakeWriteValue(VariableNode node, object value)
+        {
+            if (node == null) throw new ArgumentNullException("node");
+            return new WriteValue { NodeId = node.NodeId, Value = new DataValue { Value = value } };
+        }
+
+        public void WriteAttribute(WriteValue value)
+        {
+            var nodes = Nodes;
+            lock (nodes)
+            {
+                if (!nodes.ContainsKey(value.NodeId.Identifier))
+                    throw new ArgumentException(string.Format("Unknown node '{0}'.", value.NodeId));
+                nodes[value.NodeId.Identifier] = value.Value.Value;
+            }
+        }
+
+        public void Close()
+        {
+            _Nodes = null;
+        }
+
+        public void Dispose()
+        {
+            Close();
+        }
+    }
+
+    public class Browser
+    {
+        private readonly Session _Session;
+
+        internal Browser(Session session)
+        {
+            _Session = session;
+            ServerRootNode = new NodeId(0, "Objects");
+        }
+
+        public NodeId ServerRootNode { get; private set; }
+
+        /// <summary>
+        /// The root holds the "Server" object and the object of the server's variables.
+        /// </summary>
+        public List<ReferenceDescription> Browse(NodeId node, NodeClass mask)
+        {
+            var nodes = _Session.Nodes;
+            if (node.Identifier != ServerRootNode.Identifier) return new List<ReferenceDescription>();
+            return new List<ReferenceDescription>
+            {
+                new ReferenceDescription { DisplayName = new LocalizedText("Server"), NodeId = new NodeId(0, "Server") },
+                new ReferenceDescription { DisplayName = new LocalizedText("Variables"), NodeId = new NodeId(UaClient.NamespaceIndex, "Variables") }
+            };
+        }
+    }
+}

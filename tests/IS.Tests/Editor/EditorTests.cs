@@ -1,0 +1,193 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Runtime.Serialization;
+using System.Xml.Serialization;
+using IS.Core;
+using IS.Editor;
+using Xunit;
+
+namespace IS.Tests.Editor
+{
+    /// <summary>
+    /// The editor's settings, checks, case files and simulator case helpers. A Project's
+    /// constructor builds WPF curve collections, so the projects here are made without it.
+    /// </summary>
+    public class EditorTests : IDisposable
+    {
+        private readonly string _Folder = Path.Combine(Path.GetTempPath(), "is-editor-tests", Guid.NewGuid().ToString());
+
+        public EditorTests()
+        {
+            Directory.CreateDirectory(_Folder);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(_Folder, true);
+        }
+
+        private T NewProject<T>(ConnectionTypes connection) where T : Project
+        {
+            var project = (T)FormatterServices.GetUninitializedObject(typeof(T));
+            project.Globals = new Globals() { ConnectionType = connection, CaseName = "plant.case" };
+            project.TempFolderPath = _Folder;
+            project.TempFolderCommunicationsPath = Path.Combine(_Folder, "individual_communications");
+            project.OriginalZipPath = Path.Combine(_Folder, "plant.aot");
+            return project;
+        }
+
+        private static T RoundTrip<T>(T settings)
+        {
+            var serializer = new XmlSerializer(typeof(T));
+            var writer = new StringWriter();
+            serializer.Serialize(writer, settings);
+            return (T)serializer.Deserialize(new StringReader(writer.ToString()));
+        }
+
+        [Fact]
+        public void ColumnWidthsAreWrittenAndReadBack()
+        {
+            var tags = RoundTrip(new TagWidths() { Name = 140, PI_Definition = 210, ToolTip = 33 });
+            var alarms = RoundTrip(new AlarmWidths() { Area = 55, Screen = 120 });
+            var streams = RoundTrip(new StreamWidths() { PI_Definition = 80, IsMaster = 12 });
+
+            Assert.Equal(new[] { 140.0, 210.0, 33.0, 75.0 }, new[] { tags.Name, tags.PI_Definition, tags.ToolTip, tags.PAR2 });
+            Assert.Equal(new[] { 55.0, 120.0 }, new[] { alarms.Area, alarms.Screen });
+            Assert.Equal(new[] { 80.0, 12.0 }, new[] { streams.PI_Definition, streams.IsMaster });
+        }
+
+        [Fact]
+        public void ImportedTagsWithTheSameNameAreFlaggedAfterTheImport()
+        {
+            var tags = new TagsEditor();
+            foreach (var name in new[] { "FI-1", "PI-2", "FI-1" })
+            {
+                tags.Add(new TagEditor() { Name = name, imported = true });
+            }
+
+            tags.Validate();
+            tags.EndImport();
+
+            Assert.Equal(new[] { true, false, true }, tags.Select(t => t.HasError));
+            Assert.DoesNotContain(tags, t => t.imported);
+        }
+
+        [Fact]
+        public void TagCheckNeverClearsAFlag()
+        {
+            var tags = new TagsEditor();
+            tags.Add(new TagEditor() { Name = "TI-1", HasError = true });
+            tags.Add(new TagEditor() { Name = "TI-2" });
+
+            tags.Validate();
+
+            Assert.Equal(new[] { true, false }, tags.Select(t => t.HasError));
+        }
+
+        [Fact]
+        public void StreamsWithTheSameNameAreFlagged()
+        {
+            var streams = new EditorStreams();
+            foreach (var name in new[] { "Feed", "Product", "Feed" })
+            {
+                streams.Add(new SimStream() { Name = name });
+            }
+
+            streams.Validate();
+
+            Assert.Equal(new[] { true, false, true }, streams.Select(s => s.HasError));
+        }
+
+        [Fact]
+        public void NewCaseFileReplacesTheCaseFilesInTheTempFolder()
+        {
+            var project = NewProject<ProjectEditor>(ConnectionTypes.Hysys);
+            File.WriteAllText(Path.Combine(_Folder, "old.hsc"), "old case");
+            File.WriteAllText(Path.Combine(_Folder, "project.xml"), "<Project />");
+            var source = Path.Combine(_Folder, "cases & runs");
+            Directory.CreateDirectory(source);
+            File.WriteAllText(Path.Combine(source, "new.dynf"), "new case");
+
+            project.SetNewCaseFile(Path.Combine(source, "new.dynf"));
+
+            Assert.Equal(new[] { "new.dynf", "project.xml" }, Directory.GetFiles(_Folder).Select(Path.GetFileName).OrderBy(n => n));
+            Assert.Equal("new.dynf", project.Globals.CaseName);
+            Assert.Equal(Path.Combine(_Folder, "cases &amp; runs"), project.Globals.CasePath);
+        }
+
+        [Fact]
+        public void MissingCaseFileLeavesNoCase()
+        {
+            var project = NewProject<ProjectEditor>(ConnectionTypes.Hysys);
+            File.WriteAllText(Path.Combine(_Folder, "old.usc"), "old case");
+
+            project.SetNewCaseFile(Path.Combine(_Folder, "none.hsc"));
+
+            Assert.Empty(Directory.GetFiles(_Folder));
+            Assert.Null(project.Globals.CaseName);
+            Assert.Null(project.Globals.CasePath);
+        }
+
+        [Fact]
+        public void DeletedSynchroTakesItsFileWithIt()
+        {
+            var project = NewProject<Project>(ConnectionTypes.Hysys);
+            var synchros = new SynchrosEditor(project);
+            var kept = synchros.AddNew();
+            var deleted = synchros.AddNew();
+            kept.Path = "unit1.aot";
+            deleted.Path = "unit2.aot";
+            File.WriteAllText(Path.Combine(project.TempFolderCommunicationsPath, "unit1.aot"), "1");
+            File.WriteAllText(Path.Combine(project.TempFolderCommunicationsPath, "unit2.aot"), "2");
+
+            deleted.Delete = true;
+
+            Assert.Same(kept, synchros.Single());
+            Assert.IsType<SynchroEditor>(kept);
+            Assert.Equal(new[] { "unit1.aot" }, Directory.GetFiles(project.TempFolderCommunicationsPath).Select(Path.GetFileName));
+        }
+
+        [Fact]
+        public void HysysCaseTablesAreReadThroughTheVersionedProgId()
+        {
+            var project = NewProject<Project>(ConnectionTypes.Hysys);
+            project.Globals.HysysVersion = "11";
+
+            var tables = new SimulatorHelper(project).GetDataTablesFromCase(project);
+
+            Assert.Equal(new[] { "Feeds", "Products" }, tables.Select(t => t.Name));
+            Assert.Equal(Path.Combine(_Folder, "plant.case"), FakeHysys.OpenedPath);
+        }
+
+        [Fact]
+        public void ConnectionWithoutACaseHelperReadsNothing()
+        {
+            var project = NewProject<Project>(ConnectionTypes.OPC);
+            var helper = new SimulatorHelper(project);
+
+            Assert.Empty(helper.GetDataTablesFromCase(project));
+            Assert.False(helper.OpenSimulatorCase(project));
+            Assert.Equal(ConnectionTypes.OPC, helper.SimulatorConnectionTypes);
+        }
+    }
+
+    [ProgId("HYSYS.Application.NewInstance.11")]
+    public class FakeHysys
+    {
+        public static string OpenedPath;
+
+        public FakeHysys SimulationCases => this;
+
+        public FakeHysys DataTables => this;
+
+        public object Names => new[] { "Feeds", "", "Products" };
+
+        public FakeHysys Open(string path)
+        {
+            OpenedPath = path;
+            return this;
+        }
+    }
+}
