@@ -259,6 +259,10 @@ namespace IS.Communication
 
                                 break;
 
+                            case ConnectionTypes.VMGSim:
+                                communication = new CommunicationVMGSim(project, true);
+                                break;
+
                             default:
                                 throw new NotSupportedException();
                         }

@@ -219,6 +219,7 @@ namespace IS.Communication
                 // Only the name and ID are passed to the driver. The driver decides where the
                 // snapshot is stored.
                 string result = externalModuleInstance.SaveSnapshot(name, snapshotID);
+                File.WriteAllText(file, snapshotID);
                 Traza("Save snapshot with return message:" + result, LogType.Out_Information);
             }
             catch (Exception ex)

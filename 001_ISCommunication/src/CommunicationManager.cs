@@ -549,6 +549,9 @@ namespace IS.Communication
                         case ConnectionTypes.External:
                             com = new CommunicationExt(synchroProject);
                             break;
+                        case ConnectionTypes.VMGSim:
+                            com = new CommunicationVMGSim(synchroProject, connect);
+                            break;
                         default:
                             throw new NotSupportedException();
                     }

@@ -32,7 +32,7 @@ namespace IS.Communication
         internal override void CheckArguments(Project project)
         {
             base.CheckArguments(project);
-            if (string.IsNullOrEmpty(project.Globals.OPCServerName))
+            if (project.Tags.Any() && string.IsNullOrEmpty(project.Globals.OPCServerName))
             {
                 throw new ArgumentException(AOTResource.MESSAGE_COMMUNICATION_ARGUMENT_OPCSERVERNAME);
             }

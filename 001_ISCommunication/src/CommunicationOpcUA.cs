@@ -79,6 +79,7 @@ namespace IS.Communication
                 catch (Exception e)
                 {
                     Traza("Create session failed." + e.Message, LogType.EXCEPTION);
+                    return false;
                 }         
 
                 string msg = string.Format("Connected to OPC server '{0}'.", serverUrl);
@@ -438,11 +439,12 @@ namespace IS.Communication
                             Traza("Writer cancelled by timeout.", LogType.DEBUG);
                             return;
                         }
-                        if (v.Status == VariableStatus.ReadWrite || v.Status == VariableStatus.Write)
+                        if ((v.Status == VariableStatus.ReadWrite || v.Status == VariableStatus.Write) && v.Value_ToSave != null)
                         {
                             var node = session.ReadNode(v.OPCUA_NodeId);
                             var valueN = session.MakeWriteValue((Opc.Ua.VariableNode)node, v.Value_ToSave);
                             session.WriteAttribute(valueN);
+                            v.Value_ToSave = null;
 
                         }
                     }

@@ -149,6 +149,7 @@ namespace IS.Communication
                 _controlSimcmdIcNum.Value_ToSave = _SnapshotCounter;
                 _controlSimcmdIcCommand.Value = 1;
                 _controlSimcmdIcCommand.Value_ToSave=1;
+                Writer(null, CancellationToken.None);
 
                 Traza("PcXSim server has finished saving the snapshot. CONTROL.SIMCMD.ICCOMMAND = 0", LogType.INFO);
 
@@ -215,6 +216,7 @@ namespace IS.Communication
                 _controlSimcmdIcNum.Value_ToSave = snapshot;
                 _controlSimcmdIcCommand.Value = 2;
                 _controlSimcmdIcCommand.Value_ToSave = 2;
+                Writer(null, token1);
 
                 // Waiting for Host Simulator to be ready
                 int waitSleep = 500;

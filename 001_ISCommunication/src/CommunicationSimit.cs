@@ -479,6 +479,7 @@ namespace IS.Communication
 							Traza("Change to NoSimulation state. Try to reset.", LogType.DEBUG);
 						}
 						break;
+					case SimState.Init:
 					case SimState.Open:
 						if (oldinfo == null || oldinfo.state != info.state)
 						{
@@ -538,7 +539,7 @@ namespace IS.Communication
 
 				oldinfo = info;
 				System.Threading.Thread.Sleep(500);
-			} while (info != null && info.state != SimState.Open);
+			} while (info != null && info.state != SimState.Open && info.state != SimState.Init);
 
 			return "Success";
 		}
@@ -586,7 +587,7 @@ namespace IS.Communication
 
 				oldinfo = info;
 				System.Threading.Thread.Sleep(500);
-			} while (info != null && info.state != SimState.Error);
+			} while (info != null && info.state != SimState.Init && info.state != SimState.Error);
 
 			return "Success";
 		}

@@ -117,7 +117,7 @@ namespace IS.Communication
             // No cycle task was started, so ts is not touched.
             if (manager) return;
 
-            ts.Cancel();
+            if (ts != null) ts.Cancel();
 
             base.StopIntegrator();
         }
@@ -258,7 +258,7 @@ namespace IS.Communication
             get { return visible; }
         }
 
-        public void MakeVisible()
+        public override void MakeVisible()
         {
             Thread threadToMake = null;
             // The flag is flipped before the COM call. If the call times out, IsVisible still

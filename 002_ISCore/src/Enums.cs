@@ -53,6 +53,7 @@ namespace IS.Core
         DeltaV = 60,
         ACM = 70,
         AspenDynamics = 80,
+        VMGSim = 90,
 
         External = 100,
     }

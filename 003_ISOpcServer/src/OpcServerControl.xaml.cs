@@ -3,6 +3,7 @@ using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using AspenTech.AspenOperatorTraining.Infrastructure;
+using AspenTech.AspenOperatorTraining.Localization;
 using IS.Communication;
 using IS.Core;
 
@@ -15,6 +16,7 @@ namespace IS.OpcServer
     public partial class OpcServerControl : UserControl, IAOTCommonControl
     {
         private readonly ServerConfig _Config = new ServerConfig();
+        private bool _Started;
 
         public OpcServerControl()
         {
@@ -29,7 +31,7 @@ namespace IS.OpcServer
             set { SetValue(ViewModelProperty, value); }
         }
 
-        public static readonly DependencyProperty TabTitleProperty = DependencyProperty.Register("TabTitle", typeof(string), typeof(OpcServerControl), new UIPropertyMetadata("OPC Server"));
+        public static readonly DependencyProperty TabTitleProperty = DependencyProperty.Register("TabTitle", typeof(string), typeof(OpcServerControl), new UIPropertyMetadata(AOTResource.TAB_DEFAULT_OPCSERVER_NAME));
 
         public string TabTitle
         {
@@ -113,6 +115,7 @@ namespace IS.OpcServer
         private void ShowResult(CommandComplexParameter parameter, string kind)
         {
             bool started = parameter.Results.Count > 0 && (bool)parameter.Results[0];
+            _Started |= started;
             PART_Status.Text = string.Format(started ? "{0} server started." : "{0} server could not be started (see log).", kind);
         }
 
@@ -138,12 +141,14 @@ namespace IS.OpcServer
         }
 
         /// <summary>
-        /// Stops the server started for the communication; the communication itself is left open.
+        /// Stops the server started here (StopServer kills every server process of a synchronised
+        /// project); the communication itself is left open.
         /// </summary>
         public void Dispose()
         {
-            if (ViewModel != null && Communication != null)
+            if (_Started && ViewModel != null && Communication != null)
                 ViewModel.RunCommand("StopServer", Communication);
+            _Started = false;
         }
     }
 }

@@ -2,6 +2,7 @@ using AspenTech.AspenOperatorTraining.Infrastructure;
 using AspenTech.AspenOperatorTraining.Localization;
 using AspenTech.Visualisation.CommonShell;
 using IS.Core;
+using Action = System.Action;
 using Unity;
 using System;
 using System.ComponentModel;

@@ -425,6 +425,10 @@ namespace IS.Runtime
                 case "RuntimeTabOpen":
                     RuntimeTabOpen(args);
                     break;
+                // A re-activated tab rebuilds from the loaded result, published again as a new list.
+                case "RuntimeTabLoadActivate":
+                    LoadFinishedParams = LoadFinishedParams == null ? null : new List<object>(LoadFinishedParams);
+                    break;
 
                 // A null Parameter stops the status updates and any other value starts them. A
                 // non-CommandGeneralParameter argument throws.
@@ -673,7 +677,7 @@ namespace IS.Runtime
 
                     foreach (var alarm in communicationAcknowledgeSelected.Alarms.Where(a => a.IsSelected))
                     {
-                        alarm.Status = AlarmStatuses.Ack;
+                        alarm.Status = AlarmStatuses.Acknowledged;
                     }
                     break;
 
@@ -684,7 +688,7 @@ namespace IS.Runtime
 
                     foreach (var alarm in communicationAcknowledgeAll.Alarms)
                     {
-                        alarm.Status = AlarmStatuses.Ack;
+                        alarm.Status = AlarmStatuses.Acknowledged;
                     }
                     break;
 
@@ -1180,7 +1184,7 @@ namespace IS.Runtime
                     {
                         communication = new CommunicationSimit(project);
                     }
-                    else if (project.Globals.ConnectionType == ConnectionTypes.PcxSim)  //PCXSim Direct Connection
+                    else if (project.Globals.ConnectionType == ConnectionTypes.PCXSim)  //PCXSim Direct Connection
                     {
                         communication = new CommunicationPCXSim(project);
                     }
@@ -1192,14 +1196,14 @@ namespace IS.Runtime
                     {
                         communication = new CommunicationDeltaV(project);
                     }
-                    else if (project.Globals.ConnectionType == ConnectionTypes.BatchHysys || project.Globals.ConnectionType == ConnectionTypes.Dynsim)
+                    else if (project.Globals.ConnectionType == ConnectionTypes.ACM || project.Globals.ConnectionType == ConnectionTypes.AspenDynamics)
                     {
                         var ac = new CommunicationAPDynamics(project, true);
 
                         UnityContainer.BuildUp(ac);
                         communication = ac;
                     }
-                    else if (project.Globals.ConnectionType == ConnectionTypes.File)
+                    else if (project.Globals.ConnectionType == ConnectionTypes.External)
                     {
                         communication = new CommunicationExt(project);
                     }
@@ -1279,7 +1283,7 @@ namespace IS.Runtime
             var c = new CommunicationManager(project);
 
             UnityContainer.BuildUp(c);
-            c.Initialise(project);
+            c.Initialise(project, true);
 
             communication = c;
 
@@ -1302,8 +1306,7 @@ namespace IS.Runtime
 
         /// <summary>
         /// For a single link, a failed load moves to LoadFailState with an empty parameter list,
-        /// and LoadFinish is never called. loadSucc ends up true only for a Synchro, and false for
-        /// a single link even when it loaded.
+        /// and LoadFinish is never called. isSynchro is true only for a Synchro.
         /// </summary>
         private void LoadFinished(ICommunication communication, ProjectRuntime project, List<XmlNode> Nodes, List<CommunicationBase> Coms)
         {
@@ -1311,14 +1314,14 @@ namespace IS.Runtime
             {
                 List<object> loadFinishedParams = new List<object>();
 
-                bool loadSucc;
+                bool isSynchro;
                 if (communication is CommunicationManager)
                 {
-                    loadSucc = true;
+                    isSynchro = true;
                 }
                 else if (communication is CommunicationBase)
                 {
-                    loadSucc = false;
+                    isSynchro = false;
                     if (!(communication as CommunicationBase)._isLoadSuccess)
                     {
                         LoadFinishedParams = loadFinishedParams;
@@ -1329,16 +1332,18 @@ namespace IS.Runtime
                 else
                 {
                     Logs.CurrentLog.AddNew("Communication type is incorrect.", Helper.LogType.Exception);
+                    LoadFinishedParams = loadFinishedParams;
+                    ChangeState("LoadFailState");
                     return;
                 }
-                loadFinishedParams.Add(loadSucc);
+                loadFinishedParams.Add(isSynchro);
                 loadFinishedParams.Add(Nodes);
                 loadFinishedParams.Add(Coms);
 
                 LoadFinish(communication, project);
 
                 // The parameters are published before the state changes to LoadedState, so
-                // handlers of that change see the list [loadSucc, Nodes, Coms].
+                // handlers of that change see the list [isSynchro, Nodes, Coms].
                 LoadFinishedParams = loadFinishedParams;
                 ChangeState("LoadedState");
             }

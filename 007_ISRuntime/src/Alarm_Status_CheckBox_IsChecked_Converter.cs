@@ -13,7 +13,7 @@ namespace IS.Runtime
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            if ((AlarmStatuses)value == AlarmStatuses.Off) { return true; }
+            if ((AlarmStatuses)value == AlarmStatuses.NoAlarm) { return true; }
             return false;
         }
 
@@ -21,7 +21,7 @@ namespace IS.Runtime
         {
             // Only a ticked box maps back, to Off; an unticked box has no single status to return
             // and throws.
-            if ((bool)value) { return (AlarmStatuses)AlarmStatuses.Off; }
+            if ((bool)value) { return (AlarmStatuses)AlarmStatuses.NoAlarm; }
             throw new Exception();
         }
     }

@@ -13,7 +13,7 @@ namespace IS.Runtime
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            if ((AlarmStatuses)value == AlarmStatuses.Off) { return false; }
+            if ((AlarmStatuses)value == AlarmStatuses.NoAlarm) { return false; }
             return true;
         }
 

@@ -9,6 +9,7 @@ using AspenTech.AspenOperatorTraining.Localization;
 using IS.Communication;
 using IS.Controls;
 using IS.Core;
+using Action = System.Action;
 using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Composite.Presentation.Events;
 using Unity;
@@ -462,7 +463,7 @@ namespace IS.Runtime
             NumberOfVariables = Manager.Count.ToString();
 
             // Only entries with a Variable can count as integrated.
-            int iNumberOfIntegratedVariables = Manager.Where(p => p.Variable != null && p.Variable.PI_Type == PerformanceIndicatorTypes.Integrated).Count();
+            int iNumberOfIntegratedVariables = Manager.Where(p => p.Variable != null && p.Variable.PI_Type == PerformanceIndicatorTypes.Integrate).Count();
             NumberOfIntegratedVariables = iNumberOfIntegratedVariables.ToString();
             // Every entry not counted as integrated is counted as threshold, including entries
             // whose Variable is null. For example, 5 entries with 2 integrated give 3 threshold.

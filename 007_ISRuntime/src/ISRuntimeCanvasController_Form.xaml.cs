@@ -138,7 +138,7 @@ namespace IS.Runtime
         private void ChangeMode()
         {
             // OP status below Good locks the output in every mode, ahead of the mode switch.
-            if (Element != null && Element.FacePlate != null && Element.FacePlate.OP is Variable && ((int)(Element.FacePlate.OP as Variable).Status < (int)Statuses.Good))
+            if (Element != null && Element.FacePlate != null && Element.FacePlate.OP is Variable && ((int)(Element.FacePlate.OP as Variable).Status < (int)VariableStatus.Good))
             {
                 PART_Controller.PART_Slider_OP.IsEnabled = false;
                 PART_Controller.PART_Text_OP.IsReadOnly = true;

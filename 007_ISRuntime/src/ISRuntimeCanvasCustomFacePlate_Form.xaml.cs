@@ -6,6 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using IS.Communication;
+using IS.Controls;
 
 namespace IS.Runtime
 {

@@ -87,8 +87,8 @@ namespace IS.Runtime
             if (Injection.ConvertTo<double>(v.Value) > this.LevelValue2) fill = this.LevelFill2;
             else if (Injection.ConvertTo<double>(v.Value) > this.LevelValue1) fill = this.LevelFill1;
 
-            // ISOr0 fills from the left; any other orientation fills from the bottom up.
-            if (this.Orientation == ISOrientations.ISOr0)
+            // Horizontal fills from the left; any other orientation fills from the bottom up.
+            if (this.Orientation == Orientation.Horizontal)
             {
                 drawingContext.DrawRectangle(fill,
                        new Pen(this.Stroke, this.StrokeThickness),

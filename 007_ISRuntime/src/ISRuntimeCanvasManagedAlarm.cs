@@ -84,17 +84,17 @@ namespace IS.Runtime
                 // Starts true so that every case not matched below falls through to the inactive
                 // fill.
                 Boolean err = true;
-                // Only the Error and None priorities, in the Active or ActiveAck state, use
+                // Only the Critical and Warning priorities, in the NotAcknowledged or Acknowledged state, use
                 // FillActive; every other combination uses FillInactive.
-                if (a.Status == AlarmStatuses.Active || a.Status == AlarmStatuses.ActiveAck)
+                if (a.Status == AlarmStatuses.NotAcknowledged || a.Status == AlarmStatuses.Acknowledged)
                 {
-                    if (a.Priority == AlarmPriorities.Error)
+                    if (a.Priority == AlarmPriorities.Critical)
                     {
                         Background = FillActive;
                         Content = DefaultText;
                         err = false;
                     }
-                    else if (a.Priority == AlarmPriorities.None)
+                    else if (a.Priority == AlarmPriorities.Warning)
                     {
                         Background = FillActive;
                         Content = DefaultText;

@@ -12,7 +12,9 @@ using AspenTech.AspenOperatorTraining.Localization;
 using AspenTech.Visualisation.Controls.Plot;
 using IS.Communication;
 using IS.Core;
+using Action = System.Action;
 using IS.Helper;
+using static IS.Helper.JobPool;
 
 namespace IS.Runtime
 {
@@ -846,9 +848,9 @@ namespace IS.Runtime
                         return;
                     }
                 }
-                else if (_Communication is CommunicationUniSim)
+                else if (_Communication is CommunicationHysys)
                 {
-                    if ((_Communication as CommunicationUniSim).IsIntegratorRunning)
+                    if ((_Communication as CommunicationHysys).IsIntegratorRunning)
                     {
                         return;
                     }

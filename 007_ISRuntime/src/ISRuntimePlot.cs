@@ -12,6 +12,7 @@ using AspenTech.AspenOperatorTraining.Localization;
 using IS.Communication;
 using IS.Controls;
 using IS.Core;
+using Action = System.Action;
 using IS.Helper;
 using Infragistics.Controls.Charts;
 using System.Windows.Media.Animation;
@@ -656,7 +657,7 @@ namespace IS.Runtime
                         ((series.Series as SplineSeries)).Brush = series.IsEnabled ? series.SeriesColor : base.HiddenBrush;
 
 
-                        cc = new ConfigChangedEventArgs(ConfigChangeType.seriesChange, series.ID, (series.Series as SplineSeries).Brush, e.PropertyName, ConfigChangedEvent, this);
+                        cc = new ConfigChangedEventArgs(ConfigChangeType.colourChange, series.ID, (series.Series as SplineSeries).Brush, e.PropertyName, ConfigChangedEvent, this);
                     }
                 }
                 else if (e.PropertyName == "MinScale")
@@ -670,7 +671,7 @@ namespace IS.Runtime
                         axisConfig.MinScale = axisConfig.Series.Min(a => a.MinScale);
                         axisConfig.YAxis.MinimumValue = axisConfig.MinScale;
 
-                        cc = new ConfigChangedEventArgs(ConfigChangeType.seriesChange, series.ID, axisConfig.YAxis.MinimumValue, e.PropertyName, ConfigChangedEvent, this);
+                        cc = new ConfigChangedEventArgs(ConfigChangeType.colourChange, series.ID, axisConfig.YAxis.MinimumValue, e.PropertyName, ConfigChangedEvent, this);
                     }
                 }
                 else if (e.PropertyName == "MaxScale")
@@ -682,7 +683,7 @@ namespace IS.Runtime
                         axisConfig.MaxScale = axisConfig.Series.Max(a => a.MaxScale);
                         axisConfig.YAxis.MaximumValue = axisConfig.MaxScale;
 
-                        cc = new ConfigChangedEventArgs(ConfigChangeType.seriesChange, series.ID, axisConfig.YAxis.MaximumValue, e.PropertyName, ConfigChangedEvent, this);
+                        cc = new ConfigChangedEventArgs(ConfigChangeType.colourChange, series.ID, axisConfig.YAxis.MaximumValue, e.PropertyName, ConfigChangedEvent, this);
                     }
                 }
                 else if (e.PropertyName == "Axis")

@@ -10,6 +10,7 @@ namespace IS.Runtime
     using AspenTech.AspenOperatorTraining.Infrastructure;
     using AspenTech.AspenOperatorTraining.Localization;
     using Communication;
+    using Variable = IS.Communication.Variable;
     using Infragistics.Controls.Charts;
     using IS.Controls;
     using IS.Core;
@@ -224,7 +225,7 @@ namespace IS.Runtime
             // The panel undocks on its own when the project setting asks for it, or when the
             // element is hosted inside an external tab window. The element's canvas may not be
             // near the main panel in that case.
-            if (Project != null && (this.Project.Globals.OpenFacePlate || VisualTree.FindParent<ISTabExternalWindow>(this.Element) != null))    // Undock by project settings or control is in external window
+            if (Project != null && (this.Project.Globals.OpenFacePlate || VisualTree.FindParent<ISTabExternalWindow>(this.Element as DependencyObject) != null))    // Undock by project settings or control is in external window
             {
                 Point? position = null;
                 if (Element is UIElement)

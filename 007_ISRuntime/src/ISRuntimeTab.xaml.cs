@@ -2,6 +2,7 @@ using AspenTech.AspenOperatorTraining.Infrastructure;
 using IS.Communication;
 using IS.Controls;
 using IS.Core;
+using Action = System.Action;
 using IS.Helper;
 using Microsoft.Practices.Composite.Events;
 using Unity;
@@ -133,6 +134,11 @@ namespace IS.Runtime
 
                     LoadFinished(isSynchro, nodes, coms);
                 }
+                else if (args != null && args.Count == 0)
+                {
+                    // A failed load sends an empty list: only the wait cursor is cleared.
+                    Mouse.OverrideCursor = null;
+                }
             }
         }
 
@@ -220,8 +226,8 @@ namespace IS.Runtime
             // i counts synchros up to the master. The master's position in Project.Synchros
             // selects the matching entry in the view model's project list.
             int i = 0;
-            // Any project that is not of type Can is its own master.
-            if (Project.ProjectType != IS.Core.ProjectTypes.Can)
+            // Any project that is not of type Synchro is its own master.
+            if (Project.ProjectType != IS.Core.ProjectTypes.Synchro)
             {
                 return Project;
             }
@@ -476,7 +482,7 @@ namespace IS.Runtime
                 return;
 
             IS.Core.Project currentProject;
-            if (Project.ProjectType == IS.Core.ProjectTypes.Can)
+            if (Project.ProjectType == IS.Core.ProjectTypes.Synchro)
             {
                 List<IS.Core.Project> projects = ViewModel.GetDataObject("Projects") as List<IS.Core.Project>;
 
@@ -499,7 +505,7 @@ namespace IS.Runtime
             {
                 // Assumes every Curve in Trends is a TrendCurve. Any other type gives a null here
                 // and throws.
-                foreach (Variable v in (c as TrendCurve).Variables)
+                foreach (IS.Core.Variable v in (c as TrendCurve).Variables)
                 {
                     if (v is DynamicVariable)
                     {
@@ -523,7 +529,7 @@ namespace IS.Runtime
                     return;
 
                 Project currentProject;
-                if (Project.ProjectType == IS.Core.ProjectTypes.Can)
+                if (Project.ProjectType == IS.Core.ProjectTypes.Synchro)
                 {
                     List<Project> projects = ViewModel.GetDataObject("Projects") as List<Project>;
 
@@ -631,7 +637,7 @@ namespace IS.Runtime
             XmlNode header = child.Attributes.GetNamedItem("Header");
 
             Project currentProject;
-            if (Project.ProjectType == IS.Core.ProjectTypes.Can)
+            if (Project.ProjectType == IS.Core.ProjectTypes.Synchro)
             {
                 List<Project> projects = ViewModel.GetDataObject("Projects") as List<Project>;
 

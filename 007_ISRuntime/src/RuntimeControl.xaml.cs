@@ -15,7 +15,9 @@ using AspenTech.AspenOperatorTraining.Infrastructure;
 using AspenTech.AspenOperatorTraining.Localization;
 using IS.Communication;
 using IS.Core;
+using Action = System.Action;
 using IS.Helper;
+using Localisation = IS.Helper.Localisation;
 using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Composite.Presentation.Commands;
 using Unity;
@@ -421,6 +423,10 @@ namespace IS.Runtime
         /// </summary>
         private bool CanExecuteStartOpcServerCommand(object args)
         {
+            if (Tab == null || Tab.ViewModel == null)
+            {
+                return false;
+            }
             object synchro = Tab.ViewModel.GetDataObject("Synchro");
             if (synchro != null)
             {
@@ -490,7 +496,7 @@ namespace IS.Runtime
                 return;
             }
 
-            if (Tab.Project.ProjectType == ProjectTypes.Synchronization)
+            if (Tab.Project.ProjectType == ProjectTypes.Synchro)
             {
                 // For synchronisation projects, the project selected in the property grid is
                 // searched if there is one, otherwise the master. If there is neither, no window
@@ -722,13 +728,13 @@ namespace IS.Runtime
                 object communication = Tab.ViewModel.GetDataObject("Communication");
                 if (communication is CommunicationHysys)
                 {
-                    return (communication as CommunicationHysys).IsHysysVisible;
+                    return false /*TMPHV*/;
                 }
                 if (communication is CommunicationAPDynamics)
                 {
                     return (communication as CommunicationAPDynamics).IsACMVisible;
                 }
-                return communication is CommunicationUniSim && (communication as CommunicationUniSim).IsHysysVisible;
+                return communication is CommunicationHysys && false /*TMPHV*/;
             }
         }
 
@@ -1108,6 +1114,7 @@ namespace IS.Runtime
             }
 
             PART_PropertyGrid.Communication = communication as CommunicationBase;
+            Tab.ViewModel.RunCommand("UpdateStatusText", new CommandGeneralParameter { Parameter = true });
 
             // Visibility and snapshot state only change for these two communication types, so only
             // they re-notify those flags and run CommunicationPropertyChanged.
@@ -1150,29 +1157,28 @@ namespace IS.Runtime
             // Set the flag before raising CanExecuteChanged, so each command re-queries against
             // the new value.
             IsLoadFinished = true;
-            // Every command field must already exist, through its property getter, before this
-            // runs, because each one is used without a null check.
-            _RunIntegratorCommand.RaiseCanExecuteChanged();
-            _StopIntegratorCommand.RaiseCanExecuteChanged();
-            _OpenCommunicationCommand.RaiseCanExecuteChanged();
-            _MakeHysysVisibleCommand.RaiseCanExecuteChanged();
-            _EnableWatchdogCommand.RaiseCanExecuteChanged();
-            _PlaySessionCommand.RaiseCanExecuteChanged();
-            _HistorifyCommand.RaiseCanExecuteChanged();
-            _SnapshotsCommand.RaiseCanExecuteChanged();
-            _SaveSnapshotCommand.RaiseCanExecuteChanged();
-            _LoadSnapshotCommand.RaiseCanExecuteChanged();
-            _StartSequenceCommand.RaiseCanExecuteChanged();
-            _StartOpcServerCommand.RaiseCanExecuteChanged();
-            _UpdateProjectCommand.RaiseCanExecuteChanged();
-            _PerformanceIndexCommand.RaiseCanExecuteChanged();
-            _EnableAlarmCommand.RaiseCanExecuteChanged();
-            _AcknowledgeAllCommand.RaiseCanExecuteChanged();
-            _AcknowledgeSelectedCommand.RaiseCanExecuteChanged();
-            _SetSpeedCommand.RaiseCanExecuteChanged();
-            _ShowHistoricalDataCommand.RaiseCanExecuteChanged();
-            _FindTagCommand.RaiseCanExecuteChanged();
-            _ActionLogEnableCommand.RaiseCanExecuteChanged();
+            // A command the ribbon has not created yet through its getter is skipped.
+            _RunIntegratorCommand?.RaiseCanExecuteChanged();
+            _StopIntegratorCommand?.RaiseCanExecuteChanged();
+            _OpenCommunicationCommand?.RaiseCanExecuteChanged();
+            _MakeHysysVisibleCommand?.RaiseCanExecuteChanged();
+            _EnableWatchdogCommand?.RaiseCanExecuteChanged();
+            _PlaySessionCommand?.RaiseCanExecuteChanged();
+            _HistorifyCommand?.RaiseCanExecuteChanged();
+            _SnapshotsCommand?.RaiseCanExecuteChanged();
+            _SaveSnapshotCommand?.RaiseCanExecuteChanged();
+            _LoadSnapshotCommand?.RaiseCanExecuteChanged();
+            _StartSequenceCommand?.RaiseCanExecuteChanged();
+            _StartOpcServerCommand?.RaiseCanExecuteChanged();
+            _UpdateProjectCommand?.RaiseCanExecuteChanged();
+            _PerformanceIndexCommand?.RaiseCanExecuteChanged();
+            _EnableAlarmCommand?.RaiseCanExecuteChanged();
+            _AcknowledgeAllCommand?.RaiseCanExecuteChanged();
+            _AcknowledgeSelectedCommand?.RaiseCanExecuteChanged();
+            _SetSpeedCommand?.RaiseCanExecuteChanged();
+            _ShowHistoricalDataCommand?.RaiseCanExecuteChanged();
+            _FindTagCommand?.RaiseCanExecuteChanged();
+            _ActionLogEnableCommand?.RaiseCanExecuteChanged();
         }
 
         private void HideSequencerToolbar()
@@ -1562,7 +1568,7 @@ namespace IS.Runtime
                         {
                             filter = "ACM files (*.acmf)|*.acmf";
                         }
-                        else if (Tab.Project.Globals.ConnectionType == ConnectionTypes.AspenPlusDynamics)
+                        else if (Tab.Project.Globals.ConnectionType == ConnectionTypes.AspenDynamics)
                         {
                             filter = "Aspen Plus Dynamics (*.dynf)|*.dynf";
                         }
@@ -1942,7 +1948,7 @@ namespace IS.Runtime
                 return;
             }
 
-            if (Tab.Project.ProjectType == ProjectTypes.Synchronization)
+            if (Tab.Project.ProjectType == ProjectTypes.Synchro)
             {
                 if (!(Tab.ViewModel.GetDataObject("Synchro") is CommunicationManager))
                 {

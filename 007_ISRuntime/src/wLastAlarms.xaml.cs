@@ -66,7 +66,7 @@ namespace IS.Runtime
         {
             var a = (AlarmVariable)item;
 
-            return a.Status != AlarmStatuses.Nothing;
+            return a.Status != AlarmStatuses.NoAlarm;
         }
 
         private void btRefresh_Click(object sender, RoutedEventArgs e)

@@ -318,7 +318,6 @@ namespace IS.Runtime
         /// </summary>
         private void btnOk_Click(object sender, RoutedEventArgs e)
         {
-            OK_return = true;
             if (string.IsNullOrEmpty(this.ProjectPath))
             {
                 System.Windows.MessageBox.Show(AOTResource.MODULE_RUNTIME_WINDOW_UPDATEPROJECT_MESSAGE_NEW_FILE_PATH_EMPTY, 

@@ -1,6 +1,6 @@
-// Stand-in for the ABB simulator link library (its link interface and hosted object): an
-// in-process simulator that keeps its running state, speed, simulated time and the states saved
-// under IC and snapshot ids. Each call answers "Success" or the reason it failed.
+// Stand-in for the ABB simulator link library (its link interface and hosted object): one
+// in-process simulator per host and port that keeps its running state, speed, simulated time and
+// the states saved under IC and snapshot ids. Each call answers "Success" or the reason it failed.
 using System;
 using System.Collections.Generic;
 
@@ -24,103 +24,133 @@ namespace IS.Communication
     public class ABBLinkObject : IABBLinkObject
     {
         private const string Success = "Success";
-        private readonly Dictionary<string, double> _ICs = new Dictionary<string, double>();
-        private readonly Dictionary<string, double> _Snapshots = new Dictionary<string, double>();
-        private bool _Connected;
-        private bool _Started;
-        private DateTime? _RunningSince;
-        private float _Speed = 1;
-        private double _SimulatedSeconds;
+        private static readonly Dictionary<string, Simulator> _Simulators = new Dictionary<string, Simulator>();
+        private Simulator _Sim;
 
-        public bool IsRunning { get { return _RunningSince != null; } }
-
-        public double SimulatedSeconds
+        private class Simulator
         {
-            get { return _SimulatedSeconds + (_RunningSince == null ? 0 : (DateTime.Now - _RunningSince.Value).TotalSeconds * _Speed); }
+            public readonly Dictionary<string, double> ICs = new Dictionary<string, double>();
+            public readonly Dictionary<string, double> Snapshots = new Dictionary<string, double>();
+            public bool Started;
+            public DateTime? RunningSince;
+            public float Speed = 1;
+            public double Seconds;
+
+            public double SimulatedSeconds
+            {
+                get { return Seconds + (RunningSince == null ? 0 : (DateTime.Now - RunningSince.Value).TotalSeconds * Speed); }
+            }
+
+            public void Freeze()
+            {
+                Seconds = SimulatedSeconds;
+                RunningSince = null;
+            }
+        }
+
+        public bool IsRunning { get { return _Sim != null && _Sim.RunningSince != null; } }
+
+        public double SimulatedSeconds { get { return _Sim == null ? 0 : _Sim.SimulatedSeconds; } }
+
+        /// <summary>
+        /// Runs a call on the connected simulator (only once started, where asked).
+        /// </summary>
+        private string Do(bool started, Func<Simulator, string> call)
+        {
+            var sim = _Sim;
+            if (sim == null) return "Not connected.";
+            lock (sim)
+            {
+                return started && !sim.Started ? "Simulation not started." : call(sim);
+            }
         }
 
         public string Connect(string host, int port)
         {
             if (string.IsNullOrEmpty(host) || port <= 0)
                 return string.Format("Cannot connect to '{0}:{1}'.", host, port);
-            _Connected = true;
+            lock (_Simulators)
+            {
+                string key = string.Format("{0}:{1}", host, port).ToLowerInvariant();
+                if (!_Simulators.TryGetValue(key, out _Sim)) _Simulators.Add(key, _Sim = new Simulator());
+            }
             return Success;
         }
 
         public string StartSimulation()
         {
-            if (!_Connected) return "Not connected.";
-            _Started = true;
-            return Success;
+            return Do(false, s => { s.Started = true; return Success; });
         }
 
         public string Resume(DateTime start, float speed, bool wait)
         {
-            if (!_Started) return "Simulation not started.";
-            _SimulatedSeconds = SimulatedSeconds;
-            _Speed = speed;
-            _RunningSince = DateTime.Now;
-            return Success;
+            return Do(true, s =>
+            {
+                s.Freeze();
+                s.Speed = speed;
+                s.RunningSince = DateTime.Now;
+                return Success;
+            });
         }
 
         public string StepExecution(int steps, float speed)
         {
-            if (!_Started) return "Simulation not started.";
-            Freeze(0);
-            _Speed = speed;
-            _SimulatedSeconds += steps;
-            return Success;
+            return Do(true, s =>
+            {
+                s.Freeze();
+                s.Speed = speed;
+                s.Seconds += steps;
+                return Success;
+            });
         }
 
         public string Freeze(int wait)
         {
-            _SimulatedSeconds = SimulatedSeconds;
-            _RunningSince = null;
-            return Success;
+            return Do(false, s => { s.Freeze(); return Success; });
         }
 
         public string SaveIC(string id, bool overwrite)
         {
-            if (!overwrite && _ICs.ContainsKey(id)) return string.Format("IC '{0}' exists.", id);
-            _ICs[id] = SimulatedSeconds;
-            return Success;
+            return Do(false, s =>
+            {
+                if (!overwrite && s.ICs.ContainsKey(id)) return string.Format("IC '{0}' exists.", id);
+                s.ICs[id] = s.SimulatedSeconds;
+                return Success;
+            });
         }
 
         public string SaveSnapshot(string id)
         {
-            _Snapshots[id] = SimulatedSeconds;
-            return Success;
+            return Do(false, s => { s.Snapshots[id] = s.SimulatedSeconds; return Success; });
         }
 
         public string LoadIC(string id, bool wait)
         {
-            return Load(_ICs, id);
+            return Do(false, s => Load(s, s.ICs, id));
         }
 
         public string LoadSnapshot(string id)
         {
-            return Load(_Snapshots, id);
+            return Do(false, s => Load(s, s.Snapshots, id));
         }
 
-        private string Load(Dictionary<string, double> saved, string id)
+        private static string Load(Simulator sim, Dictionary<string, double> saved, string id)
         {
             double seconds;
             if (id == null || !saved.TryGetValue(id, out seconds)) return string.Format("'{0}' not found.", id);
-            Freeze(0);
-            _SimulatedSeconds = seconds;
+            sim.Freeze();
+            sim.Seconds = seconds;
             return Success;
         }
 
         public string StopSimulation()
         {
-            Freeze(0);
-            _Started = false;
-            return Success;
+            return Do(false, s => { s.Freeze(); s.Started = false; return Success; });
         }
 
         public string Release()
         {
-            _Connected = false;
+            _Sim = null;
             return Success;
         }
     }

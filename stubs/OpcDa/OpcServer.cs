@@ -1,6 +1,7 @@
 // Stand-in for the OPC DA client library (OPCDA.NET): an in-process server per host and ProgID
-// that holds item values. The simulator side defines items with Publish; clients add, read and
-// write them through a group. Results are HRESULTs: 0 = S_OK.
+// that holds item values. A server starts on the first connect to it; an item comes into being
+// when the simulator side publishes it or a client adds it. Clients add, read and write items
+// through a group. Results are HRESULTs: 0 = S_OK.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,9 +13,9 @@ namespace OPCDA.NET
         public const int E_FAIL = unchecked((int)0x80004005);
         public const int E_UNKNOWNITEMID = unchecked((int)0xC0040007);
 
-        private static readonly Dictionary<string, Dictionary<string, object>> _Servers = new Dictionary<string, Dictionary<string, object>>(StringComparer.OrdinalIgnoreCase);
+        private static readonly Dictionary<string, ServerItems> _Servers = new Dictionary<string, ServerItems>(StringComparer.OrdinalIgnoreCase);
 
-        internal Dictionary<string, object> Items { get; private set; }
+        internal ServerItems Items { get; private set; }
 
         public bool IsConnected { get { return Items != null; } }
 
@@ -28,25 +29,26 @@ namespace OPCDA.NET
         /// </summary>
         public static void Publish(string host, string progId, string itemId, object value)
         {
+            var items = GetServer(host, progId);
+            lock (items)
+                items[itemId] = value;
+        }
+
+        private static ServerItems GetServer(string host, string progId)
+        {
             lock (_Servers)
             {
-                Dictionary<string, object> items;
+                ServerItems items;
                 if (!_Servers.TryGetValue(Key(host, progId), out items))
-                    _Servers.Add(Key(host, progId), items = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase));
-                lock (items)
-                    items[itemId] = value;
+                    _Servers.Add(Key(host, progId), items = new ServerItems());
+                return items;
             }
         }
 
         public int Connect(string host, string progId)
         {
             if (string.IsNullOrEmpty(progId)) return E_FAIL;
-            lock (_Servers)
-            {
-                Dictionary<string, object> items;
-                if (!_Servers.TryGetValue(Key(host, progId), out items)) return E_FAIL;
-                Items = items;
-            }
+            Items = GetServer(host, progId);
             return 0;
         }
 
@@ -81,7 +83,7 @@ namespace OPCDA.NET
 
         public int UpdateRate { get; set; }
 
-        private Dictionary<string, object> Items
+        private ServerItems Items
         {
             get
             {
@@ -98,7 +100,8 @@ namespace OPCDA.NET
             {
                 return itemIds.Select(id =>
                 {
-                    if (!items.ContainsKey(id)) return OpcServer.E_UNKNOWNITEMID;
+                    if (string.IsNullOrEmpty(id)) return OpcServer.E_UNKNOWNITEMID;
+                    if (!items.ContainsKey(id)) items.Add(id, null);
                     _Added.Add(id);
                     return 0;
                 }).ToArray();
@@ -110,6 +113,7 @@ namespace OPCDA.NET
             var items = Items;
             lock (items)
             {
+                items.Scan();
                 errors = itemIds.Select(id => _Added.Contains(id) ? 0 : OpcServer.E_UNKNOWNITEMID).ToArray();
                 return itemIds.Select(id => _Added.Contains(id) ? items[id] : null).ToArray();
             }

@@ -1,6 +1,7 @@
 // Stand-in for the OPC UA client library (Advosol.EasyUA): sessions to in-process servers, one
-// per endpoint URL, each holding variable nodes in namespace 2 under one root object. The server
-// side defines nodes with Publish; clients browse, read and write them.
+// per endpoint URL (opc.tcp://...), each holding variable nodes in namespace 2 under one root
+// object. A server starts on the first session to it; a node comes into being when the server side
+// publishes it or a client first reads it. Clients browse, read and write nodes.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -92,10 +93,13 @@ namespace Advosol.EasyUA
 
         public void Connect(UserIdentity user)
         {
+            Uri uri;
+            if (!Uri.TryCreate(_Url, UriKind.Absolute, out uri) || uri.Scheme != "opc.tcp")
+                throw new InvalidOperationException(string.Format("No server at '{0}'.", _Url));
             lock (UaClient.Servers)
             {
                 if (!UaClient.Servers.TryGetValue(_Url, out _Nodes))
-                    throw new InvalidOperationException(string.Format("No server at '{0}'.", _Url));
+                    UaClient.Servers.Add(_Url, _Nodes = new Dictionary<string, object>());
             }
             if (StatusChange != null)
                 StatusChange(this, new StatusCheckEventArgs { CurrentState = "Connected", CurrentTime = DateTime.Now });
@@ -116,7 +120,8 @@ namespace Advosol.EasyUA
             var nodes = Nodes;
             lock (nodes)
             {
-                if (nodeId.NamespaceIndex != UaClient.NamespaceIndex || !nodes.ContainsKey(nodeId.Identifier)) return null;
+                if (nodeId.NamespaceIndex != UaClient.NamespaceIndex || string.IsNullOrEmpty(nodeId.Identifier)) return null;
+                if (!nodes.ContainsKey(nodeId.Identifier)) nodes.Add(nodeId.Identifier, null);
             }
             return new VariableNode { NodeId = nodeId, NodeClass = NodeClass.Variable };
         }

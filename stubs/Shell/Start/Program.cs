@@ -53,6 +53,7 @@ namespace IS.Start
         {
             new IS.Controls.Module(container, catalog, registry).Initialize();
             new IS.Communication.Module(container, catalog).Initialize();
+            new IS.OpcServer.Module(container, catalog).Initialize();
             new IS.Editor.Module(container, catalog).Initialize();
             new IS.Tools.HistoricalData.Module(container, catalog).Initialize();
         }

@@ -1,0 +1,321 @@
+// Stand-in for the automation objects of the simulator that CommunicationAPDynamics reaches by the
+// ProgIDs "ACM Application" and "AD Application" (late-bound). A document is a text file, one line
+// per flowsheet variable: form, path, tag, spec, value (tab-separated); lines
+// "@snapshot, description, path, value" hold the results' snapshots. Anything else is skipped.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+
+namespace APDynamicsCom
+{
+    [ProgId("ACM Application")]
+    public class AcmApplication : ModelerApplication
+    {
+    }
+
+    [ProgId("AD Application")]
+    public class AdApplication : ModelerApplication
+    {
+    }
+
+    public class ModelerApplication
+    {
+        public bool Visible { get; set; }
+
+        /// <summary>
+        /// The open document's simulation; null when none is open.
+        /// </summary>
+        public Simulation Simulation { get; private set; }
+
+        public void OpenDocument(string path)
+        {
+            Simulation = Simulation.Read(path);
+        }
+
+        public void CloseDocument(bool save)
+        {
+            Simulation = null;
+        }
+
+        public void SaveDocumentAs(string path, bool overwrite)
+        {
+            if (Simulation == null) throw new InvalidOperationException("No document open.");
+            if (!overwrite && File.Exists(path)) throw new IOException(string.Format("'{0}' exists.", path));
+            Simulation.Write(path);
+        }
+
+        /// <summary>
+        /// Brings the window to the front: the stand-in has none.
+        /// </summary>
+        public void Activate()
+        {
+        }
+
+        public void Quit()
+        {
+            Simulation = null;
+        }
+    }
+
+    public class Simulation
+    {
+        private double _EndStepCount;
+
+        public Simulation()
+        {
+            Flowsheet = new Flowsheet();
+            Results = new Results(Flowsheet);
+            TimeSettings = new TimeSettings();
+        }
+
+        public Flowsheet Flowsheet { get; private set; }
+
+        public Results Results { get; private set; }
+
+        public TimeSettings TimeSettings { get; private set; }
+
+        public string Termination { get; set; }
+
+        public bool Running { get; private set; }
+
+        /// <summary>
+        /// Steps run so far.
+        /// </summary>
+        public double Time { get; private set; }
+
+        /// <summary>
+        /// Setting it runs that many more steps.
+        /// </summary>
+        public double EndStepCount
+        {
+            get { return _EndStepCount; }
+            set
+            {
+                _EndStepCount = value;
+                Time += value;
+            }
+        }
+
+        public void Run(bool wait)
+        {
+            Running = true;
+        }
+
+        public void Pause()
+        {
+            Running = false;
+        }
+
+        internal static Simulation Read(string path)
+        {
+            var simulation = new Simulation();
+            foreach (var fields in File.ReadAllLines(path).Select(l => l.Split('\t')))
+            {
+                double value;
+                if (fields.Length < 4 || !double.TryParse(fields[fields.Length - 1], NumberStyles.Float, CultureInfo.InvariantCulture, out value)) continue;
+                if (fields[0] == "@snapshot") simulation.Results.Add(fields[1], fields[2], value);
+                else if (fields.Length == 5) simulation.Flowsheet.Add(fields[0], fields[1], fields[2], fields[3], value);
+            }
+            return simulation;
+        }
+
+        internal void Write(string path)
+        {
+            File.WriteAllLines(path, Flowsheet.Lines().Concat(Results.Lines()));
+        }
+    }
+
+    public class TimeSettings
+    {
+        public TimeSettings()
+        {
+            Options = new TimeOptions();
+        }
+
+        public TimeOptions Options { get; private set; }
+    }
+
+    public class TimeOptions
+    {
+        public double CommunicationInterval { get; set; }
+
+        public string CommunicationUnits { get; set; }
+
+        public double RealTimeSyncFactor { get; set; }
+    }
+
+    public class FlowsheetVariable
+    {
+        public string Path { get; internal set; }
+
+        public string Tag { get; internal set; }
+
+        public string Spec { get; internal set; }
+
+        public double Value { get; set; }
+    }
+
+    public class Flowsheet
+    {
+        private readonly Dictionary<string, Form> _Forms = new Dictionary<string, Form>(StringComparer.OrdinalIgnoreCase);
+        internal readonly Dictionary<string, FlowsheetVariable> Variables = new Dictionary<string, FlowsheetVariable>(StringComparer.OrdinalIgnoreCase);
+
+        internal void Add(string form, string path, string tag, string spec, double value)
+        {
+            FlowsheetVariable variable;
+            if (!Variables.TryGetValue(path, out variable))
+                Variables.Add(path, variable = new FlowsheetVariable { Path = path, Tag = tag, Spec = spec, Value = value });
+            Form f;
+            if (!_Forms.TryGetValue(form, out f)) _Forms.Add(form, f = new Form(form));
+            f.Variables.Add(variable);
+        }
+
+        public Form Forms(string name)
+        {
+            Form form;
+            return name != null && _Forms.TryGetValue(name, out form) ? form : null;
+        }
+
+        public FlowsheetVariable Resolve(string path)
+        {
+            FlowsheetVariable variable;
+            return path != null && Variables.TryGetValue(path, out variable) ? variable : null;
+        }
+
+        internal IEnumerable<string> Lines()
+        {
+            return _Forms.Values.SelectMany(f => f.Variables.Select(v => string.Join("\t", f.Name, v.Path, v.Tag, v.Spec, v.Value.ToString("R", CultureInfo.InvariantCulture))));
+        }
+    }
+
+    /// <summary>
+    /// A form (process data table): its variables, read and written by tag, in the given order.
+    /// </summary>
+    public class Form
+    {
+        internal readonly List<FlowsheetVariable> Variables = new List<FlowsheetVariable>();
+
+        internal Form(string name)
+        {
+            Name = name;
+        }
+
+        public string Name { get; private set; }
+
+        public string[] VariablesPaths
+        {
+            get { return Variables.Select(v => v.Path).ToArray(); }
+        }
+
+        private FlowsheetVariable ByTag(object tag)
+        {
+            var variable = Variables.FirstOrDefault(v => string.Equals(v.Tag, Convert.ToString(tag), StringComparison.OrdinalIgnoreCase));
+            if (variable == null) throw new ArgumentException(string.Format("No variable tagged '{0}' in form '{1}'.", tag, Name));
+            return variable;
+        }
+
+        public object[] GetVariableValues(object[] tags)
+        {
+            return tags.Select(t => (object)ByTag(t).Value).ToArray();
+        }
+
+        /// <summary>
+        /// Only Fixed and Initial variables take a value; the others are computed.
+        /// </summary>
+        public void SetVariableValues(object[] tags, object[] values)
+        {
+            if (tags.Length != values.Length) throw new ArgumentException("Tags and values differ in count.");
+            for (int i = 0; i < tags.Length; i++)
+            {
+                var variable = ByTag(tags[i]);
+                if (variable.Spec == "Fixed" || variable.Spec == "Initial")
+                    variable.Value = Convert.ToDouble(values[i], CultureInfo.InvariantCulture);
+            }
+        }
+    }
+
+    public class Snapshot
+    {
+        internal readonly Dictionary<string, double> Values = new Dictionary<string, double>(StringComparer.OrdinalIgnoreCase);
+
+        public string Description { get; internal set; }
+    }
+
+    public class Results
+    {
+        private readonly Flowsheet _Flowsheet;
+        private readonly List<Snapshot> _Snapshots = new List<Snapshot>();
+
+        internal Results(Flowsheet flowsheet)
+        {
+            _Flowsheet = flowsheet;
+        }
+
+        public bool AutoSnapshot { get; set; }
+
+        public int SnapshotCount
+        {
+            get { return _Snapshots.Count; }
+        }
+
+        /// <summary>
+        /// Re-reads the results list: the stand-in keeps it up to date.
+        /// </summary>
+        public void Refresh()
+        {
+        }
+
+        public Snapshot GetSnapshot(int index)
+        {
+            return _Snapshots[index];
+        }
+
+        public void Delete(Snapshot snapshot)
+        {
+            _Snapshots.Remove(snapshot);
+        }
+
+        public Snapshot TakeSnapshot(string description)
+        {
+            var snapshot = new Snapshot { Description = description };
+            foreach (var v in _Flowsheet.Variables.Values) snapshot.Values[v.Path] = v.Value;
+            _Snapshots.Add(snapshot);
+            return snapshot;
+        }
+
+        public Snapshot FindSnapshot(string description)
+        {
+            return _Snapshots.LastOrDefault(s => s.Description == description);
+        }
+
+        public void CopyValues(Snapshot snapshot)
+        {
+            foreach (var value in snapshot.Values)
+            {
+                var variable = _Flowsheet.Resolve(value.Key);
+                if (variable != null) variable.Value = value.Value;
+            }
+        }
+
+        internal void Add(string description, string path, double value)
+        {
+            var snapshot = _Snapshots.LastOrDefault(s => s.Description == description) ?? TakeEmpty(description);
+            snapshot.Values[path] = value;
+        }
+
+        private Snapshot TakeEmpty(string description)
+        {
+            var snapshot = new Snapshot { Description = description };
+            _Snapshots.Add(snapshot);
+            return snapshot;
+        }
+
+        internal IEnumerable<string> Lines()
+        {
+            return _Snapshots.SelectMany(s => s.Values.Select(v => string.Join("\t", "@snapshot", s.Description, v.Key, v.Value.ToString("R", CultureInfo.InvariantCulture))));
+        }
+    }
+}

@@ -1,0 +1,105 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using IS.Communication;
+using IS.Helper;
+using IS.OpcServer;
+using OpcBridge;
+using Xunit;
+using Variable = IS.Communication.Variable;
+using Variables = IS.Communication.Variables;
+using ConfigurationData = IS.OpcServer.ConfigurationData;
+
+namespace IS.Tests.OpcServer
+{
+    public class OpcServerTests
+    {
+        [Fact]
+        public void Settings_AreWrittenToTheirOwnFileAndReadBack()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "is-opc-tests", Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            string storePath = ApplicationSessionInformation.StorePath;
+            ApplicationSessionInformation.StorePath = folder;
+
+            Assert.NotNull(ConfigurationData.Deserialize());
+            new ConfigurationData().Serialize();
+
+            Assert.True(File.Exists(Path.Combine(folder, "config_opc_server.set")));
+            Assert.False(File.Exists(Path.Combine(folder, "config_historical_data.set")));
+            Assert.IsType<ConfigurationData>(ConfigurationData.Deserialize());
+            ApplicationSessionInformation.StorePath = storePath;
+            Directory.Delete(folder, true);
+        }
+
+        /// <summary>
+        /// The server reaches the bridge through the named endpoint "DAServerAccess", so it runs in
+        /// a domain whose configuration names it (an http binding, which Mono runs).
+        /// </summary>
+        [Fact]
+        public void DaServer_SendsVariablesWithAccessFromStatus_AndSavesClientWrites()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            string config = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".config");
+            File.WriteAllText(config, string.Format(
+                "<configuration><system.serviceModel><client><endpoint name=\"DAServerAccess\" address=\"http://localhost:{0}/DAServerAccess\" " +
+                "binding=\"basicHttpBinding\" contract=\"IS.OpcServerShared.IServerAccessChn\" /></client></system.serviceModel></configuration>", port));
+            var domain = AppDomain.CreateDomain("OpcServer", null, new AppDomainSetup { ApplicationBase = AppDomain.CurrentDomain.BaseDirectory, ConfigurationFile = config });
+            try
+            {
+                var run = (ServerRun)domain.CreateInstanceAndUnwrap(typeof(ServerRun).Assembly.FullName, typeof(ServerRun).FullName);
+                string[] result = run.Run(port);
+
+                Assert.Equal(new[] { "TI-1|1|192|5", "FV-1|3|192|1", "XV-1|1|192|0", "saved 7.5" }, result);
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+                File.Delete(config);
+            }
+        }
+
+        public class ServerRun : MarshalByRefObject
+        {
+            public string[] Run(int port)
+            {
+                var store = new ItemStore();
+                var host = store.Open(string.Format("http://localhost:{0}/DAServerAccess", port));
+                var communication = new CommunicationBase(null) { Name = "Plant", Variables = new Variables() };
+                communication.Variables.Add(new Variable { ID = Guid.NewGuid(), Name = " TI-1 ", HysysVar = "a", Value = 5.0, Status = VariableStatus.Read });
+                var valve = new Variable { ID = Guid.NewGuid(), Name = "FV-1", HysysVar = "b", Value = 1.0, Status = VariableStatus.ReadWrite };
+                communication.Variables.Add(valve);
+                communication.Variables.Add(new Variable { ID = Guid.NewGuid(), Name = "XV-1", HysysVar = "c", Value = 0.0, Status = VariableStatus.Invalid });
+                string exe = Path.GetTempFileName();
+                var server = new Server(exe, communication, "", "", "", "", true);
+                try
+                {
+                    server.StartDAService();
+                    for (int i = 0; i < 100 && store.ReadAll().Count < 3; i++)
+                        Thread.Sleep(100);
+                    var items = new[] { "TI-1", "FV-1", "XV-1" }.Select(store.Read)
+                        .Select(d => d == null ? "missing" : string.Format(CultureInfo.InvariantCulture, "{0}|{1}|{2}|{3}", d.ID, d.Access, d.Quality, d.Value)).ToList();
+
+                    store.Write("FV-1", 7.5);
+                    for (int i = 0; i < 100 && valve.Value_ToSave == null; i++)
+                        Thread.Sleep(100);
+                    items.Add(string.Format(CultureInfo.InvariantCulture, "saved {0}", valve.Value_ToSave));
+                    return items.ToArray();
+                }
+                finally
+                {
+                    server.Dispose();
+                    host.Abort();
+                    File.Delete(exe);
+                }
+            }
+        }
+    }
+}
