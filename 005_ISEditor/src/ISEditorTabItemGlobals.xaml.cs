@@ -1796,6 +1796,7 @@ namespace IS.Editor
             ConnectionTypesOrder.Add(ConnectionTypes.Simit);
             ConnectionTypesOrder.Add(ConnectionTypes.ABB);
             ConnectionTypesOrder.Add(ConnectionTypes.DeltaV);
+            ConnectionTypesOrder.Add(ConnectionTypes.VMGSim);
 
             return ConnectionTypesOrder;
         }

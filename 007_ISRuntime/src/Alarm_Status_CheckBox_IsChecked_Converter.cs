@@ -6,22 +6,22 @@ using IS.Communication;
 namespace IS.Runtime
 {
     /// <summary>
-    /// Maps an alarm's off state to a checkbox tick: Off gives true, every other status gives
+    /// Maps an alarm's acknowledged state to a checkbox tick: Acknowledged gives true, every other status gives
     /// false.
     /// </summary>
     public class Alarm_Status_CheckBox_IsChecked_Converter : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            if ((AlarmStatuses)value == AlarmStatuses.NoAlarm) { return true; }
+            if ((AlarmStatuses)value == AlarmStatuses.Acknowledged) { return true; }
             return false;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // Only a ticked box maps back, to Off; an unticked box has no single status to return
+            // Only a ticked box maps back, to Acknowledged; an unticked box has no single status to return
             // and throws.
-            if ((bool)value) { return (AlarmStatuses)AlarmStatuses.NoAlarm; }
+            if ((bool)value) { return (AlarmStatuses)AlarmStatuses.Acknowledged; }
             throw new Exception();
         }
     }

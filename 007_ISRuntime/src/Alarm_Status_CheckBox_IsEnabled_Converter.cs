@@ -6,14 +6,14 @@ using IS.Communication;
 namespace IS.Runtime
 {
     /// <summary>
-    /// Disables the checkbox once the alarm is Off, so it can only be ticked while the alarm is in
+    /// Disables the checkbox once the alarm is Acknowledged, so it can only be ticked while the alarm is in
     /// some other state.
     /// </summary>
     public class Alarm_Status_CheckBox_IsEnabled_Converter : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            if ((AlarmStatuses)value == AlarmStatuses.NoAlarm) { return false; }
+            if ((AlarmStatuses)value == AlarmStatuses.Acknowledged) { return false; }
             return true;
         }
 

@@ -728,13 +728,13 @@ namespace IS.Runtime
                 object communication = Tab.ViewModel.GetDataObject("Communication");
                 if (communication is CommunicationHysys)
                 {
-                    return false /*TMPHV*/;
+                    return (communication as CommunicationHysys).IsHysysVisible;
                 }
                 if (communication is CommunicationAPDynamics)
                 {
                     return (communication as CommunicationAPDynamics).IsACMVisible;
                 }
-                return communication is CommunicationHysys && false /*TMPHV*/;
+                return communication is CommunicationHysys && (communication as CommunicationHysys).IsHysysVisible;
             }
         }
 

@@ -1,6 +1,6 @@
 // Stand-in for the OPC DA client library (OPCDA.NET): an in-process server per host and ProgID
 // that holds item values. A server starts on the first connect to it; an item comes into being
-// when the simulator side publishes it or a client adds it. Clients add, read and write items
+// when the simulator side publishes it or a client adds it (holding 0). Clients add, read and write items
 // through a group. Results are HRESULTs: 0 = S_OK.
 using System;
 using System.Collections.Generic;
@@ -101,7 +101,7 @@ namespace OPCDA.NET
                 return itemIds.Select(id =>
                 {
                     if (string.IsNullOrEmpty(id)) return OpcServer.E_UNKNOWNITEMID;
-                    if (!items.ContainsKey(id)) items.Add(id, null);
+                    if (!items.ContainsKey(id)) items.Add(id, 0.0);
                     _Added.Add(id);
                     return 0;
                 }).ToArray();

@@ -1,7 +1,7 @@
 // Stand-in for the OPC UA client library (Advosol.EasyUA): sessions to in-process servers, one
 // per endpoint URL (opc.tcp://...), each holding variable nodes in namespace 2 under one root
 // object. A server starts on the first session to it; a node comes into being when the server side
-// publishes it or a client first reads it. Clients browse, read and write nodes.
+// publishes it or a client first reads it (holding 0). Clients browse, read and write nodes.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -121,7 +121,7 @@ namespace Advosol.EasyUA
             lock (nodes)
             {
                 if (nodeId.NamespaceIndex != UaClient.NamespaceIndex || string.IsNullOrEmpty(nodeId.Identifier)) return null;
-                if (!nodes.ContainsKey(nodeId.Identifier)) nodes.Add(nodeId.Identifier, null);
+                if (!nodes.ContainsKey(nodeId.Identifier)) nodes.Add(nodeId.Identifier, 0.0);
             }
             return new VariableNode { NodeId = nodeId, NodeClass = NodeClass.Variable };
         }

@@ -22,6 +22,12 @@ namespace IS.Start
                 app.Resources[key] = new Style();
             }
             app.Resources["MyButton"] = new Style(typeof(System.Windows.Controls.Button));
+            // The simulators the drivers reach: the programs found by ProgID and the Simit service.
+            foreach (var simulator in new[] { "APDynamicsCom", "HysysCom", "VMGSimCom" })
+            {
+                System.Reflection.Assembly.Load(simulator);
+            }
+            Siemens.Simit.CS.CSAPI.ControlSystemServer.Start();
 
             IUnityContainer container = new UnityContainer();
             var catalog = new ScreenFactoryCatalog();
