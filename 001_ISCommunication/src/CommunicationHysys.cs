@@ -207,6 +207,21 @@ namespace IS.Communication
             if (appHysys != null) appHysys.Visible = !(bool)appHysys.Visible;
         }
 
+        public bool IsHysysVisible
+        {
+            get
+            {
+                try
+                {
+                    return appHysys != null && (bool)appHysys.Visible;
+                }
+                catch (Exception)
+                {
+                    return false;
+                }
+            }
+        }
+
         public override void Dispose()
         {
             if (_integratorLoop != null) StopIntegrator();

@@ -1207,6 +1207,10 @@ namespace IS.Runtime
                     {
                         communication = new CommunicationExt(project);
                     }
+                    else if (project.Globals.ConnectionType == ConnectionTypes.VMGSim)
+                    {
+                        communication = new CommunicationVMGSim(project, true);
+                    }
                     else
                     {
                         // An unknown connection type ends up in the catch. LoadFinished then sees

@@ -61,6 +61,7 @@ namespace IS.Start
             new IS.Communication.Module(container, catalog).Initialize();
             new IS.OpcServer.Module(container, catalog).Initialize();
             new IS.Editor.Module(container, catalog).Initialize();
+            new IS.Runtime.Module(container, catalog).Initialize();
             new IS.Tools.HistoricalData.Module(container, catalog).Initialize();
         }
     }
