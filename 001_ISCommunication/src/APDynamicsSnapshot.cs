@@ -19,6 +19,7 @@ namespace IS.Communication
         private DateTime _CreationTime;
         private int _Revision;
         private bool _IsAutoSnapshot;
+        private DateTime _Timestamp;
         private double _SimulationTime;
 
         #endregion
@@ -86,6 +87,20 @@ namespace IS.Communication
             }
         }
 
+        public DateTime Timestamp
+        {
+            get
+            {
+                return _Timestamp;
+            }
+            set
+            {
+                if (_Timestamp == value) return;
+                _Timestamp = value;
+                OnChange(nameof(Timestamp));
+            }
+        }
+
         public double SimulationTime
         {
             get
@@ -94,9 +109,11 @@ namespace IS.Communication
             }
             set
             {
+                // Exact double comparison; a NaN never equals itself, so assigning NaN again
+                // always raises a change.
                 if (_SimulationTime == value) return;
                 _SimulationTime = value;
-                OnChange();
+                OnChange(nameof(SimulationTime));
             }
         }
 
