@@ -275,7 +275,7 @@ namespace IS.Communication
                         // BuildUp runs before Initialise so that members injected by the container
                         // are set when Initialise uses them. The container is null when the
                         // parameterless constructor was used.
-                        UnityContainer.BuildUp(communication);
+                        UnityContainer.BuildUp((CommunicationManager)communication);
                         (communication as CommunicationManager).Initialise(project, true);
 
                         break;

@@ -79,15 +79,21 @@ namespace IS.OpcServer
         {
             PART_Communication.ViewModel.SetDataObject("Communication", communication);
             if (startAutomatically && communication != null)
-            {
-                CommunicationManager manager = communication as CommunicationManager;
-                bool ua = manager != null ? manager.InternalOPCServerName() == "OPCUA"
-                                          : ((CommunicationBase)communication)._Project.Globals.OPCServerType == OPCServerTypes.OPCUA;
-                if (ua)
-                    StartUA();
-                else
-                    StartDA();
-            }
+                Start();
+        }
+
+        /// <summary>
+        /// Starts the server kind the project names, the kind "StopServer" stops.
+        /// </summary>
+        private void Start()
+        {
+            CommunicationManager manager = Communication as CommunicationManager;
+            bool ua = manager != null ? manager.InternalOPCServerName() == "OPCUA"
+                                      : Communication != null && ((CommunicationBase)Communication)._Project.Globals.OPCServerType == OPCServerTypes.OPCUA;
+            if (ua)
+                StartUA();
+            else
+                StartDA();
         }
 
         private void StartDA()
@@ -119,14 +125,9 @@ namespace IS.OpcServer
             PART_Status.Text = string.Format(started ? "{0} server started." : "{0} server could not be started (see log).", kind);
         }
 
-        private void btnStartDA_Click(object sender, RoutedEventArgs e)
+        private void btnStart_Click(object sender, RoutedEventArgs e)
         {
-            StartDA();
-        }
-
-        private void btnStartUA_Click(object sender, RoutedEventArgs e)
-        {
-            StartUA();
+            Start();
         }
 
         private void btnStop_Click(object sender, RoutedEventArgs e)
@@ -135,9 +136,13 @@ namespace IS.OpcServer
             PART_Status.Text = "Server stopped.";
         }
 
+        /// <summary>
+        /// The tab also closes the communication it opened.
+        /// </summary>
         public void Closing()
         {
             Dispose();
+            PART_Communication.Closing();
         }
 
         /// <summary>

@@ -97,8 +97,7 @@ namespace IS.Editor
             AOTPlugInScreenSubject screenSubject = new AOTPlugInScreenSubject()
             {
                 PlugIn = this,
-                ViewModel = editorViewModel,
-                CommandParameter = "NewProject"
+                ViewModel = editorViewModel
             };
 
             base.ShowScreen("AOTEditScreenFactory", screenSubject, showScreenOptions);
@@ -589,8 +588,8 @@ namespace IS.Editor
 
         /// <summary>
         /// Forwards Close to the active editor screen's content. It expects the sender's
-        /// DataContext to be a CommonShellWindow whose active screen is an AOTEditScreen; otherwise
-        /// a null dereference is thrown.
+        /// DataContext to be a CommonShellWindow; when its active screen is no AOTEditScreen,
+        /// nothing happens.
         /// </summary>
         private void PART_Ribbon_Close_Click(object sender, RoutedEventArgs e)
         {
@@ -601,7 +600,7 @@ namespace IS.Editor
 
             AOTEditScreen aotEditScreen = window.ActiveScreen as AOTEditScreen;
 
-            if(aotEditScreen.Content is IAOTCommonControl)
+            if(aotEditScreen?.Content is IAOTCommonControl)
             {
                 (aotEditScreen.Content as IAOTCommonControl).RunCommand("PART_Ribbon_Close_Click", null);
             }    
@@ -650,7 +649,7 @@ namespace IS.Editor
 
             AOTEditScreen aotEditScreen = window.ActiveScreen as AOTEditScreen;
 
-            if (aotEditScreen.Content is IAOTCommonControl)
+            if (aotEditScreen?.Content is IAOTCommonControl)
             {
                 (aotEditScreen.Content as IAOTCommonControl).RunCommand("Save", null);
             }
@@ -665,7 +664,7 @@ namespace IS.Editor
 
             AOTEditScreen aotEditScreen = window.ActiveScreen as AOTEditScreen;
 
-            if (aotEditScreen.Content is IAOTCommonControl)
+            if (aotEditScreen?.Content is IAOTCommonControl)
             {
                 (aotEditScreen.Content as IAOTCommonControl).RunCommand("SaveAs", null);
             }
@@ -680,7 +679,7 @@ namespace IS.Editor
 
             AOTEditScreen aotEditScreen = window.ActiveScreen as AOTEditScreen;
 
-            if (aotEditScreen.Content is IAOTCommonControl)
+            if (aotEditScreen?.Content is IAOTCommonControl)
             {
                 (aotEditScreen.Content as IAOTCommonControl).RunCommand("PART_Ribbon_AddCanvasTab_Click", null);
             }
@@ -695,7 +694,7 @@ namespace IS.Editor
 
             AOTEditScreen aotEditScreen = window.ActiveScreen as AOTEditScreen;
 
-            if (aotEditScreen.Content is IAOTCommonControl)
+            if (aotEditScreen?.Content is IAOTCommonControl)
             {
                 (aotEditScreen.Content as IAOTCommonControl).RunCommand("PART_Ribbon_ExportTags_Click", null);
             }
@@ -710,7 +709,7 @@ namespace IS.Editor
 
             AOTEditScreen aotEditScreen = window.ActiveScreen as AOTEditScreen;
 
-            if (aotEditScreen.Content is IAOTCommonControl)
+            if (aotEditScreen?.Content is IAOTCommonControl)
             {
                 (aotEditScreen.Content as IAOTCommonControl).RunCommand("PART_Ribbon_ImportTags_Click", null);
             }
@@ -725,7 +724,7 @@ namespace IS.Editor
 
             AOTEditScreen aotEditScreen = window.ActiveScreen as AOTEditScreen;
 
-            if (aotEditScreen.Content is IAOTCommonControl)
+            if (aotEditScreen?.Content is IAOTCommonControl)
             {
                 (aotEditScreen.Content as IAOTCommonControl).RunCommand("PART_Ribbon_ValidateInputs_Click", null);
             }
@@ -740,7 +739,7 @@ namespace IS.Editor
 
             AOTEditScreen aotEditScreen = window.ActiveScreen as AOTEditScreen;
 
-            if (aotEditScreen.Content is IAOTCommonControl)
+            if (aotEditScreen?.Content is IAOTCommonControl)
             {
                 (aotEditScreen.Content as IAOTCommonControl).RunCommand("PART_Ribbon_ValidateScreens_Click", null);
             }
@@ -755,7 +754,7 @@ namespace IS.Editor
 
             AOTEditScreen aotEditScreen = window.ActiveScreen as AOTEditScreen;
 
-            if (aotEditScreen.Content is IAOTCommonControl)
+            if (aotEditScreen?.Content is IAOTCommonControl)
             {
                 (aotEditScreen.Content as IAOTCommonControl).RunCommand("PART_Ribbon_Runtime_Test_Click", null);
             }

@@ -321,7 +321,7 @@ namespace IS.Runtime
         {
             var slider = sender as ISControllerSlider;
 
-            if (OP != null) OP.Value_ToSave = slider.Value;
+            if (OP != null && slider.IsMouseCaptureWithin) OP.Value_ToSave = slider.Value;
         }
 
         /// <summary>
@@ -333,7 +333,7 @@ namespace IS.Runtime
         {
             var slider = sender as ISControllerSlider;
 
-            if (SP != null) SP.Value_ToSave = slider.Value;
+            if (SP != null && slider.IsMouseCaptureWithin) SP.Value_ToSave = slider.Value;
         }
 
         /// <summary>

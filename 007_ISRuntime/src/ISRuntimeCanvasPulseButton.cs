@@ -241,14 +241,12 @@ namespace IS.Runtime
                 Task.Factory.StartNew(() =>
                 {
                     int count = 0;
-                    // If the tag already reads On, the loop body never runs and Off is never
-                    // written.
-                    while ((double)tag.Value != OnValue)
+                    while (true)
                     {
                         System.Threading.Thread.Sleep(100);
                         // The tag is polled every 100 ms. Once it reads On, the button holds for
                         // Period ms and then writes Off.
-                        if ((double)tag.Value == OnValue)
+                        if (Injection.ConvertTo<double>(tag.Value) == OnValue)
                         {
                             System.Threading.Thread.Sleep(milis);
                             tag.Value_ToSave = Offvalue;

@@ -200,11 +200,11 @@ namespace IS.Tools.HistoricalData
                                 {
                                     DateTime key = DateTime.MinValue;
                                     double val = double.NaN;
-                                    // The timestamp is parsed with the invariant culture, but the
-                                    // value is parsed with the current culture. A row that fails
-                                    // either parse is skipped.
+                                    // Timestamp and value are parsed with the invariant culture,
+                                    // as the recorder writes them. A row that fails either parse
+                                    // is skipped.
                                     if (DateTime.TryParseExact(splitted[0],"yyyyMMddHHmmssffff",CultureInfo.InvariantCulture, DateTimeStyles.None, out key)
-                                        && double.TryParse(splitted[1],out val)
+                                        && double.TryParse(splitted[1], NumberStyles.Float, CultureInfo.InvariantCulture, out val)
                                         )
                                     {
                                         // Dictionary.Add throws on a repeated timestamp, so a

@@ -1,6 +1,8 @@
-// Stand-in for the Composite (Prism) DelegateCommand<T> that the host shell ships.
+// Stand-in for the Composite (Prism) DelegateCommand<T> that the host shell ships. CanExecuteChanged
+// is raised on the thread that made the command, as the user interface needs.
 using System;
 using System.Windows.Input;
+using System.Windows.Threading;
 
 namespace Microsoft.Practices.Composite.Presentation.Commands
 {
@@ -8,6 +10,7 @@ namespace Microsoft.Practices.Composite.Presentation.Commands
     {
         private readonly Action<T> _Execute;
         private readonly Func<T, bool> _CanExecute;
+        private readonly Dispatcher _Dispatcher = Dispatcher.CurrentDispatcher;
 
         public DelegateCommand(Action<T> execute, Func<T, bool> canExecute)
         {
@@ -29,7 +32,19 @@ namespace Microsoft.Practices.Composite.Presentation.Commands
 
         public void RaiseCanExecuteChanged()
         {
-            CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+            var handler = CanExecuteChanged;
+            if (handler == null)
+            {
+                return;
+            }
+            if (_Dispatcher.CheckAccess())
+            {
+                handler(this, EventArgs.Empty);
+            }
+            else
+            {
+                _Dispatcher.BeginInvoke(handler, this, EventArgs.Empty);
+            }
         }
     }
 }

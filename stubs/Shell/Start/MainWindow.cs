@@ -42,6 +42,9 @@ namespace IS.Start
             var closeTab = new Button { Content = "Close tab" };
             closeTab.Click += (s, e) => CloseTab(_Tabs.SelectedItem as TabItem);
             _Commands.Children.Add(closeTab);
+            var closeSideTab = new Button { Content = "Close side tab" };
+            closeSideTab.Click += (s, e) => CloseTab(_SideTabs.SelectedItem as TabItem);
+            _Commands.Children.Add(closeSideTab);
 
             var dock = new DockPanel();
             DockPanel.SetDock(_Ribbon, Dock.Top);
@@ -86,6 +89,13 @@ namespace IS.Start
                 plugIn.ApplySecurity();
                 _PlugIns.Add(plugIn);
                 _Commands.Children.Add(new Button { Content = plugIn.Name, Command = plugIn.Command });
+                if (plugIn.Configuration != null)
+                {
+                    var configuration = plugIn.Configuration;
+                    var settings = new Button { Content = configuration.Header };
+                    settings.Click += (s, e) => ShowConfiguration(configuration);
+                    _Commands.Children.Add(settings);
+                }
                 if (plugIn.MenuItems == null)
                 {
                     continue;
@@ -100,6 +110,26 @@ namespace IS.Start
                     _Commands.Children.Add(button);
                 }
             }
+        }
+
+        /// <summary>
+        /// The host's options dialog for one plug-in's settings page; OK saves them.
+        /// </summary>
+        private void ShowConfiguration(IConfiguration configuration)
+        {
+            var ok = new Button { Content = "OK", IsDefault = true, Width = 80, HorizontalAlignment = HorizontalAlignment.Right };
+            var panel = new DockPanel();
+            DockPanel.SetDock(ok, Dock.Bottom);
+            panel.Children.Add(ok);
+            var viewer = new ScrollViewer { Content = configuration };
+            panel.Children.Add(viewer);
+            var dialog = new Window { Title = configuration.Header, Owner = this, Width = 600, Height = 500, Content = panel };
+            ok.Click += (s, e) => dialog.DialogResult = true;
+            if (dialog.ShowDialog() == true)
+            {
+                configuration.Save();
+            }
+            viewer.Content = null;
         }
 
         public void Feedback(string Feedback, IPlugin Plugin)
@@ -143,19 +173,17 @@ namespace IS.Start
             if (side)
             {
                 _SideTabs.Visibility = Visibility.Visible;
-                if (args.InitialSize.Width > 0)
-                {
-                    _SideTabs.Width = args.InitialSize.Width;
-                }
+                _SideTabs.Width = args.InitialSize.Width > 0 ? args.InitialSize.Width : 500;
             }
             int index = args.InitialLocation == ScreenLocation.BeforeActiveScreen && tabs.SelectedIndex >= 0 ? tabs.SelectedIndex : tabs.Items.Count;
             tabs.Items.Insert(index, tab);
-            tab.IsSelected = true;
             var basic = screen as AOTBasicScreen;
             if (basic != null)
             {
                 basic.InitializeScreen(_Container, args.ScreenSubject, new ScreenState());
             }
+            // Selected once initialized, so the ribbon binds to the screen's finished content.
+            tab.IsSelected = true;
         }
 
         private void OnCloseScreens(AOTCloseScreensEventArgs args)
@@ -186,11 +214,12 @@ namespace IS.Start
         }
 
         /// <summary>
-        /// Removes the tab unless its screen's Closing handlers cancel.
+        /// Removes the tab unless its screen's Closing handlers cancel; a tab already removed (a
+        /// master editor closes its children) is left alone.
         /// </summary>
         private bool CloseTab(TabItem tab)
         {
-            if (tab == null)
+            if (tab == null || tab.Parent == null)
             {
                 return true;
             }

@@ -4,6 +4,7 @@ using System;
 using System.Windows;
 using AspenTech.AspenOperatorTraining.Infrastructure;
 using AspenTech.Visualisation.CommonShell;
+using IS.Helper;
 using Microsoft.Practices.Composite.Events;
 using Unity;
 
@@ -16,6 +17,11 @@ namespace IS.Start
         {
             var app = new Application();
             IS.Helper.Base.Dispatcher = app.Dispatcher;
+            // The session's folders, which the host makes before the parts write into them.
+            foreach (var folder in new[] { ApplicationSessionInformation.StorePath, ApplicationSessionInformation.SessionInformationFolderPath, ApplicationSessionInformation.ActionLogsFolderPath })
+            {
+                System.IO.Directory.CreateDirectory(folder);
+            }
             // The host's theme supplies these keyed styles to the parts' grids and canvas buttons.
             foreach (var key in new[] { "CellValuePresenterStyle", "XamDataGridStyle", "DataRecordCellAreaStyle", "HeaderPrefixAreaStyle" })
             {
