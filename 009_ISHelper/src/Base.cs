@@ -19,9 +19,25 @@ namespace IS.Helper
         /// </summary>
         public static Dispatcher Dispatcher { get; set; }
 
+        /// <summary>
+        /// Raised on the user interface thread when the host has set one: values change on worker
+        /// threads while the listeners update controls.
+        /// </summary>
         protected void OnChange([CallerMemberName] string propertyName = null)
         {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
+            var handler = PropertyChanged;
+            if (handler == null)
+            {
+                return;
+            }
+            if (Dispatcher != null && !Dispatcher.CheckAccess())
+            {
+                Dispatcher.BeginInvoke(handler, this, new PropertyChangedEventArgs(propertyName));
+            }
+            else
+            {
+                handler(this, new PropertyChangedEventArgs(propertyName));
+            }
         }
 
         public virtual void Dispose()

@@ -68,6 +68,7 @@ namespace IS.Start
             var events = container.Resolve<IEventAggregator>();
             events.GetEvent<ShowScreenEvent>().Subscribe(OnShowScreen);
             events.GetEvent<AOTCloseScreensEvent>().Subscribe(OnCloseScreens);
+            events.GetEvent<AOTUpdateStatusTextEvent>().Subscribe(args => Dispatcher.BeginInvoke(new System.Action(() => _Status.Text = args.Text)));
         }
 
         /// <summary>
