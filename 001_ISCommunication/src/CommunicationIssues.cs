@@ -1,4 +1,3 @@
-using System;
 using IS.Helper;
 
 namespace IS.Communication
@@ -12,14 +11,11 @@ namespace IS.Communication
         {
             Variable = variable;
             Message = message;
-            Timestamp = DateTime.Now;
         }
 
         public Variable Variable { get; private set; }
 
         public string Message { get; private set; }
-
-        public DateTime Timestamp { get; private set; }
     }
 
     public class CommunicationIssue_Error : CommunicationIssueBase

@@ -1,4 +1,3 @@
-using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using IS.Helper;
@@ -24,10 +23,10 @@ namespace IS.Communication
                     {
                         communication.Reader(args, ct);
                         communication.Writer(args, ct);
-                        if (communication.Alarms != null && communication.Alarms.Any())
+                        if (communication.Alarms != null)
                             communication.AlarmChecker(args, ct);
                     }
-                    ct.WaitHandle.WaitOne(ConfigurationData.CurrentConfiguration.ThreadReadDelay);
+                    ct.WaitHandle.WaitOne(communication.ThreadReadDelay());
                 }
             }, ct, TaskCreationOptions.LongRunning, TaskScheduler.Default);
             return cts;

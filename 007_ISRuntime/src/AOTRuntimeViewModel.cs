@@ -1310,7 +1310,8 @@ namespace IS.Runtime
 
         /// <summary>
         /// For a single link, a failed load moves to LoadFailState with an empty parameter list,
-        /// and LoadFinish is never called. isSynchro is true only for a Synchro.
+        /// and LoadFinish is never called. loadSucc ends up true only for a Synchro, and false for
+        /// a single link even when it loaded.
         /// </summary>
         private void LoadFinished(ICommunication communication, ProjectRuntime project, List<XmlNode> Nodes, List<CommunicationBase> Coms)
         {
@@ -1318,14 +1319,14 @@ namespace IS.Runtime
             {
                 List<object> loadFinishedParams = new List<object>();
 
-                bool isSynchro;
+                bool loadSucc;
                 if (communication is CommunicationManager)
                 {
-                    isSynchro = true;
+                    loadSucc = true;
                 }
                 else if (communication is CommunicationBase)
                 {
-                    isSynchro = false;
+                    loadSucc = false;
                     if (!(communication as CommunicationBase)._isLoadSuccess)
                     {
                         LoadFinishedParams = loadFinishedParams;
@@ -1340,14 +1341,14 @@ namespace IS.Runtime
                     ChangeState("LoadFailState");
                     return;
                 }
-                loadFinishedParams.Add(isSynchro);
+                loadFinishedParams.Add(loadSucc);
                 loadFinishedParams.Add(Nodes);
                 loadFinishedParams.Add(Coms);
 
                 LoadFinish(communication, project);
 
                 // The parameters are published before the state changes to LoadedState, so
-                // handlers of that change see the list [isSynchro, Nodes, Coms].
+                // handlers of that change see the list [loadSucc, Nodes, Coms].
                 LoadFinishedParams = loadFinishedParams;
                 ChangeState("LoadedState");
             }

@@ -77,7 +77,7 @@ namespace IS.Tools.HistoricalData
                 ViewModel = viewmodel
             };
 
-            base.ShowScreen(AOTScreenType.AOTHistoricalDataScreenFactoryKey, subject, options);
+            base.ShowScreen("AOTHistoricalDataScreenFactory", subject, options);
         }
 
         /// <summary>

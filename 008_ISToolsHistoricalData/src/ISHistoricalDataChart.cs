@@ -27,7 +27,7 @@ namespace IS.Tools.HistoricalData
         {
             PrepareChart();
             // Only one colour is needed, since the chart has one series.
-            _colors = GenerateColors(1, null);
+            _colors = GenerateColors(1);
 
             IDataSeries objSeries = base.graph.NewDataSeries();
             objSeries.Label = "";

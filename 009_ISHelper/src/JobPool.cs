@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -17,53 +16,44 @@ namespace IS.Helper
         /// </summary>
         public class JobArguments
         {
-            public string JobName { get; set; }
-
             public int? NextInterval { get; set; }
         }
 
         private readonly CancellationTokenSource _Cancel = new CancellationTokenSource();
         private readonly SemaphoreSlim _Slots;
-        private readonly List<Task> _Jobs = new List<Task>();
-
-        public string Name { get; private set; }
 
         public JobPool(string name, int threadCount)
         {
-            Name = name;
             _Slots = new SemaphoreSlim(Math.Max(1, threadCount));
         }
 
         public void StartBackgroundJob(string jobName, int intervalMs, Action<JobArguments> job)
         {
             var token = _Cancel.Token;
-            lock (_Jobs)
+            Task.Factory.StartNew(() =>
             {
-                _Jobs.Add(Task.Factory.StartNew(() =>
+                int interval = intervalMs;
+                while (!token.IsCancellationRequested)
                 {
-                    int interval = intervalMs;
-                    while (!token.IsCancellationRequested)
+                    if (token.WaitHandle.WaitOne(Math.Max(0, interval)))
+                        break;
+                    var args = new JobArguments();
+                    _Slots.Wait(token);
+                    try
                     {
-                        if (token.WaitHandle.WaitOne(Math.Max(0, interval)))
-                            break;
-                        var args = new JobArguments { JobName = jobName };
-                        _Slots.Wait(token);
-                        try
-                        {
-                            job(args);
-                        }
-                        catch (Exception ex)
-                        {
-                            Logs.CurrentLog.AddNewError(ex, jobName);
-                        }
-                        finally
-                        {
-                            _Slots.Release();
-                        }
-                        interval = args.NextInterval ?? intervalMs;
+                        job(args);
                     }
-                }, token, TaskCreationOptions.LongRunning, TaskScheduler.Default));
-            }
+                    catch (Exception ex)
+                    {
+                        Logs.CurrentLog.AddNewError(ex, jobName);
+                    }
+                    finally
+                    {
+                        _Slots.Release();
+                    }
+                    interval = args.NextInterval ?? intervalMs;
+                }
+            }, token, TaskCreationOptions.LongRunning, TaskScheduler.Default);
         }
 
         public void Dispose()

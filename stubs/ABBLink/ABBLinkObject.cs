@@ -48,10 +48,6 @@ namespace IS.Communication
             }
         }
 
-        public bool IsRunning { get { return _Sim != null && _Sim.RunningSince != null; } }
-
-        public double SimulatedSeconds { get { return _Sim == null ? 0 : _Sim.SimulatedSeconds; } }
-
         /// <summary>
         /// Runs a call on the connected simulator (only once started, where asked).
         /// </summary>

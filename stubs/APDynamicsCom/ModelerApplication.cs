@@ -62,8 +62,6 @@ namespace APDynamicsCom
 
     public class Simulation
     {
-        private double _EndStepCount;
-
         public Simulation()
         {
             Flowsheet = new Flowsheet();
@@ -81,23 +79,7 @@ namespace APDynamicsCom
 
         public bool Running { get; private set; }
 
-        /// <summary>
-        /// Steps run so far.
-        /// </summary>
-        public double Time { get; private set; }
-
-        /// <summary>
-        /// Setting it runs that many more steps.
-        /// </summary>
-        public double EndStepCount
-        {
-            get { return _EndStepCount; }
-            set
-            {
-                _EndStepCount = value;
-                Time += value;
-            }
-        }
+        public double EndStepCount { get; set; }
 
         public void Run(bool wait)
         {

@@ -22,7 +22,7 @@ namespace Microsoft.Practices.Composite.Presentation.Commands
 
         public bool CanExecute(object parameter)
         {
-            return _CanExecute == null || _CanExecute((T)parameter);
+            return _CanExecute((T)parameter);
         }
 
         public void Execute(object parameter)

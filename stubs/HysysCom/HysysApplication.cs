@@ -44,12 +44,10 @@ namespace HysysCom
     public class SimulationCase
     {
         private readonly SimulationCases _Cases;
-        private readonly string _Path;
 
         internal SimulationCase(SimulationCases cases, string path)
         {
             _Cases = cases;
-            _Path = path;
             DataTables = new Collection<DataTable>("data table");
             Solver = new Solver();
             foreach (var fields in File.ReadAllLines(path).Select(l => l.Split('\t')))
@@ -68,11 +66,6 @@ namespace HysysCom
 
         public void Close(bool save)
         {
-            if (save)
-            {
-                File.WriteAllLines(_Path, DataTables.Items.SelectMany(t => t.Value.VarDefinitions.Items.Select(d => string.Join("\t", t.Key, d.Key,
-                    d.Value.Variable.CanModify, d.Value.Variable.Value.ToString("R", CultureInfo.InvariantCulture)))));
-            }
             _Cases.Cases.Remove(this);
         }
     }

@@ -8,7 +8,6 @@ using System.Windows.Markup;
 [assembly: XmlnsDefinition("http://schemas.infragistics.com/xaml", "Infragistics.Controls.Charts")]
 [assembly: XmlnsDefinition("http://schemas.infragistics.com/xaml", "Infragistics.Controls.Editors")]
 
-namespace Infragistics { internal static class NamespaceMarker { } }
 namespace Infragistics.Collections { internal static class NamespaceMarker { } }
 namespace Infragistics.Controls.Grids { internal static class NamespaceMarker { } }
 namespace Infragistics.Controls.Interactions { internal static class NamespaceMarker { } }

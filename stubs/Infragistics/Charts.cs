@@ -16,7 +16,7 @@ using System.Windows.Media;
 namespace Infragistics.Controls.Charts
 {
     public enum MarkerType { Automatic, None }
-    public enum AxisLabelsLocation { OutsideTop, OutsideBottom, OutsideLeft, OutsideRight }
+    public enum AxisLabelsLocation { OutsideTop, OutsideBottom, OutsideLeft }
 
     /// <summary>Base of the chart parts: tells the chart to redraw when a property changes.</summary>
     public abstract class ChartPart

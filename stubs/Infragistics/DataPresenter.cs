@@ -42,10 +42,6 @@ namespace Infragistics.Windows.DataPresenter
             Sorting += OnSorting;
             LoadingRow += (s, e) => e.Row.Header = FieldLayoutSettings.RecordSelectorNumberType == RecordSelectorNumberType.None ? null : (object)(e.Row.GetIndex() + 1);
             Loaded += (s, e) => RefreshLayout();
-            foreach (var command in DataPresenterCommands.All)
-            {
-                CommandBindings.Add(new CommandBinding(command, (s, e) => ExecuteCommand((RoutedCommand)e.Command)));
-            }
         }
 
         public event EventHandler<CellChangedEventArgs> CellChanged;
@@ -657,11 +653,6 @@ namespace Infragistics.Windows.DataPresenter
         public static readonly RoutedCommand EndEditModeAndAcceptChanges = new RoutedCommand("EndEditModeAndAcceptChanges", typeof(DataPresenterCommands));
         public static readonly RoutedCommand Paste = new RoutedCommand("Paste", typeof(DataPresenterCommands));
         public static readonly RoutedCommand RecordLastOverall = new RoutedCommand("RecordLastOverall", typeof(DataPresenterCommands));
-
-        internal static RoutedCommand[] All
-        {
-            get { return new[] { CellNextByTab, ClearCellContents, DeleteSelectedDataRecords, EndEditModeAndAcceptChanges, Paste, RecordLastOverall }; }
-        }
     }
 
     /// <summary>Column showing one Field: a CellValuePresenter in display mode, an editor fitting the field in edit mode.</summary>

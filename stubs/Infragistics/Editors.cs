@@ -117,14 +117,12 @@ namespace Infragistics.Controls.Editors
 {
     public class SelectionChangedEventArgs : EventArgs
     {
-        public SelectionChangedEventArgs(System.Collections.IList addedItems, System.Collections.IList removedItems)
+        public SelectionChangedEventArgs(System.Collections.IList addedItems)
         {
             AddedItems = addedItems;
-            RemovedItems = removedItems;
         }
 
         public System.Collections.IList AddedItems { get; }
-        public System.Collections.IList RemovedItems { get; }
     }
 
     /// <summary>Combo box; AllowFiltering lets the user type into it, AutoComplete completes typed text from the items.</summary>
@@ -147,7 +145,7 @@ namespace Infragistics.Controls.Editors
         protected override void OnSelectionChanged(System.Windows.Controls.SelectionChangedEventArgs e)
         {
             base.OnSelectionChanged(e);
-            SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(e.AddedItems, e.RemovedItems));
+            SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(e.AddedItems));
         }
     }
 }

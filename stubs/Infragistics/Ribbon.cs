@@ -21,27 +21,11 @@ namespace Infragistics.Windows.Ribbon
 
         private void ContextualTabGroups_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            if (e.OldItems != null)
+            foreach (ContextualTabGroup group in e.NewItems)
             {
-                foreach (ContextualTabGroup group in e.OldItems)
+                foreach (var tab in group.Tabs)
                 {
-                    foreach (var tab in group.Tabs)
-                    {
-                        Items.Remove(tab);
-                    }
-                }
-            }
-            if (e.NewItems != null)
-            {
-                foreach (ContextualTabGroup group in e.NewItems)
-                {
-                    foreach (var tab in group.Tabs)
-                    {
-                        if (!Items.Contains(tab))
-                        {
-                            Items.Add(tab);
-                        }
-                    }
+                    Items.Add(tab);
                 }
             }
         }

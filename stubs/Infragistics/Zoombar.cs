@@ -16,13 +16,11 @@ namespace Infragistics.Controls
 
     public class ZoomChangedEventArgs : EventArgs
     {
-        public ZoomChangedEventArgs(Range oldRange, Range newRange)
+        public ZoomChangedEventArgs(Range newRange)
         {
-            OldRange = oldRange;
             NewRange = newRange;
         }
 
-        public Range OldRange { get; }
         public Range NewRange { get; }
     }
 
@@ -73,7 +71,7 @@ namespace Infragistics.Controls
         {
             var bar = (XamZoombar)d;
             bar.PlaceThumbs();
-            bar.ZoomChanged?.Invoke(bar, new ZoomChangedEventArgs(e.OldValue as Range, e.NewValue as Range));
+            bar.ZoomChanged?.Invoke(bar, new ZoomChangedEventArgs(e.NewValue as Range));
         }
 
         private void Move(double startDelta, double endDelta)

@@ -38,7 +38,6 @@ namespace AspenTech.AspenOperatorTraining.Localization
         public static string ENUM_CONNECTION_TYPES_OPTIONS_ACM => "Custom Modeler";
         public static string ENUM_CONNECTION_TYPES_OPTIONS_ASPENDYNAMICS => "Dynamics";
         public static string ENUM_CONNECTION_TYPES_OPTIONS_DELTAV => "DeltaV";
-        public static string ENUM_CONNECTION_TYPES_OPTIONS_EXTERNAL => "External";
         public static string ENUM_CONNECTION_TYPES_OPTIONS_HYSYS => "HYSYS";
         public static string ENUM_CONNECTION_TYPES_OPTIONS_JSSIM => "JSSim";
         public static string ENUM_CONNECTION_TYPES_OPTIONS_OPC => "OPC";
@@ -79,15 +78,9 @@ namespace AspenTech.AspenOperatorTraining.Localization
         public static string MENU_FILE_EDITOR_BASIC_NEW_SYNCHRO_DESCRIPTION => "Create a new synchro project.";
         public static string MENU_FILE_EDITOR_BASIC_OPEN_DESCRIPTION => "Open a project to edit it.";
         public static string MENU_FILE_RUNTIME_BASIC_OPEN_DESCRIPTION => "Open a project to run a training session.";
-        public static string MENU_MODULES => "Modules";
         public static string MENU_MODULES_COMMUNICATION => "Communication";
-        public static string MENU_MODULES_EDITOR => "Editor";
-        public static string MENU_MODULES_RUNTIME => "Runtime";
-        public static string MENU_MODULES_TOOLS => "Tools";
-        public static string MENU_NEW => "New";
         public static string MENU_OPCSERVER => "OPC server";
         public static string MENU_OPCSERVER_DESCRIPTION => "Serve a project's tags to OPC clients.";
-        public static string MENU_OPEN => "Open";
         public static string MENU_OPEN_SYNCHRO => "New synchro";
         public static string MESSAGE_ACM_PROJECT_ISEDITING => "The case '{0}' is being edited elsewhere and cannot be opened.";
         public static string MESSAGE_CANNOT_ADD_SYNCRO_INTO_SYNCRO => "A synchro file cannot be added inside another synchro.";

@@ -1,7 +1,7 @@
 // Stand-in for the OPC DA client library (OPCDA.NET): an in-process server per host and ProgID
 // that holds item values. A server starts on the first connect to it; an item comes into being
-// when the simulator side publishes it or a client adds it (holding 0). Clients add, read and write items
-// through a group. Results are HRESULTs: 0 = S_OK.
+// when a client adds it (holding 0). Clients add, read and write items through a group.
+// Results are HRESULTs: 0 = S_OK.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -22,16 +22,6 @@ namespace OPCDA.NET
         private static string Key(string host, string progId)
         {
             return string.Format("{0}/{1}", string.IsNullOrEmpty(host) ? "localhost" : host, progId);
-        }
-
-        /// <summary>
-        /// Defines or sets an item of the server (the simulator side).
-        /// </summary>
-        public static void Publish(string host, string progId, string itemId, object value)
-        {
-            var items = GetServer(host, progId);
-            lock (items)
-                items[itemId] = value;
         }
 
         private static ServerItems GetServer(string host, string progId)
@@ -55,7 +45,7 @@ namespace OPCDA.NET
         public OpcGroup AddGroup(string name, bool active, int updateRate)
         {
             if (!IsConnected) throw new InvalidOperationException("Not connected.");
-            return new OpcGroup(this, name, active, updateRate);
+            return new OpcGroup(this);
         }
 
         public void Disconnect()
@@ -69,19 +59,10 @@ namespace OPCDA.NET
         private readonly OpcServer _Server;
         private readonly HashSet<string> _Added = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
-        internal OpcGroup(OpcServer server, string name, bool active, int updateRate)
+        internal OpcGroup(OpcServer server)
         {
             _Server = server;
-            Name = name;
-            Active = active;
-            UpdateRate = updateRate;
         }
-
-        public string Name { get; private set; }
-
-        public bool Active { get; set; }
-
-        public int UpdateRate { get; set; }
 
         private ServerItems Items
         {

@@ -1,7 +1,7 @@
 // Stand-in for the OPC UA client library (Advosol.EasyUA): sessions to in-process servers, one
 // per endpoint URL (opc.tcp://...), each holding variable nodes in namespace 2 under one root
-// object. A server starts on the first session to it; a node comes into being when the server side
-// publishes it or a client first reads it (holding 0). Clients browse, read and write nodes.
+// object. A server starts on the first session to it; a node comes into being when a client first
+// reads it (holding 0). Clients browse, read and write nodes.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -27,22 +27,9 @@ namespace Advosol.EasyUA
         {
         }
 
-        /// <summary>
-        /// Defines or sets a variable node of the server at url (the server side).
-        /// </summary>
-        public static void Publish(string url, string name, object value)
-        {
-            lock (Servers)
-            {
-                Dictionary<string, object> nodes;
-                if (!Servers.TryGetValue(url, out nodes)) Servers.Add(url, nodes = new Dictionary<string, object>());
-                lock (nodes) nodes[name] = value;
-            }
-        }
-
         public Session CreateSession(string url, bool secure, string name)
         {
-            return new Session(url, name);
+            return new Session(url);
         }
     }
 
@@ -64,13 +51,10 @@ namespace Advosol.EasyUA
         private readonly string _Url;
         private Dictionary<string, object> _Nodes;
 
-        internal Session(string url, string name)
+        internal Session(string url)
         {
             _Url = url;
-            Name = name;
         }
-
-        public string Name { get; private set; }
 
         public int ReconnectPeriod { get; set; }
 
@@ -123,7 +107,7 @@ namespace Advosol.EasyUA
                 if (nodeId.NamespaceIndex != UaClient.NamespaceIndex || string.IsNullOrEmpty(nodeId.Identifier)) return null;
                 if (!nodes.ContainsKey(nodeId.Identifier)) nodes.Add(nodeId.Identifier, 0.0);
             }
-            return new VariableNode { NodeId = nodeId, NodeClass = NodeClass.Variable };
+            return new VariableNode { NodeId = nodeId };
         }
 
         public DataValue ReadValue(NodeId nodeId)

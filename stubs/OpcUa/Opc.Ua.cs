@@ -50,8 +50,6 @@ namespace Opc.Ua
     public class Node
     {
         public NodeId NodeId { get; set; }
-
-        public NodeClass NodeClass { get; set; }
     }
 
     public class VariableNode : Node
@@ -101,9 +99,6 @@ namespace Opc.Ua
     {
         public UserIdentity(string userName, string password)
         {
-            UserName = userName;
         }
-
-        public string UserName { get; private set; }
     }
 }

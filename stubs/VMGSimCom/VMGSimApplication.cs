@@ -1,8 +1,8 @@
 // Stand-in for the automation objects of the simulator that CommunicationVMGSim reaches by the
 // ProgID "VMGApp.VMGSim" (late-bound through iNvOkAtIoN). Its engine holds the object properties
-// set with eval("/Object.Property = value") and answers eval("/Object.Property") with them. A case
-// or snapshot file holds such assignments, one a line; Recall and "/Snapshots.Dyn_Recall" apply a
-// file's lines, "/Snapshots.Dyn_SaveAs" writes all properties to a file.
+// set with eval("/Object.Property = value"). A case or snapshot file holds such assignments, one a
+// line; Recall and "/Snapshots.Dyn_Recall" apply a file's lines, "/Snapshots.Dyn_SaveAs" writes all
+// properties to a file.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -60,13 +60,8 @@ namespace VMGSimCom
         {
             lock (Properties)
             {
+                if (!Assign(expression)) throw new ArgumentException(string.Format("Not an assignment: '{0}'.", expression));
                 string name = expression.Split('=')[0].Trim();
-                if (!Assign(expression))
-                {
-                    string value;
-                    if (!Properties.TryGetValue(name, out value)) throw new ArgumentException(string.Format("Unknown property '{0}'.", name));
-                    return value;
-                }
                 string path = Properties[name];
                 if (string.Equals(name, "/Snapshots.Dyn_SaveAs", StringComparison.OrdinalIgnoreCase))
                 {
@@ -76,7 +71,7 @@ namespace VMGSimCom
                 {
                     Apply(path);
                 }
-                return Properties[name];
+                return path;
             }
         }
     }

@@ -33,10 +33,6 @@ namespace AspenTech.Visualisation.CommonShell
 
         public void RegisterScreenFactory(string key, Type screenType)
         {
-            if (!typeof(ScreenContentControl).IsAssignableFrom(screenType))
-            {
-                throw new ArgumentException(screenType + " is not a screen.", "screenType");
-            }
             _Factories[key] = screenType;
         }
 

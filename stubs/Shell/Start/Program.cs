@@ -52,15 +52,6 @@ namespace IS.Start
             app.Run(window);
         }
 
-        /// <summary>
-        /// One line per part (plus its ProjectReference in IS.Start.csproj), in this order, once the part compiles:
-        ///   new IS.Controls.Module(container, catalog, registry).Initialize();
-        ///   new IS.Communication.Module(container, catalog).Initialize();
-        ///   new IS.OpcServer.Module(container, catalog).Initialize();
-        ///   new IS.Editor.Module(container, catalog).Initialize();
-        ///   new IS.Runtime.Module(container, catalog).Initialize();
-        ///   new IS.Tools.HistoricalData.Module(container, catalog).Initialize();
-        /// </summary>
         private static void LoadModules(IUnityContainer container, IScreenFactoryCatalog catalog, ICommonShellViewRegistry registry)
         {
             new IS.Controls.Module(container, catalog, registry).Initialize();
