@@ -9,7 +9,8 @@ namespace IS.Communication
     /// <summary>
     /// While Historify is on, appends the value of every variable marked Historify, every
     /// HistoricalDataRecordEvery ms, to its file
-    /// SessionInformationFolderPath\HistoricalData\&lt;communication&gt;\&lt;variable&gt;.txt:
+    /// SessionInformationFolderPath\HistoricalData\&lt;communication&gt;\&lt;tag name&gt;.txt (the name the
+    /// history viewer lists it under):
     /// header lines "0:id" .. "9:high limit", then one "100:yyyyMMddHHmmssffff,value" per point.
     /// </summary>
     public class HistoricalDataManager : Base
@@ -75,7 +76,7 @@ namespace IS.Communication
                 double value = v.Value.ConvertTo<double>();
                 if (double.IsNaN(value)) continue;
 
-                string file = Path.Combine(FolderPath, v.Key.MakePathSafe() + ".txt");
+                string file = Path.Combine(FolderPath, v.Name.MakePathSafe() + ".txt");
                 bool isNew = !File.Exists(file);
                 using (StreamWriter sw = new StreamWriter(file, true))
                 {

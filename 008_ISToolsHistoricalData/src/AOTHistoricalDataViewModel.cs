@@ -148,11 +148,9 @@ namespace IS.Tools.HistoricalData
                                 Getfilepath(ref defaultfolder, item.Value as JObject, "HistoricalData");
                             }
                         }
-                        // The leaf name is the file's "1:" line (as listed); the file carrying it is
-                        // looked up in its folder, else the name is taken as the file name.
-                        string dir = Path.GetDirectoryName(defaultfolder);
-                        string named = Directory.Exists(dir) ? Directory.GetFiles(dir, "*.txt").FirstOrDefault(f => GetName(f) == Path.GetFileName(defaultfolder)) : null;
-                        defaultfolder = named ?? defaultfolder + ".txt";
+                        // The leaf name is the file name without its extension; the extension is
+                        // added back here.
+                        defaultfolder = defaultfolder + ".txt";
                         if (System.IO.File.Exists(defaultfolder))
                         {
                             param.Result = System.IO.File.ReadAllText(defaultfolder);

@@ -11,6 +11,7 @@ using Variables = IS.Communication.Variables;
 
 namespace IS.Tests.Communication
 {
+    [Collection("Session folders")]
     public class ActionLogSequencerSnapshotTests : IDisposable
     {
         private readonly string _Folder = Path.Combine(Path.GetTempPath(), "is-comm-tests", Guid.NewGuid().ToString("N"));
@@ -151,7 +152,7 @@ namespace IS.Tests.Communication
             var text = NewVariable("MODE", "auto");
             text.Historify = true;
             var communication = NewCommunication(flow, text, NewVariable("TI-1", 1.0));
-            var history = new HistoricalDataManager(communication) { Historify = true, HistoricalDataRecordEvery = 3600000 };
+            var history = new HistoricalDataManager(communication) { HistoricalDataRecordEvery = 3600000, Historify = true };
 
             history.Record();
             flow.Value = 4.5;
@@ -160,6 +161,7 @@ namespace IS.Tests.Communication
 
             var files = Directory.GetFiles(Path.Combine(_Folder, "Session1", "HistoricalData", "Plant"), "*.txt");
             var lines = File.ReadAllLines(Assert.Single(files));
+            Assert.Equal("FI-1.txt", Path.GetFileName(files[0]));
             Assert.Equal("0:" + flow.ID, lines[0]);
             Assert.Equal("1:FI-1", lines[1]);
             var points = lines.Where(l => l.StartsWith("100:")).Select(l => l.Substring(4).Split(',')).ToList();

@@ -1,12 +1,17 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using AspenTech.AspenOperatorTraining.Infrastructure;
+using IS.Communication;
 using IS.Helper;
 using IS.Tools.HistoricalData;
 using Microsoft.Practices.Composite.Events;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using Variable = IS.Communication.Variable;
+using Variables = IS.Communication.Variables;
 
 namespace IS.Tests.HistoricalData
 {
@@ -14,6 +19,7 @@ namespace IS.Tests.HistoricalData
     /// The history viewer's model on a session folder made by the test:
     /// SessionPath\S1\HistoricalData\Plant1\*.txt.
     /// </summary>
+    [Collection("Session folders")]
     public class HistoricalDataViewModelTests : IDisposable
     {
         private readonly string _SessionPath = Path.Combine(Path.GetTempPath(), "IS-history-" + Guid.NewGuid().ToString("N"));
@@ -40,47 +46,53 @@ namespace IS.Tests.HistoricalData
             return path;
         }
 
-        private const string Flow = "0:3f2504e0-4f89-11d3-9a0c-0305e82c3301\n1:FIC101\n6:kg/h\n100:202601011200000000,12.5\n100:202601011200010000,12.75\n";
-
-        [Fact]
-        public void SessionFolderIsScannedIntoFoldersAndFilesNamedByTheirNameLine()
+        private string[] Listed()
         {
-            var flow = Write("Plant1", "flow.txt", Flow);
-            var level = Write("Plant1", "LIC200.txt", "0:5b0c1f7e-0000-4000-8000-000000000001\n1:LIC200\n100:202601011200000000,40\n");
+            return _ViewModel.Folders.SelectMany(s => s).SelectMany(g => g.Files).Select(f => f.Name).OrderBy(n => n).ToArray();
+        }
 
-            _ViewModel.RunCommand("InitializeFolder", null);
-
-            var session = Assert.Single(_ViewModel.Folders);
-            Assert.Equal("S1", session.Name);
-            var group = Assert.Single(session);
-            Assert.Equal("Plant1", group.Name);
-            var files = group.Files.OrderBy(f => f.Name).ToList();
-            Assert.Equal(new[] { "FIC101", "LIC200" }, files.Select(f => f.Name));
-            Assert.Equal(new[] { flow, level }, files.Select(f => f.Path));
+        private string Read(string name)
+        {
+            var data = new CommandGeneralParameter { Parameter = "{\"S1\":{\"Plant1\":{\"" + name + "\":{}}}}" };
+            _ViewModel.RunCommand("GetHistoryData", data);
+            return (string)data.Result;
         }
 
         [Fact]
-        public void ListedFileIsReadBackThroughItsListName()
+        public void RecordedHistoryIsListedAndReadUnderTagNamesAlsoWhenRecordedWhileWatching()
         {
-            Write("Plant1", "flow.txt", Flow);
-            Write("Plant1", "LIC200.txt", "1:LIC200\n");
+            ApplicationSessionInformation.SessionInformationFolderPath = Path.Combine(_SessionPath, "S1");
+            var flow = new Variable { ID = Guid.NewGuid(), Name = "FIC-101", PAR1 = "U1", HysysVar = "FIC101.PV", Value = 12.5, Historify = true };
+            var level = new Variable { ID = Guid.NewGuid(), Name = "LIC-200", PAR1 = "U1", HysysVar = "LIC200.PV", Value = 40.0 };
+            var communication = new CommunicationBase(null) { Name = "Plant1", Variables = new Variables() };
+            communication.Variables.Add(flow);
+            communication.Variables.Add(level);
+            var history = new HistoricalDataManager(communication) { HistoricalDataRecordEvery = 3600000, Historify = true };
+            history.Record();
+
             _ViewModel.RunCommand("InitializeFolder", null);
+            Assert.Equal(new[] { "FIC-101" }, Listed());
+
+            level.Historify = true;
+            history.Record();
+            history.Dispose();
+            var watch = Stopwatch.StartNew();
+            while (!Listed().Contains("LIC-200") && watch.Elapsed < TimeSpan.FromSeconds(30))
+                Thread.Sleep(50);
+            Assert.Equal(new[] { "FIC-101", "LIC-200" }, Listed());
 
             var list = new CommandGeneralParameter();
             _ViewModel.RunCommand("GetHistoryList", list);
-            var tree = (JObject)list.Result;
-            Assert.Equal("file", (string)tree["S1"]["Plant1"]["FIC101"]["type"]);
-
-            var data = new CommandGeneralParameter { Parameter = "{\"S1\":{\"Plant1\":{\"FIC101\":{}}}}" };
-            _ViewModel.RunCommand("GetHistoryData", data);
-            Assert.Equal(Flow, data.Result);
+            Assert.Equal("file", (string)((JObject)list.Result)["S1"]["Plant1"]["LIC-200"]["type"]);
+            Assert.Equal(2, Read("FIC-101").Split('\n').Count(l => l.StartsWith("100:")));
+            Assert.Contains("1:LIC-200", Read("LIC-200"));
         }
 
         [Fact]
         public void FileWithoutNameLineIsNotListedAndItsEmptyGroupIsDropped()
         {
-            Write("Plant1", "flow.txt", Flow);
-            Write("Plant2", "bad.txt", "0:5b0c1f7e-0000-4000-8000-000000000001\n1 LIC200\n100:202601011200000000,40\n");
+            Write("Plant1", "FIC-101.txt", "1:FIC-101\n100:202601011200000000,12.5\n");
+            Write("Plant2", "LIC-200.txt", "0:5b0c1f7e-0000-4000-8000-000000000001\n1 LIC-200\n100:202601011200000000,40\n");
 
             _ViewModel.RunCommand("InitializeFolder", null);
 
@@ -91,12 +103,9 @@ namespace IS.Tests.HistoricalData
         [Fact]
         public void UnknownNameIsAnsweredAsMissingFile()
         {
-            Write("Plant1", "flow.txt", Flow);
+            Write("Plant1", "FIC-101.txt", "1:FIC-101\n");
 
-            var data = new CommandGeneralParameter { Parameter = "{\"S1\":{\"Plant1\":{\"PIC9\":{}}}}" };
-            _ViewModel.RunCommand("GetHistoryData", data);
-
-            Assert.StartsWith("No file", (string)data.Result);
+            Assert.StartsWith("No file", Read("PIC-9"));
         }
     }
 }
