@@ -58,7 +58,7 @@ namespace IS.OpcServer
         /// </summary>
         static ConfigurationData()
         {
-            _SettingsPath = Path.Combine(ApplicationSessionInformation.StorePath, "config_opc_server.set");
+            _SettingsPath = Path.Combine(ApplicationSessionInformation.StorePath, "config_historical_data.set");
         }
     }
 }

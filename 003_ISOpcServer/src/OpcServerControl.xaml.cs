@@ -83,16 +83,17 @@ namespace IS.OpcServer
         }
 
         /// <summary>
-        /// Starts the server kind the project names, the kind "StopServer" stops.
+        /// Starts the server kind the project names, the kind "StopServer" stops: DA for OPCDA, UA
+        /// for OPCUA, none for any other kind. With no communication the view model asks for one.
         /// </summary>
         private void Start()
         {
             CommunicationManager manager = Communication as CommunicationManager;
-            bool ua = manager != null ? manager.InternalOPCServerName() == "OPCUA"
-                                      : Communication != null && ((CommunicationBase)Communication)._Project.Globals.OPCServerType == OPCServerTypes.OPCUA;
-            if (ua)
+            string kind = manager != null ? manager.InternalOPCServerName()
+                                          : Communication != null ? ((CommunicationBase)Communication)._Project.Globals.OPCServerType.ToString() : null;
+            if (kind == "OPCUA")
                 StartUA();
-            else
+            else if (kind == "OPCDA" || kind == null)
                 StartDA();
         }
 
@@ -132,8 +133,9 @@ namespace IS.OpcServer
 
         private void btnStop_Click(object sender, RoutedEventArgs e)
         {
+            if (_Started)
+                PART_Status.Text = "Server stopped.";
             Dispose();
-            PART_Status.Text = "Server stopped.";
         }
 
         /// <summary>

@@ -41,18 +41,6 @@ namespace OpcBridge
             return true;
         }
 
-        /// <summary>
-        /// What an OPC client sees of an item; null when the simulator side never set it.
-        /// </summary>
-        public OpcServerItemDef Read(string id)
-        {
-            lock (_Items)
-            {
-                OpcServerItemDef item;
-                return _Items.TryGetValue(id, out item) ? item : null;
-            }
-        }
-
         public List<OpcServerItemDef> ReadAll()
         {
             lock (_Items)

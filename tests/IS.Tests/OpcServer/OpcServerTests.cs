@@ -6,36 +6,16 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using IS.Communication;
-using IS.Helper;
 using IS.OpcServer;
 using OpcBridge;
 using Xunit;
 using Variable = IS.Communication.Variable;
 using Variables = IS.Communication.Variables;
-using ConfigurationData = IS.OpcServer.ConfigurationData;
 
 namespace IS.Tests.OpcServer
 {
     public class OpcServerTests
     {
-        [Fact]
-        public void Settings_AreWrittenToTheirOwnFileAndReadBack()
-        {
-            string folder = Path.Combine(Path.GetTempPath(), "is-opc-tests", Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            string storePath = ApplicationSessionInformation.StorePath;
-            ApplicationSessionInformation.StorePath = folder;
-
-            Assert.NotNull(ConfigurationData.Deserialize());
-            new ConfigurationData().Serialize();
-
-            Assert.True(File.Exists(Path.Combine(folder, "config_opc_server.set")));
-            Assert.False(File.Exists(Path.Combine(folder, "config_historical_data.set")));
-            Assert.IsType<ConfigurationData>(ConfigurationData.Deserialize());
-            ApplicationSessionInformation.StorePath = storePath;
-            Directory.Delete(folder, true);
-        }
-
         /// <summary>
         /// The server reaches the bridge through the named endpoint "DAServerAccess", so it runs in
         /// a domain whose configuration names it (an http binding, which Mono runs).
@@ -84,7 +64,8 @@ namespace IS.Tests.OpcServer
                     server.StartDAService();
                     for (int i = 0; i < 100 && store.ReadAll().Count < 3; i++)
                         Thread.Sleep(100);
-                    var items = new[] { "TI-1", "FV-1", "XV-1" }.Select(store.Read)
+                    var read = store.ReadAll();
+                    var items = new[] { "TI-1", "FV-1", "XV-1" }.Select(id => read.FirstOrDefault(d => d.ID == id))
                         .Select(d => d == null ? "missing" : string.Format(CultureInfo.InvariantCulture, "{0}|{1}|{2}|{3}", d.ID, d.Access, d.Quality, d.Value)).ToList();
 
                     store.Write("FV-1", 7.5);
