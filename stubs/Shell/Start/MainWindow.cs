@@ -69,6 +69,15 @@ namespace IS.Start
             events.GetEvent<ShowScreenEvent>().Subscribe(OnShowScreen);
             events.GetEvent<AOTCloseScreensEvent>().Subscribe(OnCloseScreens);
             events.GetEvent<AOTUpdateStatusTextEvent>().Subscribe(args => Dispatcher.BeginInvoke(new System.Action(() => _Status.Text = args.Text)));
+            // The parts' own status (UpdateStatus) is what the host's status bar shows too.
+            var status = IS.Helper.Logs.CurrentLog.ApplicationStatus;
+            status.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == "StatusText")
+                {
+                    Dispatcher.BeginInvoke(new System.Action(() => _Status.Text = status.StatusText));
+                }
+            };
         }
 
         /// <summary>
