@@ -1,9 +1,12 @@
-// Stand-in for the automation objects of the simulator that CommunicationAPDynamics reaches by the
-// ProgIDs "ACM Application" and "AD Application" (late-bound). A document is a text file, one line
-// per flowsheet variable: form, path, tag, spec, value (tab-separated); lines
+// Stand-in for the automation objects of the simulator that CommunicationAPDynamics and the
+// editor's APDynamicsCaseHelper reach by the ProgIDs "ACM Application" and "AD Application"
+// (late-bound). A document is a text file, one line per flowsheet variable: form, path, tag, spec,
+// value, and optionally units and description (tab-separated); lines
 // "@snapshot, description, path, value" hold the results' snapshots. Anything else is skipped.
+// A variable's name is its path; every form of a document is a table.
 using System;
 using System.Collections.Generic;
+using System.Dynamic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -23,6 +26,8 @@ namespace APDynamicsCom
 
     public class ModelerApplication
     {
+        private string _Path;
+
         public bool Visible { get; set; }
 
         /// <summary>
@@ -30,14 +35,28 @@ namespace APDynamicsCom
         /// </summary>
         public Simulation Simulation { get; private set; }
 
+        /// <summary>
+        /// The open document (its path); null when none is open.
+        /// </summary>
+        public string ActiveDocument
+        {
+            get { return Simulation == null ? null : _Path; }
+        }
+
         public void OpenDocument(string path)
         {
             Simulation = Simulation.Read(path);
+            _Path = path;
         }
 
         public void CloseDocument(bool save)
         {
             Simulation = null;
+        }
+
+        public void SaveDocument(string document)
+        {
+            SaveDocumentAs(document, true);
         }
 
         public void SaveDocumentAs(string path, bool overwrite)
@@ -97,9 +116,10 @@ namespace APDynamicsCom
             foreach (var fields in File.ReadAllLines(path).Select(l => l.Split('\t')))
             {
                 double value;
-                if (fields.Length < 4 || !double.TryParse(fields[fields.Length - 1], NumberStyles.Float, CultureInfo.InvariantCulture, out value)) continue;
-                if (fields[0] == "@snapshot") simulation.Results.Add(fields[1], fields[2], value);
-                else if (fields.Length == 5) simulation.Flowsheet.Add(fields[0], fields[1], fields[2], fields[3], value);
+                bool snapshot = fields[0] == "@snapshot";
+                if (fields.Length < (snapshot ? 4 : 5) || fields.Length > (snapshot ? 4 : 7) || !double.TryParse(fields[snapshot ? 3 : 4], NumberStyles.Float, CultureInfo.InvariantCulture, out value)) continue;
+                if (snapshot) simulation.Results.Add(fields[1], fields[2], value);
+                else simulation.Flowsheet.Add(fields[0], fields[1], fields[2], fields[3], value, fields.ElementAtOrDefault(5) ?? "", fields.ElementAtOrDefault(6) ?? "");
             }
             return simulation;
         }
@@ -133,6 +153,15 @@ namespace APDynamicsCom
     {
         public string Path { get; internal set; }
 
+        public string Name
+        {
+            get { return Path; }
+        }
+
+        public string Units { get; internal set; }
+
+        public string Description { get; internal set; }
+
         public string Tag { get; internal set; }
 
         public string Spec { get; internal set; }
@@ -140,25 +169,35 @@ namespace APDynamicsCom
         public double Value { get; set; }
     }
 
-    public class Flowsheet
+    /// <summary>
+    /// Its forms are read both as the collection Forms and as Forms(name), a form by name or null.
+    /// </summary>
+    public class Flowsheet : DynamicObject
     {
         private readonly Dictionary<string, Form> _Forms = new Dictionary<string, Form>(StringComparer.OrdinalIgnoreCase);
         internal readonly Dictionary<string, FlowsheetVariable> Variables = new Dictionary<string, FlowsheetVariable>(StringComparer.OrdinalIgnoreCase);
 
-        internal void Add(string form, string path, string tag, string spec, double value)
+        internal void Add(string form, string path, string tag, string spec, double value, string units, string description)
         {
             FlowsheetVariable variable;
             if (!Variables.TryGetValue(path, out variable))
-                Variables.Add(path, variable = new FlowsheetVariable { Path = path, Tag = tag, Spec = spec, Value = value });
+                Variables.Add(path, variable = new FlowsheetVariable { Path = path, Tag = tag, Spec = spec, Value = value, Units = units, Description = description });
             Form f;
             if (!_Forms.TryGetValue(form, out f)) _Forms.Add(form, f = new Form(form));
             f.Variables.Add(variable);
         }
 
-        public Form Forms(string name)
+        public IEnumerable<Form> Forms
+        {
+            get { return _Forms.Values; }
+        }
+
+        public override bool TryInvokeMember(InvokeMemberBinder binder, object[] args, out object result)
         {
             Form form;
-            return name != null && _Forms.TryGetValue(name, out form) ? form : null;
+            if (binder.Name != "Forms" || args.Length != 1) return base.TryInvokeMember(binder, args, out result);
+            result = args[0] != null && _Forms.TryGetValue(args[0].ToString(), out form) ? form : null;
+            return true;
         }
 
         public FlowsheetVariable Resolve(string path)
@@ -169,7 +208,7 @@ namespace APDynamicsCom
 
         internal IEnumerable<string> Lines()
         {
-            return _Forms.Values.SelectMany(f => f.Variables.Select(v => string.Join("\t", f.Name, v.Path, v.Tag, v.Spec, v.Value.ToString("R", CultureInfo.InvariantCulture))));
+            return _Forms.Values.SelectMany(f => f.Variables.Select(v => string.Join("\t", f.Name, v.Path, v.Tag, v.Spec, v.Value.ToString("R", CultureInfo.InvariantCulture), v.Units, v.Description)));
         }
     }
 
@@ -186,6 +225,11 @@ namespace APDynamicsCom
         }
 
         public string Name { get; private set; }
+
+        public string Type
+        {
+            get { return "Table"; }
+        }
 
         public string[] VariablesPaths
         {

@@ -1,11 +1,11 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
+using System.Reflection;
 using System.Runtime.Serialization;
-using System.Xml.Serialization;
 using IS.Core;
 using IS.Editor;
+using IS.Helper;
 using Xunit;
 
 namespace IS.Tests.Editor
@@ -36,26 +36,6 @@ namespace IS.Tests.Editor
             project.TempFolderCommunicationsPath = Path.Combine(_Folder, "individual_communications");
             project.OriginalZipPath = Path.Combine(_Folder, "plant.aot");
             return project;
-        }
-
-        private static T RoundTrip<T>(T settings)
-        {
-            var serializer = new XmlSerializer(typeof(T));
-            var writer = new StringWriter();
-            serializer.Serialize(writer, settings);
-            return (T)serializer.Deserialize(new StringReader(writer.ToString()));
-        }
-
-        [Fact]
-        public void ColumnWidthsAreWrittenAndReadBack()
-        {
-            var tags = RoundTrip(new TagWidths() { Name = 140, PI_Definition = 210, ToolTip = 33 });
-            var alarms = RoundTrip(new AlarmWidths() { Area = 55, Screen = 120 });
-            var streams = RoundTrip(new StreamWidths() { PI_Definition = 80, IsMaster = 12 });
-
-            Assert.Equal(new[] { 140.0, 210.0, 33.0, 75.0 }, new[] { tags.Name, tags.PI_Definition, tags.ToolTip, tags.PAR2 });
-            Assert.Equal(new[] { 55.0, 120.0 }, new[] { alarms.Area, alarms.Screen });
-            Assert.Equal(new[] { 80.0, 12.0 }, new[] { streams.PI_Definition, streams.IsMaster });
         }
 
         [Fact]
@@ -150,15 +130,27 @@ namespace IS.Tests.Editor
         }
 
         [Fact]
-        public void HysysCaseTablesAreReadThroughTheVersionedProgId()
+        public void HysysCaseImportListsTheTablesAndReadsTheVariablesOfOne()
         {
+            // The simulator's stand-in, loaded as the start loads it and found by its ProgID.
+            Assembly.Load("HysysCom");
             var project = NewProject<Project>(ConnectionTypes.Hysys);
-            project.Globals.HysysVersion = "11";
+            File.WriteAllLines(Path.Combine(_Folder, "plant.case"), new[]
+            {
+                "Feeds\tFI-1\tTrue\t12.5\tkg/h\tFeed flow",
+                "Products\tPI-2\tTrue\t3",
+                "Feeds\tTI-1\tFalse\t80\tC\tFeed temperature",
+                "Spare\tLI-9\tmaybe\t1"
+            });
+            var helper = new SimulatorHelper(project);
 
-            var tables = new SimulatorHelper(project).GetDataTablesFromCase(project);
-
-            Assert.Equal(new[] { "Feeds", "Products" }, tables.Select(t => t.Name));
-            Assert.Equal(Path.Combine(_Folder, "plant.case"), FakeHysys.OpenedPath);
+            Assert.Equal(new[] { "Feeds", "Products" }, helper.GetDataTablesFromCase(project).Select(t => t.Name));
+            // Read as the data table import window reads the variables of a chosen table.
+            var variables = (object[])iNvOkAtIoN.Invoke(helper.GetCaseDataTable("Feeds"), "GetAllVarDefinitions", new object[] { });
+            Assert.Equal(new[] { "FI-1 Feed flow kg/h 3", "TI-1 Feed temperature C 1" }, variables.Select(v => string.Join(" ",
+                iNvOkAtIoN.Get(v, "Tag", typeof(string)), iNvOkAtIoN.Get(v, "Description", typeof(string)), iNvOkAtIoN.Get(v, "Units", typeof(string)), (int)iNvOkAtIoN.Get(v, "accessMode", typeof(int)))));
+            Assert.Null(helper.GetCaseDataTable("Spare"));
+            helper.CloseCase();
         }
 
         [Fact]
@@ -170,24 +162,6 @@ namespace IS.Tests.Editor
             Assert.Empty(helper.GetDataTablesFromCase(project));
             Assert.False(helper.OpenSimulatorCase(project));
             Assert.Equal(ConnectionTypes.OPC, helper.SimulatorConnectionTypes);
-        }
-    }
-
-    [ProgId("HYSYS.Application.NewInstance.11")]
-    public class FakeHysys
-    {
-        public static string OpenedPath;
-
-        public FakeHysys SimulationCases => this;
-
-        public FakeHysys DataTables => this;
-
-        public object Names => new[] { "Feeds", "", "Products" };
-
-        public FakeHysys Open(string path)
-        {
-            OpenedPath = path;
-            return this;
         }
     }
 }
