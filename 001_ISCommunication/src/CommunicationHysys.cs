@@ -202,6 +202,52 @@ namespace IS.Communication
             Reader(null, CancellationToken.None);
         }
 
+        /// <summary>
+        /// Saves the case as "name@@id@@Name" with the case's extension in the folder given.
+        /// </summary>
+        public override bool SaveSnapshot(string path, string name, string snapshotID)
+        {
+            base.SaveSnapshot(path, name, snapshotID);
+            try
+            {
+                var fullpath = Path.Combine(path, string.Format("{0}@@{1}@@{2}{3}", name, snapshotID, Name, Path.GetExtension(_Project.Globals.CaseName)));
+                simCase.SaveAs(fullpath);
+                Traza(string.Format("Snapshot {0} Saved.", fullpath), LogType.Information);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                Injection.WriteLine(ex);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Reopens the case from this link's snapshot file beside the path given and reads it.
+        /// </summary>
+        public override void LoadSnapshot(string path)
+        {
+            try
+            {
+                _isLoadingSnapshot = true;
+                path = LoadSnapshot_FindRightFile(path, Path.GetExtension(_Project.Globals.CaseName).Replace(".", ""));
+                if (!File.Exists(path)) return;
+                if (IsIntegratorRunning) StopIntegrator();
+                simCase.Close(false);
+                simCase = appHysys.SimulationCases.Open(path);
+                Reader(null, CancellationToken.None);
+                Traza(string.Format("Snapshot {0} Loaded.", path), LogType.INFO);
+            }
+            catch (Exception ex)
+            {
+                Injection.WriteLine(ex);
+            }
+            finally
+            {
+                _isLoadingSnapshot = false;
+            }
+        }
+
         public override void MakeVisible()
         {
             if (appHysys != null) appHysys.Visible = !(bool)appHysys.Visible;

@@ -1,3 +1,4 @@
+using System;
 using System.Threading;
 using System.Threading.Tasks;
 using IS.Helper;
@@ -6,7 +7,8 @@ namespace IS.Communication
 {
     /// <summary>
     /// Runs Reader, Writer and AlarmChecker of a communication, one after the other, every
-    /// ThreadReadDelay ms until the returned source is cancelled.
+    /// ThreadReadDelay ms until the returned source is cancelled; a step-by-step communication
+    /// executes its next step first.
     /// </summary>
     internal static class IntegratorLoop
     {
@@ -21,6 +23,19 @@ namespace IS.Communication
                 {
                     if (!communication._stopThreads)
                     {
+                        // A step-by-step communication advances one step per cycle, as the
+                        // manager steps its members.
+                        if (communication.IsStepByStepCommunication)
+                        {
+                            try
+                            {
+                                communication.ExecuteNextStep();
+                            }
+                            catch (Exception ex)
+                            {
+                                Injection.WriteLine(ex);
+                            }
+                        }
                         communication.Reader(args, ct);
                         communication.Writer(args, ct);
                         if (communication.Alarms != null)

@@ -200,10 +200,13 @@ namespace APDynamicsCom
             return true;
         }
 
-        public FlowsheetVariable Resolve(string path)
+        /// <summary>
+        /// The editor passes the path as an object (an item of VariablesPaths).
+        /// </summary>
+        public FlowsheetVariable Resolve(object path)
         {
             FlowsheetVariable variable;
-            return path != null && Variables.TryGetValue(path, out variable) ? variable : null;
+            return path != null && Variables.TryGetValue(path.ToString(), out variable) ? variable : null;
         }
 
         internal IEnumerable<string> Lines()
