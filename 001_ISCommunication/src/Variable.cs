@@ -386,9 +386,9 @@ namespace IS.Communication
             // Null or empty input leaves Value_ToSave unchanged.
             if (string.IsNullOrEmpty(value)) return;
 
-            // Only a variable expecting a double gets numeric parsing, also before its first
-            // read; every other variable stores the raw text.
-            if (ExpectedType == typeof(double))
+            // Only a current double value gets numeric parsing; every other value, including the
+            // initial short, stores the raw text.
+            if (Value is double)
             {
                 // Only the first space-separated token is parsed, so "12.5 bar" saves 12.5, and
                 // text that does not parse is ignored without error.

@@ -21,8 +21,6 @@ namespace IS.Controls
 
         ISCanvas Canvas { get; set; }
 
-        UIElement Clone();
-
         UIElement Clone(ISCanvas canvas);
     }
 }

@@ -305,7 +305,7 @@ namespace IS.Controls
 		}
 
 		/// <summary>
-		/// Copies the properties below onto a fresh instance. ShapeName,
+		/// Copies the properties below onto a fresh instance. ShapeName, HysysTag, HysysTag2,
 		/// WindowUndock, FontFamily and DataItem are not copied; the copy keeps the constructor
 		/// defaults for these. Curve and Screen are shared references, not duplicated.
 		/// </summary>
@@ -321,7 +321,7 @@ namespace IS.Controls
 			CloneObj.Foreground = Foreground;
 			CloneObj.Background = Background;
 
-			CloneObj.HysysTag = HysysTag; CloneObj.HysysTag2 = HysysTag2;
+			CloneObj.Tag = Tag;
 			// ActionType is set before Curve because changing the type to anything other than
 			// Graphic clears Curve; the reverse order would wipe the copied curve.
 			CloneObj.ActionType = ActionType;
@@ -350,7 +350,7 @@ namespace IS.Controls
 			CloneObj.Foreground = Foreground;
 			CloneObj.Background = Background;
 
-			CloneObj.HysysTag = HysysTag; CloneObj.HysysTag2 = HysysTag2;
+			CloneObj.Tag = Tag;
 			CloneObj.ActionType = ActionType;
 			CloneObj.ActionParameters = ActionParameters;
 			CloneObj.Curve = Curve;

@@ -398,7 +398,7 @@ namespace IS.Controls
             clone.Fill = this.Fill;
             clone.Header = this.Header;
             clone.Footer = this.Footer;
-            clone.HysysTag = this.HysysTag;
+            clone.Tag = this.Tag;
             clone.ControllerDescription = this.ControllerDescription;
             // Each panel is cloned with the new controller as its owner. Sharing this instance's
             // panels would tie the copy's detail views to the original.
@@ -428,7 +428,7 @@ namespace IS.Controls
             clone.Fill = this.Fill;
             clone.Header = this.Header;
             clone.Footer = this.Footer;
-            clone.HysysTag = this.HysysTag;
+            clone.Tag = this.Tag;
             clone.ControllerDescription = this.ControllerDescription;
             clone.FacePlate = this.FacePlate.Clone(clone);
             clone.CustomFacePlate = this.CustomFacePlate.Clone(clone);

@@ -218,7 +218,7 @@ namespace IS.Controls
             t.Height = Height;
             t.Foreground = this.Foreground;
             t.Background = Background;
-            t.HysysTag = HysysTag;
+            t.Tag = Tag;
             t.Format = Format;
             t.FontSize = FontSize;
             t.IsReadOnly = IsReadOnly;
@@ -243,7 +243,7 @@ namespace IS.Controls
             t.Height = Height;
             t.Foreground = this.Foreground;
             t.Background = Background;
-            t.HysysTag = HysysTag;
+            t.Tag = Tag;
             t.Format = Format;
             t.FontSize = FontSize;
             t.IsReadOnly = IsReadOnly;

@@ -333,7 +333,7 @@ namespace IS.Controls
             return new ISCanvasLabelText();
         }
         /// <summary>
-        /// Clone keeps the same canvas. ShapeName, FontFamily and TextAlign are not
+        /// Clone keeps the same canvas. HysysTag, ShapeName, FontFamily and TextAlign are not
         /// copied. Brushes are assigned by reference rather than duplicated.
         /// </summary>
         public UIElement Clone()
@@ -347,7 +347,7 @@ namespace IS.Controls
 
             ctrl.Foreground = Foreground;
             ctrl.Background = Background;
-            ctrl.HysysTag = this.HysysTag;
+            ctrl.Tag = this.Tag;
 
             ctrl.Format = Format;
             ctrl.Text = Text;
@@ -378,7 +378,7 @@ namespace IS.Controls
 
             ctrl.Foreground = Foreground;
             ctrl.Background = Background;
-            ctrl.HysysTag = this.HysysTag;
+            ctrl.Tag = this.Tag;
 
             ctrl.Format = Format;
             ctrl.Text = Text;

@@ -183,7 +183,7 @@ namespace IS.Controls
             // constructor defaults.
             t.Minimum = Minimum;
             t.Maximum = Maximum;
-            t.HysysTag = HysysTag;
+            t.Tag = Tag;
             return t;
         }
 
@@ -206,7 +206,7 @@ namespace IS.Controls
             t.Height = Height;
             t.Minimum = Minimum;
             t.Maximum = Maximum;
-            t.HysysTag = HysysTag;
+            t.Tag = Tag;
             return t;
         }
 

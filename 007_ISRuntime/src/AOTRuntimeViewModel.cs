@@ -1214,8 +1214,8 @@ namespace IS.Runtime
                     else
                     {
                         // An unknown connection type ends up in the catch. LoadFinished then sees
-                        // a null communication, logs an incorrect type and leaves the state
-                        // unchanged.
+                        // a null communication, logs an incorrect type and moves to
+                        // LoadFailState.
                         throw new NotSupportedException();
                     }
 

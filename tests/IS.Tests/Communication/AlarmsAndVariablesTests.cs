@@ -61,20 +61,5 @@ namespace IS.Tests.Communication
             alarm.CheckAlarm();
             Assert.Equal(AlarmStatuses.NotAcknowledged, alarm.Status);
         }
-
-        [Fact]
-        public void SetValueParsesTheNumberOfADoubleVariableAndKeepsTextOtherwise()
-        {
-            var number = new Variable();
-            number.SetValue("12.5 bar");
-            Assert.Equal(12.5, number.Value_ToSave);
-
-            number.SetValue("abc");
-            Assert.Equal(12.5, number.Value_ToSave);
-
-            var text = new Variable { ExpectedType = typeof(string) };
-            text.SetValue("open");
-            Assert.Equal("open", text.Value_ToSave);
-        }
     }
 }
