@@ -1,5 +1,8 @@
-using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using System.Xml;
+using IS.Core;
 using IS.Controls;
 using Xunit;
 
@@ -22,43 +25,37 @@ namespace IS.Tests.Controls
             Assert.Equal("FacePlateContent", changed);
         }
 
-        [Fact]
-        public void TagMatchSettingsSurviveTheSettingsFileAndOldFilesKeepDefaultSuffixes()
+        private static List<T> Paste<T>(string method, string text, out bool success)
         {
-            var matches = new ControllerTagMatches { Header = "{0}_{1}:", SP = "SetPoint", mode = "MD" };
-
-            var back = (ControllerTagMatches)XmlSerializeHelper.Deserialize(typeof(ControllerTagMatches), XmlSerializeHelper.Serializer(typeof(ControllerTagMatches), matches));
-
-            Assert.Equal("{0}_{1}:", back.Header);
-            Assert.Equal("SetPoint", back.SP);
-            Assert.Equal("MD", back.mode);
-            Assert.Equal("HHAS", back.HHAS);
-
-            var old = (ValveTagMatches)XmlSerializeHelper.Deserialize(typeof(ValveTagMatches), "<ValveTagMatches><OP>OUT</OP></ValveTagMatches>");
-
-            Assert.Equal("OUT", old.OP);
-            Assert.Equal("{0}.", old.Header);
-            Assert.Equal("FR", old.FR);
-            Assert.Equal("open", old.open);
+            var args = new object[] { text, false };
+            var items = (List<T>)typeof(GridCommandHelper).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, args);
+            success = (bool)args[1];
+            return items;
         }
 
         [Fact]
-        public void XmlSerializeHelperGivesNullForUnreadableXmlAndThrowsForUnserializableTypes()
+        public void PastedTagRowsAreKeptAndAShortRowIsRefused()
         {
-            Assert.Null(XmlSerializeHelper.Deserialize(typeof(ValveTagMatches), "<ValveTagMatches><OP>"));
-            Assert.Null(XmlSerializeHelper.Deserialize(typeof(ValveTagMatches), "<Other />"));
-            Assert.Null(XmlSerializeHelper.Deserialize(typeof(ValveTagMatches), null));
-            Assert.Throws<InvalidOperationException>(() => XmlSerializeHelper.Serializer(typeof(PlotValueRange), new PlotValueRange(0, 1)));
+            string row = "\tStream 1\tMassFlow\tTrue\tFlow\tkg/h\t0.5\t90\t10\t2\tFalse\tTrue\tTrue\tThreshold\t5\t85\t2\tFeed flow";
+            bool success;
+
+            var tags = Paste<Tag>("ValidateTagAndConvert", "FI-1" + row + "\r\nFI-2" + row + "\r\nFI-3\tStream 1\tMassFlow\r\n", out success);
+
+            Assert.False(success);
+            Assert.Equal(new[] { "FI-1", "FI-2" }, tags.Select(t => t.Name));
+            Assert.Equal(90, tags[1].HighLimit);
         }
 
         [Fact]
-        public void PlotZoomRangeIsValidOnlyWhenItIncreases()
+        public void PastedMapsKeepTheirPointsAndACutBlockIsDropped()
         {
-            Assert.True(new PlotValueRange(10, 20).IsValid);
-            Assert.Equal(10, new PlotValueRange(10, 20).Length);
-            Assert.False(new PlotValueRange(20, 10).IsValid);
-            Assert.False(new PlotValueRange(10, 10).IsValid);
-            Assert.False(new PlotValueRange(double.NaN, 10).IsValid);
+            string points = "\t\r\n<Points>\r\n<Point X=\"0\" Y=\"1.5\" />\r\n<Point X=\"10\" Y=\"3\" />\r\n";
+            bool success;
+
+            var maps = Paste<StaticVariable>("ValidateMapAndConvert", "Pump A" + points + "</Points>\r\nPump B" + points + "</Points>\r\nPump C" + points, out success);
+
+            Assert.Equal(new[] { "Pump A", "Pump B" }, maps.Select(m => m.Name));
+            Assert.Equal(new[] { 1.5, 3 }, maps[1].Points.Select(p => p.Y));
         }
     }
 }

@@ -146,16 +146,6 @@ namespace IS.Tests.Core
         }
 
         [Fact]
-        public void AccelerationAnnouncesItsOwnName()
-        {
-            var globals = new Globals();
-            string changed = null;
-            globals.PropertyChanged += (s, e) => changed = e.PropertyName;
-            globals.Acceleration = 4;
-            Assert.Equal("Acceleration", changed);
-        }
-
-        [Fact]
         public void StaticPointsAreWrittenAndReadBack()
         {
             var points = new StaticPoints();

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Runtime.Serialization;
 using IS.Core;
 using Xunit;
 
@@ -93,6 +94,26 @@ namespace IS.Tests.Core
             second.Name = "FEED";
 
             Assert.True(second.HasError);
+        }
+
+        [Fact]
+        public void DuplicateAlarmNamesIgnoringCaseAreFlaggedUntilOneIsRenamed()
+        {
+            var project = (Project)FormatterServices.GetUninitializedObject(typeof(Project));
+            project.Tags = new Tags();
+            var alarms = new Alarms(project);
+            var first = alarms.AddNew();
+            first.Name = "High level";
+            var second = alarms.AddNew();
+            second.Name = "HIGH LEVEL";
+
+            Assert.True(first.HasError);
+            Assert.True(second.HasError);
+
+            second.Name = "Low level";
+
+            Assert.False(first.HasError);
+            Assert.False(second.HasError);
         }
 
         [Fact]

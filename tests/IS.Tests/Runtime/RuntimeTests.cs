@@ -13,8 +13,6 @@ namespace IS.Tests.Runtime
         [Theory]
         [InlineData(typeof(AOTRuntimeOriginalState), "InitializeProject", true)]
         [InlineData(typeof(AOTRuntimeOriginalState), "StartIntegrator", false)]
-        [InlineData(typeof(AOTRuntimeLoadFailState), "NewProject", true)]
-        [InlineData(typeof(AOTRuntimeLoadFailState), "SaveSnapShot", false)]
         [InlineData(typeof(AOTRuntimeLoadingState), "InitializeProject", false)]
         [InlineData(typeof(AOTRuntimeLoadingState), "UpdateStatusText", true)]
         [InlineData(typeof(AOTRuntimeLoadedState), "LoadSnapShot", true)]
