@@ -259,10 +259,6 @@ namespace IS.Communication
 
                                 break;
 
-                            case ConnectionTypes.VMGSim:
-                                communication = new CommunicationVMGSim(project, true);
-                                break;
-
                             default:
                                 throw new NotSupportedException();
                         }

@@ -258,6 +258,8 @@ namespace IS.Communication
 
         public override void Dispose()
         {
+            // The read/write loop ends with the driver, also when the simulator stays open.
+            if (_integratorLoop != null) _integratorLoop.Cancel();
             try
             {
                 ACMSnapshotManager.Dispose();

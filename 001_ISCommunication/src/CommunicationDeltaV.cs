@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using System.Windows;
 using IS.Core;
 using IS.Helper;
 
@@ -178,7 +177,7 @@ namespace IS.Communication
             // is still moving.
             if (_integratorRunning == true)
             {
-                MessageBox.Show("Please stop integrator.");
+                AOTMessageService.HandleMessage("Please stop integrator.");
                 return false;
             }
             base.SaveSnapshot(folder_path, name, snapshotID);

@@ -5,7 +5,6 @@ using System.Linq;
 using IS.Helper;
 using System.Threading;
 using System.IO;
-using System.Windows;
 using IS.Core;
 
 
@@ -507,14 +506,10 @@ namespace IS.Communication
 
         public override bool SaveSnapshot(string folder_path, string name, string snapshotID)
         {
-            // Saving is refused while the integrator runs, and the user sees a modal warning.
+            // Saving is refused while the integrator runs, and the user is told, as on loading.
             if (this._integratorRunning)
             {
-                System.Windows.MessageBox.Show(
-                    "Please stop integrator.",
-                    AOTResource.PROGRAM_NAME,
-                    MessageBoxButton.OK,
-                    MessageBoxImage.Warning);
+                AOTMessageService.HandleMessage("Please stop integrator.");
                 return false;
             }
 

@@ -182,12 +182,13 @@ namespace IS.Communication
         }
 
         /// <summary>
-        /// Starts the read/write/alarm cycle, unless a manager drives it.
+        /// Starts the read/write/alarm cycle, unless a manager drives it or the driver runs its own
+        /// (VMGSim).
         /// </summary>
         public override void StartIntegrator()
         {
             base.StartIntegrator();
-            if (manager || _integratorLoop != null) return;
+            if (manager || _integratorLoop != null || this is CommunicationVMGSim) return;
             _integratorLoop = IntegratorLoop.Start(this);
         }
 

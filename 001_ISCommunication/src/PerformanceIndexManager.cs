@@ -20,7 +20,7 @@ namespace IS.Communication
         {
             Variable = variable;
             _LastTime = DateTime.Now;
-            _LastValue = variable.Value.ConvertTo<double>();
+            _LastValue = ValueRead();
         }
 
         public Variable Variable { get; private set; }
@@ -56,7 +56,16 @@ namespace IS.Communication
                 }
             }
             _LastTime = now;
-            _LastValue = Variable.Value.ConvertTo<double>();
+            _LastValue = ValueRead();
+        }
+
+        /// <summary>
+        /// The variable's value, or NaN while it still holds the placeholder it starts with
+        /// (short.MinValue) because nothing has been read yet.
+        /// </summary>
+        private double ValueRead()
+        {
+            return Equals(Variable.Value, short.MinValue) ? double.NaN : Variable.Value.ConvertTo<double>();
         }
     }
 

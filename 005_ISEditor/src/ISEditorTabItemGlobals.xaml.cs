@@ -218,10 +218,10 @@ namespace IS.Editor
         private void Init()
         {
             this.IsHysysConnection = (Project.Globals.ConnectionType == ConnectionTypes.Hysys);
-            // IsAspenConnection covers all three simulator types and drives the case-file rows.
+            // IsAspenConnection covers the simulator types with a case file and drives the case-file rows.
             // IsHysysConnection alone drives the runtime option.
             this.IsAspenConnection = (Project.Globals.ConnectionType == ConnectionTypes.Hysys || Project.Globals.ConnectionType == ConnectionTypes.AspenDynamics
-                                                || Project.Globals.ConnectionType == ConnectionTypes.ACM);
+                                                || Project.Globals.ConnectionType == ConnectionTypes.ACM || Project.Globals.ConnectionType == ConnectionTypes.VMGSim);
 
             // The connection types here show the OPC group's DA and UA fields according to the
             // server type.
@@ -230,7 +230,8 @@ namespace IS.Editor
                                             || Project.Globals.ConnectionType == ConnectionTypes.ABB
                                             || Project.Globals.ConnectionType == ConnectionTypes.JSSim
                                             || Project.Globals.ConnectionType == ConnectionTypes.Simit
-                                            || Project.Globals.ConnectionType == ConnectionTypes.PCXSim);
+                                            || Project.Globals.ConnectionType == ConnectionTypes.PCXSim
+                                            || Project.Globals.ConnectionType == ConnectionTypes.VMGSim);
 
             // The DA and UA flags are set only for OPC-type connections. Otherwise they keep their
             // false defaults, hiding both field sets.
@@ -1061,11 +1062,12 @@ namespace IS.Editor
 
                 // The case is closed and the case file cleared in two situations. The first is a
                 // real change of selection, where the old value is non-null and differs from the
-                // new one. The second is any selection outside Hysys, Acm and Aspen_Plus_Dynamics,
-                // including the first selection made when the page is built. A first selection
-                // within those three keeps the loaded case file.
+                // new one. The second is any selection outside Hysys, Acm, Aspen_Plus_Dynamics and
+                // VMGSim, including the first selection made when the page is built. A first
+                // selection within those four keeps the loaded case file.
                 if ((e.OldValue!=null) && (e.NewValue != e.OldValue)    // changes from opc to hysys or vice versa
-                    || (Project.Globals.ConnectionType != ConnectionTypes.Hysys) && (Project.Globals.ConnectionType != ConnectionTypes.ACM) && (Project.Globals.ConnectionType != ConnectionTypes.AspenDynamics))
+                    || (Project.Globals.ConnectionType != ConnectionTypes.Hysys) && (Project.Globals.ConnectionType != ConnectionTypes.ACM) && (Project.Globals.ConnectionType != ConnectionTypes.AspenDynamics)
+                        && (Project.Globals.ConnectionType != ConnectionTypes.VMGSim))
                 {                                     // or set to opc or set to another connection
 
                     if (vm == null)
@@ -1643,6 +1645,9 @@ namespace IS.Editor
                 case ConnectionTypes.ACM:
                     dlg.Filter = "ACM files (*.acmf)|*.acmf";
                     break;
+                case ConnectionTypes.VMGSim:
+                    dlg.Filter = "VMGSim files (*.vmg)|*.vmg";
+                    break;
                 default:
                     dlg.Filter = "All files (*.*)|*.*";
                     break;
@@ -1678,7 +1683,7 @@ namespace IS.Editor
             {
                 this.IsHysysConnection = (this.Project.Globals.ConnectionType == ConnectionTypes.Hysys);
                 this.IsAspenConnection = (Project.Globals.ConnectionType == ConnectionTypes.Hysys || Project.Globals.ConnectionType == ConnectionTypes.AspenDynamics
-                                                || Project.Globals.ConnectionType == ConnectionTypes.ACM);
+                                                || Project.Globals.ConnectionType == ConnectionTypes.ACM || Project.Globals.ConnectionType == ConnectionTypes.VMGSim);
 
                 // An empty External_Module_Name means the match is made by type alone, and the
                 // first entry with that type wins.
@@ -1703,7 +1708,8 @@ namespace IS.Editor
                                             || Project.Globals.ConnectionType == ConnectionTypes.JSSim
                                             || Project.Globals.ConnectionType == ConnectionTypes.Simit
                                             || Project.Globals.ConnectionType == ConnectionTypes.PCXSim
-                                            || Project.Globals.ConnectionType == ConnectionTypes.External);
+                                            || Project.Globals.ConnectionType == ConnectionTypes.External
+                                            || Project.Globals.ConnectionType == ConnectionTypes.VMGSim);
 
                 if (this.IsOPCConnection)
                 {

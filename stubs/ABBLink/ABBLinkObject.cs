@@ -1,8 +1,10 @@
 // Stand-in for the ABB simulator link library (its link interface and hosted object): one
 // in-process simulator per host and port that keeps its running state, speed, simulated time and
-// the states saved under IC and snapshot ids. Each call answers "Success" or the reason it failed.
+// the states saved under IC and snapshot ids: its time and the values of the OPC DA servers on its
+// host (the OPCDA.NET stand-in's items). Each call answers "Success" or the reason it failed.
 using System;
 using System.Collections.Generic;
+using OPCDA.NET;
 
 namespace IS.Communication
 {
@@ -29,8 +31,9 @@ namespace IS.Communication
 
         private class Simulator
         {
-            public readonly Dictionary<string, double> ICs = new Dictionary<string, double>();
-            public readonly Dictionary<string, double> Snapshots = new Dictionary<string, double>();
+            public readonly Dictionary<string, State> ICs = new Dictionary<string, State>();
+            public readonly Dictionary<string, State> Snapshots = new Dictionary<string, State>();
+            public string Host;
             public bool Started;
             public DateTime? RunningSince;
             public float Speed = 1;
@@ -46,6 +49,17 @@ namespace IS.Communication
                 Seconds = SimulatedSeconds;
                 RunningSince = null;
             }
+
+            public State Save()
+            {
+                return new State { Seconds = SimulatedSeconds, Items = OpcServer.SaveHost(Host) };
+            }
+        }
+
+        private class State
+        {
+            public double Seconds;
+            public Dictionary<string, Dictionary<string, object>> Items;
         }
 
         /// <summary>
@@ -68,7 +82,7 @@ namespace IS.Communication
             lock (_Simulators)
             {
                 string key = string.Format("{0}:{1}", host, port).ToLowerInvariant();
-                if (!_Simulators.TryGetValue(key, out _Sim)) _Simulators.Add(key, _Sim = new Simulator());
+                if (!_Simulators.TryGetValue(key, out _Sim)) _Simulators.Add(key, _Sim = new Simulator { Host = host });
             }
             return Success;
         }
@@ -110,14 +124,14 @@ namespace IS.Communication
             return Do(false, s =>
             {
                 if (!overwrite && s.ICs.ContainsKey(id)) return string.Format("IC '{0}' exists.", id);
-                s.ICs[id] = s.SimulatedSeconds;
+                s.ICs[id] = s.Save();
                 return Success;
             });
         }
 
         public string SaveSnapshot(string id)
         {
-            return Do(false, s => { s.Snapshots[id] = s.SimulatedSeconds; return Success; });
+            return Do(false, s => { s.Snapshots[id] = s.Save(); return Success; });
         }
 
         public string LoadIC(string id, bool wait)
@@ -130,12 +144,13 @@ namespace IS.Communication
             return Do(false, s => Load(s, s.Snapshots, id));
         }
 
-        private static string Load(Simulator sim, Dictionary<string, double> saved, string id)
+        private static string Load(Simulator sim, Dictionary<string, State> saved, string id)
         {
-            double seconds;
-            if (id == null || !saved.TryGetValue(id, out seconds)) return string.Format("'{0}' not found.", id);
+            State state;
+            if (id == null || !saved.TryGetValue(id, out state)) return string.Format("'{0}' not found.", id);
             sim.Freeze();
-            sim.Seconds = seconds;
+            sim.Seconds = state.Seconds;
+            OpcServer.Restore(state.Items);
             return Success;
         }
 

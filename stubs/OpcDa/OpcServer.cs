@@ -1,10 +1,16 @@
 // Stand-in for the OPC DA client library (OPCDA.NET): an in-process server per host and ProgID
 // that holds item values. A server starts on the first connect to it; an item comes into being
 // when a client adds it (holding 0). Clients add, read and write items through a group.
-// Results are HRESULTs: 0 = S_OK.
+// Results are HRESULTs: 0 = S_OK. The simulators behind the servers save and restore the items of
+// the servers on their host (SaveHost, Restore).
 using System;
+using System.Runtime.CompilerServices;
 using System.Collections.Generic;
 using System.Linq;
+
+[assembly: InternalsVisibleTo("ABBLink")]
+[assembly: InternalsVisibleTo("Siemens.Simit.CS.CSAPI")]
+[assembly: InternalsVisibleTo("VMGSimCom")]
 
 namespace OPCDA.NET
 {
@@ -51,6 +57,35 @@ namespace OPCDA.NET
         public void Disconnect()
         {
             Items = null;
+        }
+
+        /// <summary>
+        /// For the simulators behind the servers (ABBLink, Simit, VMGSimCom): the items of every
+        /// server on a host, copied by server.
+        /// </summary>
+        internal static Dictionary<string, Dictionary<string, object>> SaveHost(string host)
+        {
+            lock (_Servers)
+            {
+                return _Servers.Where(s => s.Key.StartsWith(Key(host, ""), StringComparison.OrdinalIgnoreCase))
+                    .ToDictionary(s => s.Key, s => { lock (s.Value) return new Dictionary<string, object>(s.Value); });
+            }
+        }
+
+        /// <summary>
+        /// Puts back the item values SaveHost copied.
+        /// </summary>
+        internal static void Restore(Dictionary<string, Dictionary<string, object>> saved)
+        {
+            foreach (var server in saved)
+            {
+                ServerItems items;
+                lock (_Servers) items = _Servers[server.Key];
+                lock (items)
+                {
+                    foreach (var item in server.Value) items[item.Key] = item.Value;
+                }
+            }
         }
     }
 
@@ -111,6 +146,7 @@ namespace OPCDA.NET
                     if (_Added.Contains(itemIds[i])) items[itemIds[i]] = values[i];
                     else errors[i] = OpcServer.E_UNKNOWNITEMID;
                 }
+                items.Scan();
                 return errors;
             }
         }

@@ -1,6 +1,6 @@
 // Stand-in for the simulators behind the OPC DA servers that drivers steer through control items:
 // "<workstation>/CONT/SIM_*" (DeltaV), "SCR.SimControl/*" (JSSim) and "PCXSIM.CONTROL.SIMCMD.*"
-// (PCXSim). When read, a server first answers the commands written to those items: it keeps a
+// (PCXSim). When read or written, a server answers the commands written to those items: it keeps a
 // simulated time, and saves, restores and deletes its other items' values as named states.
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 // Stand-in for the OPC UA client library (Advosol.EasyUA): sessions to in-process servers, one
-// per endpoint URL (opc.tcp://...), each holding variable nodes in namespace 2 under one root
+// per endpoint URL (opc.tcp://, http:// or https://...), each holding variable nodes in namespace 2 under one root
 // object. A server starts on the first session to it; a node comes into being when a client first
 // reads it (holding 0). Clients browse, read and write nodes.
 using System;
@@ -78,7 +78,7 @@ namespace Advosol.EasyUA
         public void Connect(UserIdentity user)
         {
             Uri uri;
-            if (!Uri.TryCreate(_Url, UriKind.Absolute, out uri) || uri.Scheme != "opc.tcp")
+            if (!Uri.TryCreate(_Url, UriKind.Absolute, out uri) || (uri.Scheme != "opc.tcp" && uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps))
                 throw new InvalidOperationException(string.Format("No server at '{0}'.", _Url));
             lock (UaClient.Servers)
             {

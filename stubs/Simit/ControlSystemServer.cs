@@ -1,9 +1,11 @@
 // Stand-in for the Simit simulator's control-system service: one in-process simulation served over
 // the WCF duplex contract IControlSystem at net.tcp://<host>:50800/ControlSystemServer. It keeps the
-// open project, the simulation state, speed, simulated time and the snapshots taken by name.
+// open project, the simulation state, speed, simulated time and the snapshots taken by name: the
+// time and the values of the OPC DA servers on its host (the OPCDA.NET stand-in's items).
 using System;
 using System.Collections.Generic;
 using System.ServiceModel;
+using OPCDA.NET;
 
 namespace Siemens.Simit.CS.CSAPI
 {
@@ -14,7 +16,7 @@ namespace Siemens.Simit.CS.CSAPI
 
         private readonly object _Lock = new object();
         private readonly Dictionary<int, IControlSystemCallback> _Clients = new Dictionary<int, IControlSystemCallback>();
-        private readonly Dictionary<string, double> _Snapshots = new Dictionary<string, double>();
+        private readonly Dictionary<string, Tuple<double, Dictionary<string, Dictionary<string, object>>>> _Snapshots = new Dictionary<string, Tuple<double, Dictionary<string, Dictionary<string, object>>>>();
         private int _LastId;
         private string _Project;
         private SimState _State = SimState.NoSimulation;
@@ -223,7 +225,7 @@ namespace Siemens.Simit.CS.CSAPI
             Do(id, ref result, ref errorMessage, () =>
             {
                 string error = Require(SimState.Init, SimState.Running) ?? (string.IsNullOrEmpty(snapshot) ? "No snapshot name." : null);
-                if (error == null) _Snapshots[snapshot] = Seconds;
+                if (error == null) _Snapshots[snapshot] = Tuple.Create(Seconds, OpcServer.SaveHost(new Uri(Address).Host));
                 return error;
             });
         }
@@ -234,9 +236,10 @@ namespace Siemens.Simit.CS.CSAPI
             {
                 string error = Require(SimState.Open, SimState.Init);
                 if (error != null) return error;
-                double seconds;
-                if (snapshot == null || !_Snapshots.TryGetValue(snapshot, out seconds)) return string.Format("Snapshot '{0}' not found.", snapshot);
-                _Seconds = seconds;
+                Tuple<double, Dictionary<string, Dictionary<string, object>>> saved;
+                if (snapshot == null || !_Snapshots.TryGetValue(snapshot, out saved)) return string.Format("Snapshot '{0}' not found.", snapshot);
+                _Seconds = saved.Item1;
+                OpcServer.Restore(saved.Item2);
                 _State = SimState.Init;
                 return null;
             });

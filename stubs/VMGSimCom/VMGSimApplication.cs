@@ -2,12 +2,14 @@
 // ProgID "VMGApp.VMGSim" (late-bound through iNvOkAtIoN). Its engine holds the object properties
 // set with eval("/Object.Property = value"). A case or snapshot file holds such assignments, one a
 // line; Recall and "/Snapshots.Dyn_Recall" apply a file's lines, "/Snapshots.Dyn_SaveAs" writes all
-// properties to a file.
+// properties to a file. The simulator's values are those of the OPC DA servers on this machine
+// (the OPCDA.NET stand-in's items, host "localhost"): a snapshot keeps them under its file's path.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
+using OPCDA.NET;
 
 namespace VMGSimCom
 {
@@ -42,6 +44,7 @@ namespace VMGSimCom
     public class Engine
     {
         internal readonly Dictionary<string, string> Properties = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        private static readonly Dictionary<string, Dictionary<string, Dictionary<string, object>>> _Values = new Dictionary<string, Dictionary<string, Dictionary<string, object>>>(StringComparer.OrdinalIgnoreCase);
 
         internal void Apply(string path)
         {
@@ -66,10 +69,13 @@ namespace VMGSimCom
                 if (string.Equals(name, "/Snapshots.Dyn_SaveAs", StringComparison.OrdinalIgnoreCase))
                 {
                     File.WriteAllLines(path, Properties.Where(p => !p.Key.StartsWith("/Snapshots.", StringComparison.OrdinalIgnoreCase)).Select(p => p.Key + " = " + p.Value));
+                    _Values[Path.GetFullPath(path)] = OpcServer.SaveHost("localhost");
                 }
                 else if (string.Equals(name, "/Snapshots.Dyn_Recall", StringComparison.OrdinalIgnoreCase))
                 {
                     Apply(path);
+                    Dictionary<string, Dictionary<string, object>> values;
+                    if (_Values.TryGetValue(Path.GetFullPath(path), out values)) OpcServer.Restore(values);
                 }
                 return path;
             }
