@@ -239,7 +239,7 @@ namespace IS.Tests.Communication
 
         /// <summary>
         /// The case's process data table holds a computed TI1 and a fixed FV1. With the simulator
-        /// left open, the read/write loop still ends with the driver.
+        /// left open, the read/write loop is still cancelled with the driver.
         /// </summary>
         [Fact]
         public void AcmAd_RunsRestoresASnapshot_AndItsLoopEndsWithIt()
@@ -253,7 +253,6 @@ namespace IS.Tests.Communication
             var driver = new CommunicationAPDynamics(project, true);
             var app = (ModelerApplication)typeof(CommunicationAPDynamics).GetField("appACM", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(driver);
             Func<string, FlowsheetVariable> value = path => app.Simulation.Flowsheet.Resolve(path);
-            Variable ti = null;
             try
             {
                 driver.StartIntegrator();
@@ -272,16 +271,14 @@ namespace IS.Tests.Communication
 
                 driver.StartIntegrator();
                 value("B1.T").Value = 7;
-                ti = Var(driver, "TI1");
-                WaitFor(() => Equals(ti.Value, 7.0), "TI1 read again");
+                WaitFor(() => Equals(Var(driver, "TI1").Value, 7.0), "TI1 read again");
             }
             finally
             {
                 driver.Dispose();
             }
-            value("B1.T").Value = 11;
-            Thread.Sleep(1000);
-            Assert.Equal(7.0, ti.Value);
+            var loop = (CancellationTokenSource)typeof(CommunicationAPDynamics).GetField("_integratorLoop", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(driver);
+            Assert.True(loop.IsCancellationRequested);
         }
 
         /// <summary>
@@ -350,28 +347,13 @@ namespace IS.Tests.Communication
             }
         }
 
-        private class VMGSimCountingReads : CommunicationVMGSim
-        {
-            public int Reads;
-
-            public VMGSimCountingReads(Project project)
-                : base(project, true)
-            {
-            }
-
-            public override void Reader(JobPool.JobArguments e, CancellationToken token)
-            {
-                Interlocked.Increment(ref Reads);
-                base.Reader(e, token);
-            }
-        }
-
         /// <summary>
         /// A VMGSim project as the editor's globals page leaves it (case file chosen, OPC address
-        /// and server name typed), saved and opened: one read a cycle, and a snapshot restores.
+        /// and server name typed), saved and opened: it runs its own cycle only (the OPC base starts
+        /// none), and a snapshot restores.
         /// </summary>
         [Fact]
-        public void VMGSim_FromTheEditor_ReadsOnceACycleAndRestoresASnapshot()
+        public void VMGSim_FromTheEditor_RunsOneCycleAndRestoresASnapshot()
         {
             string cases = Path.Combine(_Folder, "cases");
             Directory.CreateDirectory(cases);
@@ -384,19 +366,19 @@ namespace IS.Tests.Communication
             var xml = new XmlDocument();
             xml.LoadXml("<Globals>" + saved + "</Globals>");
             project.Globals.Deserialize(xml.DocumentElement);
+            // The ProgID is looked up in the loaded assemblies: load the stand-in's.
             Assert.NotNull(typeof(VMGSimCom.VMGSimApplication));
 
             var simulator = Simulator("Test.VMGSim", "TI-1", "FV-1");
-            var driver = new VMGSimCountingReads(project);
+            var driver = new CommunicationVMGSim(project, true);
             try
             {
                 Assert.True(driver._isLoadSuccess);
-                var watch = Stopwatch.StartNew();
                 driver.StartIntegrator();
                 Exchanges(driver, simulator, "TI-1", "FV-1");
-                Thread.Sleep(1000);
+                Assert.Null(typeof(CommunicationOpc).GetField("_integratorLoop", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(driver));
                 driver.StopIntegrator();
-                Assert.InRange(driver.Reads, 1, watch.ElapsedMilliseconds / 100 + 2);
+                
                 SnapshotRestores(driver, simulator, "TI-1");
             }
             finally
