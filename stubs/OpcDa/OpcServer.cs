@@ -4,9 +4,9 @@
 // Results are HRESULTs: 0 = S_OK. The simulators behind the servers save and restore the items of
 // the servers on their host (SaveHost, Restore).
 using System;
-using System.Runtime.CompilerServices;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 
 [assembly: InternalsVisibleTo("ABBLink")]
 [assembly: InternalsVisibleTo("Siemens.Simit.CS.CSAPI")]

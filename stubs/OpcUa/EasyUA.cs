@@ -1,7 +1,7 @@
 // Stand-in for the OPC UA client library (Advosol.EasyUA): sessions to in-process servers, one
-// per endpoint URL (opc.tcp://, http:// or https://...), each holding variable nodes in namespace 2 under one root
-// object. A server starts on the first session to it; a node comes into being when a client first
-// reads it (holding 0). Clients browse, read and write nodes.
+// per endpoint URL (opc.tcp://, http:// or https://...), each holding variable nodes in namespace
+// 2 under one root object. A server starts on the first session to it; a node comes into being
+// when a client first reads it (holding 0). Clients browse, read and write nodes.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -26,7 +26,8 @@ namespace IS.Tests.Communication
     /// (an OPC DA client of the same stand-in server, or the stand-in's own objects). A Project's
     /// constructor builds WPF curve collections, so the projects are made without it. The synchro
     /// manager is left out: it loads its members with Project.LoadFromZip(string), which runs that
-    /// constructor, and it holds a WPF Window.
+    /// constructor, and it holds a WPF Window. So is the OPC DA bridge (CommunicationOPCServer): it
+    /// reaches its service over net.pipe, which Mono's WCF does not run.
     /// </summary>
     public class DriverTests : IDisposable
     {
@@ -378,7 +379,6 @@ namespace IS.Tests.Communication
                 Exchanges(driver, simulator, "TI-1", "FV-1");
                 Assert.Null(typeof(CommunicationOpc).GetField("_integratorLoop", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(driver));
                 driver.StopIntegrator();
-                
                 SnapshotRestores(driver, simulator, "TI-1");
             }
             finally
