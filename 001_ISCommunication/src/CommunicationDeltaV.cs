@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Windows;
 using IS.Core;
 using IS.Helper;
 
@@ -177,7 +178,7 @@ namespace IS.Communication
             // is still moving.
             if (_integratorRunning == true)
             {
-                AOTMessageService.HandleMessage("Please stop integrator.");
+                MessageBox.Show("Please stop integrator.");
                 return false;
             }
             base.SaveSnapshot(folder_path, name, snapshotID);

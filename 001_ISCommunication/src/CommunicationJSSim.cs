@@ -5,6 +5,7 @@ using System.Linq;
 using IS.Helper;
 using System.Threading;
 using System.IO;
+using System.Windows;
 using IS.Core;
 
 
@@ -506,10 +507,14 @@ namespace IS.Communication
 
         public override bool SaveSnapshot(string folder_path, string name, string snapshotID)
         {
-            // Saving is refused while the integrator runs, and the user is told, as on loading.
+            // Saving is refused while the integrator runs, and the user sees a modal warning.
             if (this._integratorRunning)
             {
-                AOTMessageService.HandleMessage("Please stop integrator.");
+                System.Windows.MessageBox.Show(
+                    "Please stop integrator.",
+                    AOTResource.PROGRAM_NAME,
+                    MessageBoxButton.OK,
+                    MessageBoxImage.Warning);
                 return false;
             }
 

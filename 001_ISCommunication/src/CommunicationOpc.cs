@@ -147,23 +147,33 @@ namespace IS.Communication
         }
 
         /// <summary>
-        /// Writes each pending Value_ToSave (a constant's DefaultValue) and clears it.
+        /// Writes every pending Value_ToSave (a constant's DefaultValue) in one write, so that the
+        /// server sees the values set together (an IC number with its command), and clears them.
         /// </summary>
         public override void Writer(JobPool.JobArguments e, CancellationToken ct)
         {
             if (_Project == null || _Project.Globals.Simulate || _opcGroup == null) return;
             var actions = new List<ActionLogVariableDate>();
+            var pending = new List<Variable>();
+            var values = new List<object>();
             foreach (var v in this.Variables.Where(x => x.Status == VariableStatus.Write || x.Status == VariableStatus.ReadWrite).ToList())
             {
-                if (ct.IsCancellationRequested) return;
                 object value = v.IsConstant ? (object)v.DefaultValue : v.Value_ToSave;
                 if (value == null) continue;
                 if (v.ExpectedType == typeof(double)) value = value.ConvertTo<double>();
                 else if (v.ExpectedType == typeof(bool)) value = value.ConvertTo<bool>();
-                int[] errors = _opcGroup.Write(new[] { v.HysysVar }, new[] { value });
-                if (errors[0] != 0)
+                pending.Add(v);
+                values.Add(value);
+            }
+            if (ct.IsCancellationRequested || pending.Count == 0) return;
+            int[] errors = _opcGroup.Write(pending.Select(v => v.HysysVar).ToArray(), values.ToArray());
+            for (int i = 0; i < pending.Count; i++)
+            {
+                Variable v = pending[i];
+                object value = values[i];
+                if (errors[i] != 0)
                 {
-                    v.StatusError = string.Format(AOTResource.MESSAGE_COMMUNICATION_OPC_READER_VARIABLE_FAILED_SHORT, errors[0]);
+                    v.StatusError = string.Format(AOTResource.MESSAGE_COMMUNICATION_OPC_READER_VARIABLE_FAILED_SHORT, errors[i]);
                     continue;
                 }
                 if (!v.IsConstant)

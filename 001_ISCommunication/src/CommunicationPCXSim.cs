@@ -56,15 +56,14 @@ namespace IS.Communication
         internal override void LoadVariables_InjectExtraVariables(Project project)
         {
             Variable v1 = this.Variables.FirstOrDefault();
-            // Written in this order: the step size and the IC number before the command using them.
-            _controlSimcmdDeltat = new VariableOpc("") { HysysVar = "PCXSIM.CONTROL.SIMCMD.DELTAT",  PAR1 = v1.PAR1, PAR2 = v1.PAR2 };
-            this.Variables.Add(_controlSimcmdDeltat);
             _controlSimcmdRun = new VariableOpc("") { HysysVar = "PCXSIM.CONTROL.SIMCMD.RUN", PAR1 = v1.PAR1, PAR2 = v1.PAR2 };
             this.Variables.Add(_controlSimcmdRun);         
-            _controlSimcmdIcNum = new VariableOpc("") { HysysVar = "PCXSIM.CONTROL.SIMCMD.ICNUM",  PAR1 = v1.PAR1, PAR2 = v1.PAR2 };
-            this.Variables.Add(_controlSimcmdIcNum);
+            _controlSimcmdDeltat = new VariableOpc("") { HysysVar = "PCXSIM.CONTROL.SIMCMD.DELTAT",  PAR1 = v1.PAR1, PAR2 = v1.PAR2 };
+            this.Variables.Add(_controlSimcmdDeltat);
             _controlSimcmdIcCommand = new VariableOpc("") { HysysVar = "PCXSIM.CONTROL.SIMCMD.ICCOMMAND", PAR1 = v1.PAR1, PAR2 = v1.PAR2 };
             this.Variables.Add(_controlSimcmdIcCommand);
+            _controlSimcmdIcNum = new VariableOpc("") { HysysVar = "PCXSIM.CONTROL.SIMCMD.ICNUM",  PAR1 = v1.PAR1, PAR2 = v1.PAR2 };
+            this.Variables.Add(_controlSimcmdIcNum);
             _controlSimcmdStatus= new VariableOpc("") { HysysVar = "PCXSIM.CONTROL.SIMCMD.STATUS", PAR1 = v1.PAR1, PAR2 = v1.PAR2 };
             this.Variables.Add(_controlSimcmdStatus);
 

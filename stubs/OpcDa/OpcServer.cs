@@ -27,7 +27,10 @@ namespace OPCDA.NET
 
         private static string Key(string host, string progId)
         {
-            return string.Format("{0}/{1}", string.IsNullOrEmpty(host) ? "localhost" : host, progId);
+            // This machine is reached by any of its names.
+            bool local = string.IsNullOrEmpty(host) || host == "127.0.0.1" || host.Equals("localhost", StringComparison.OrdinalIgnoreCase)
+                || host.Equals(Environment.MachineName, StringComparison.OrdinalIgnoreCase);
+            return string.Format("{0}/{1}", local ? "localhost" : host, progId);
         }
 
         private static ServerItems GetServer(string host, string progId)

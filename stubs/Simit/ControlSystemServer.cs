@@ -12,7 +12,7 @@ namespace Siemens.Simit.CS.CSAPI
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple)]
     public class ControlSystemServer : IControlSystem
     {
-        public const string Address = "net.tcp://localhost:50800/ControlSystemServer";
+        public const string Address = "net.tcp://127.0.0.1:50800/ControlSystemServer";
 
         private readonly object _Lock = new object();
         private readonly Dictionary<int, IControlSystemCallback> _Clients = new Dictionary<int, IControlSystemCallback>();
@@ -26,12 +26,12 @@ namespace Siemens.Simit.CS.CSAPI
         private DateTime? _RunningSince;
 
         /// <summary>
-        /// Opens the service at Address; the program calls it once at start.
+        /// Opens the service at Address, on this machine only; the program calls it once at start.
         /// </summary>
         public static ServiceHost Start()
         {
             var host = new ServiceHost(new ControlSystemServer());
-            host.AddServiceEndpoint(typeof(IControlSystem), new NetTcpBinding(SecurityMode.None, true), Address);
+            host.AddServiceEndpoint(typeof(IControlSystem), new NetTcpBinding(SecurityMode.None, true) { HostNameComparisonMode = HostNameComparisonMode.Exact }, Address);
             host.Open();
             return host;
         }
