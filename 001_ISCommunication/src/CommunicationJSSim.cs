@@ -455,6 +455,7 @@ namespace IS.Communication
             {
                 this._controlSimcmdStep.Value = true;
                 this._controlSimcmdStep.Value_ToSave = true;
+                this.Writer(null, CancellationToken.None);
             }
 
             int wait_time = 50;

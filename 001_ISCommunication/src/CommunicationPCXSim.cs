@@ -107,6 +107,7 @@ namespace IS.Communication
             _controlSimcmdDeltat.Value_ToSave = _Project.Globals.ExecuteStepByStep_Steps; 
             _controlSimcmdRun.Value=1;
             _controlSimcmdRun.Value_ToSave=1;
+            Writer(null, token1);
 
             // Waiting for Host Simulator to be ready
             int waitSleep = 50;

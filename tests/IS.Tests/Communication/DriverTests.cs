@@ -241,6 +241,51 @@ namespace IS.Tests.Communication
         }
 
         /// <summary>
+        /// Driven by StartIntegrator alone, a step-by-step link sends a new step each time the
+        /// simulator has seen the last one, and none once stopped.
+        /// </summary>
+        private static void StepsUntilStopped(CommunicationBase driver, Func<bool> stepped, System.Action seen)
+        {
+            try
+            {
+                driver.StartIntegrator();
+                for (int i = 0; i < 3; i++)
+                {
+                    WaitFor(stepped, "step " + i);
+                    seen();
+                }
+                driver.StopIntegrator();
+                Thread.Sleep(500);
+                seen();
+                Thread.Sleep(500);
+                Assert.False(stepped(), "stepped after stop");
+            }
+            finally
+            {
+                driver.Dispose();
+            }
+        }
+
+        [Fact]
+        public void JSSim_And_PCXSim_StepByStep_TakeTheirSteps()
+        {
+            var jssim = NewProject<Project>(ConnectionTypes.JSSim, "Test.JSSimSteps", "TI-1");
+            jssim.Globals.ExecuteStepByStep = true;
+            jssim.Globals.ExecuteStepByStep_Steps = 2;
+            var jssimServer = Simulator("Test.JSSimSteps", "SCR.SimControl/SimTimeUtcTxt");
+            Func<object> time = () => Item(jssimServer, "SCR.SimControl/SimTimeUtcTxt");
+            object last = null;
+            StepsUntilStopped(new CommunicationJSSim(jssim), () => !Equals(time(), last), () => last = time());
+
+            var pcxsim = NewProject<Project>(ConnectionTypes.PCXSim, "Test.PCXSimSteps", "TI-1");
+            pcxsim.Globals.ExecuteStepByStep = true;
+            pcxsim.Globals.ExecuteStepByStep_Steps = 5;
+            var pcxsimServer = Simulator("Test.PCXSimSteps", "PCXSIM.CONTROL.SIMCMD.DELTAT");
+            StepsUntilStopped(new CommunicationPCXSim(pcxsim), () => Equals(Convert.ToDouble(Item(pcxsimServer, "PCXSIM.CONTROL.SIMCMD.DELTAT")), 5.0),
+                () => Set(pcxsimServer, "PCXSIM.CONTROL.SIMCMD.DELTAT", 0.0));
+        }
+
+        /// <summary>
         /// The case's process data table holds a computed TI1 and a fixed FV1. With the simulator
         /// left open, the read/write loop is still cancelled with the driver.
         /// </summary>
