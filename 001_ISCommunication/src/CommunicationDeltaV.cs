@@ -232,9 +232,8 @@ namespace IS.Communication
                     if (elapsed > 60 * 1000)
                     {
                         Traza("Timed out. DeltaV server is not ready yet. SIM_INIT is still 1.", LogType.ERROR);
-                        // On timeout the loop only logs and carries on, so the marker file below
-                        // is still written.
-                        break;
+                        // On timeout the save fails, so the marker file below is not written.
+                        return false;
                     }
                 }
                 
