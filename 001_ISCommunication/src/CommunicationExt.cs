@@ -273,10 +273,20 @@ namespace IS.Communication
                 if (new FileInfo(dllFile).Extension != ".dll")
                     continue;
 
-                // Every .dll in the folder is loaded, even when it holds no matching driver.
-                Assembly currentAssembly = Assembly.LoadFile(dllFile);
-
-                var currentType = currentAssembly.GetExportedTypes();
+                // Every .dll in the folder is loaded, even when it holds no matching driver. A file
+                // that cannot be loaded is skipped.
+                Assembly currentAssembly;
+                Type[] currentType;
+                try
+                {
+                    currentAssembly = Assembly.LoadFile(dllFile);
+                    currentType = currentAssembly.GetExportedTypes();
+                }
+                catch (Exception ex)
+                {
+                    Traza("Skipping assembly " + dllFile + ":" + ex.Message, LogType.Out_Trace);
+                    continue;
+                }
                 foreach (Type driverType in currentType)
                 {
                     try
