@@ -396,6 +396,14 @@ namespace IS.Communication
                         {
                             Logs.CurrentLog.AddNew(e.Message + " " + inner.Message, LogType.TRACE);
                         }
+                        _integratorRunning = false;
+                        StopRequest = false;
+                    }
+                    catch (Exception e)
+                    {
+                        Traza(e);
+                        _integratorRunning = false;
+                        StopRequest = false;
                     }
 
                     Logs.CurrentLog.ApplicationStatus.StopIntegrator();
@@ -425,6 +433,8 @@ namespace IS.Communication
                 System.Windows.MessageBox.Show("Integrator is already started.", "Instructor Station", MessageBoxButton.OK, MessageBoxImage.Information);
                 return;
             }
+
+            _integratorRunning = true;
 
             Traza($"StartIntegrator starting .. [T.Cycle: {tciclo}ms. Timeout: {timeout}ms.]", LogType.DEBUG);
 
@@ -567,6 +577,7 @@ namespace IS.Communication
             catch (Exception ex)
             {
                 Traza(ex.Message, LogType.FATAL);
+                throw;
             }
         }
 
