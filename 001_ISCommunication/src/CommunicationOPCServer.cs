@@ -388,9 +388,11 @@ namespace IS.Communication
             }, tokenRead);
 
             // Each phase may take up to timeout (2 × ThreadReadDelay). When one overruns, the
-            // later phases of this cycle are skipped, so a cycle can last up to three timeouts.
+            // later phases of this cycle are skipped. An overrunning read is waited for, since the
+            // values it fetched are gone from the server.
             if (!taskReader.Wait(timeout)) {
                 cancelRead.Cancel();
+                Task.WaitAny(taskReader);
                 Traza("t.READ > timeout. ReadWrite cycle aborted.", LogType.WARNING);
                 return;
             }
@@ -436,10 +438,10 @@ namespace IS.Communication
                 foreach (var v in Variables) {
                     if (v.Value_ToSave != null) {
                         // A pending value that converts to -32768 is dropped, not applied.
-                        // Convert.ToInt32 rounds, so values such as -32768.4 are dropped too. A
+                        // The value is rounded, so values such as -32768.4 are dropped too. A
                         // non-numeric pending value throws and ends the whole write phase through
                         // the general catch.
-                        if (Convert.ToInt32(v.Value_ToSave) == -32768) {
+                        if (Math.Round(Convert.ToDouble(v.Value_ToSave)) == -32768) {
                             v.Value_ToSave = null;
                         } else {
                             v.Value = v.Value_ToSave;
