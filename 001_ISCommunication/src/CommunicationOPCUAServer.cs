@@ -106,11 +106,13 @@ namespace IS.Communication
 
                         reintentos++;
                         System.Threading.Thread.Sleep(100);
-                        // Leaving here does not clear _opc_server_access, unlike the time-out
-                        // branch above.
+                        // Giving up here keeps the old channel, so the next cycle's call fails
+                        // and tries again, but the failure is reported, not a connection.
                         if (reintentos > 100)
                         {
-                            break;
+                            error = true;
+                            Traza(string.Format("OpenChannel error after '{0}' tries.", reintentos), LogType.ERROR);
+                            return;
                         }
                         IServerAccessChn _opc_hysys = factory.CreateChannel(ep);
                         if (_opc_hysys.IsRunning())
@@ -345,12 +347,13 @@ namespace IS.Communication
             }, tokenRead,
             TaskCreationOptions.None,
             TaskScheduler.Default);
-            // Each stage gets its own timeout, so one cycle can take up to three times the
-            // timeout. Cancelling only stops a stage that polls its token. Reader never checks it,
-            // so a timed-out read keeps running in the background.
+            // Each stage gets its own timeout. Cancelling only stops a stage that polls its token.
+            // Reader never checks it, so a timed-out read is waited for before the cycle ends.
             if (!readTask.Wait(timeout))
             {
                 tsread.Cancel();
+                // WaitAny does not throw when the cancel came before the read task started.
+                Task.WaitAny(readTask);
                 Traza("t.READ > timeout. ReadWrite cycle aborted.", LogType.WARNING);
                 return;
             }
@@ -369,6 +372,7 @@ namespace IS.Communication
             if (!writeTask.Wait(timeout))
             {
                 tswrite.Cancel();
+                writeTask.Wait();
                 Traza("t.WRITE > timeout. ReadWrite cycle aborted.", LogType.WARNING);
                 return;
             }
@@ -409,9 +413,17 @@ namespace IS.Communication
                     {
                         // A pending value that converts to -32768 is discarded, not applied, and
                         // Convert.ToInt32 rounds, so -32768.4 is discarded too. A value that
-                        // cannot be converted throws, which ends this Writer pass in the general
-                        // catch.
-                        if ((int)Convert.ToInt32(item.Value_ToSave) == -32768)
+                        // cannot be converted is not the discard marker and is applied.
+                        bool discard;
+                        try
+                        {
+                            discard = (int)Convert.ToInt32(item.Value_ToSave) == -32768;
+                        }
+                        catch (Exception)
+                        {
+                            discard = false;
+                        }
+                        if (discard)
                         {
                             item.Value_ToSave = null;
                         }
@@ -614,15 +626,15 @@ namespace IS.Communication
                     List<SnapshotData> opc = (List<SnapshotData>)se.Deserialize(sr);
                     foreach (SnapshotData dt in opc)
                     {
-                        // An entry whose Name matches no variable ends the load here. Entries
-                        // applied before it stay applied.
+                        // An entry whose Name matches no variable is skipped.
                         Variable v2 = (from v in this.Variables
                                        where v.Name == dt.Name
                                        select v).FirstOrDefault();
 
                         // The restored value is set without a timestamp and reaches the server on
                         // the next Writer pass.
-                        v2.Value = dt.Value;
+                        if (v2 != null)
+                            v2.Value = dt.Value;
                     }
                 }
                 Traza($"Snapshot {path} Loaded.", LogType.INFO);
