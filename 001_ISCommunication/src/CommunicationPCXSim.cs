@@ -116,6 +116,7 @@ namespace IS.Communication
                 System.Threading.Thread.Sleep(waitSleep);
                 waitSleep = (int)((double)waitSleep * 1.1);
                 Reader(null,token1);  // update the status var
+                if (_stopThreads || !_integratorRunning) return;
                 if (Injection.ConvertTo<double>(_controlSimcmdRun.Value) == 0 && _controlSimcmdRun.Value_ToSave==null)
                 {
                     break;
@@ -221,11 +222,13 @@ namespace IS.Communication
 
                 // Waiting for Host Simulator to be ready
                 int waitSleep = 500;
+                int elapsed = 0;
                 while (true)
                 {
                     System.Threading.Thread.Sleep(waitSleep);
                     waitSleep = (int)((double)waitSleep * 1.1);
                     Reader(null, token1);    // updated the status var
+                    if (_stopThreads) return;
                     if (Injection.ConvertTo<double>(_controlSimcmdIcCommand.Value) == 0 && _controlSimcmdIcCommand.Value_ToSave==null)
                     {
                         break;
@@ -233,6 +236,12 @@ namespace IS.Communication
                     else
                     {
                         Traza(string.Format("PcXSim server has not finished loading the snapshot. CONTROL.SIMCMD.ICCOMMAND is still 2. Continue waiting {0} ms...", waitSleep), LogType.INFO);
+                    }
+                    elapsed += waitSleep;
+                    if (elapsed > 60 * 1000)
+                    {
+                        Traza("Timed out. PcXSim server has not finished loading the snapshot.", LogType.EXCEPTION);
+                        return;
                     }
                 }
                 Traza("PcXSim server has finished loading the snapshot. CONTROL.SIMCMD.ICCOMMAND = 0", LogType.INFO);
