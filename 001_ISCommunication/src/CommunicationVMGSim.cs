@@ -96,7 +96,10 @@ namespace IS.Communication
                 iNvOkAtIoN.Invoke(engine, "eval", "/OPCSrvConn.AutoConnect = 1");
                 Thread.Sleep(2000);
 
-                base.EstablishCommunication(project);
+                if (!base.EstablishCommunication(project))
+                {
+                    return false;
+                }
 
                 return true;
             }
@@ -186,10 +189,16 @@ namespace IS.Communication
                 }
                 catch (AggregateException aggEx)
                 {
+                    _integratorRunning = false;
                     foreach (Exception x in aggEx.InnerExceptions)
                     {
-                        Traza(aggEx.Message + " " + x.Message, LogType.DATAVALUE);
+                        Traza(aggEx.Message + " " + x.Message, LogType.ERROR);
                     }
+                }
+                catch (Exception e)
+                {
+                    _integratorRunning = false;
+                    Traza(e);
                 }
             }, ct);
         }
