@@ -287,7 +287,11 @@ namespace IS.Communication
         {
             // Missing ActionStart in a loaded file leaves this null.
             if (StartActionID == null || !StartActionID.HasValue)
-                throw new ArgumentException("Start Action does not exist");
+            {
+                Logs.CurrentLog.AddNew("Start Action does not exist", LogType.Event);
+                OnFinished();
+                return;
+            }
 
             Logs.CurrentLog.AddNew("Sequence has started.", LogType.Verbose);
 
@@ -381,8 +385,8 @@ namespace IS.Communication
                         else if (transition is TransitionCondition)
                         {
                             TransitionCondition t = transition as TransitionCondition;
-                            // Each unmet check doubles the delay: 250, 500, 1000, 2000 ms, and so
-                            // on.
+                            // Each unmet check doubles the delay up to 2000 ms: 250, 500, 1000,
+                            // 2000 ms, then 2000 ms each time.
                             int sleepTime = 250;
                             // Polls until the combined condition is true, or until Stop clears the
                             // flag.
@@ -478,7 +482,8 @@ namespace IS.Communication
                                 {
                                     Logs.CurrentLog.AddNew("Transition condition not met. Please wait...", LogType.Event);
                                     Thread.Sleep(sleepTime);
-                                    sleepTime *= 2;
+                                    if (sleepTime < 2000)
+                                        sleepTime *= 2;
                                 }
                             }
                         }
