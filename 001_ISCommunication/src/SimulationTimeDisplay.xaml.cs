@@ -49,16 +49,32 @@ namespace IS.Communication
         /// </summary>
         private volatile bool _continue = true;
 
+        /// <summary>
+        /// Identifies the current clock loop; a loop whose token no longer matches exits.
+        /// Cleared on Unloaded and renewed on Loaded.
+        /// </summary>
+        private volatile object _loopToken;
+
         public SimulationTimeDisplay()
         {
             InitializeComponent();
             // The clock loop runs on a pool thread so sleeping never blocks the UI.
-            System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(UpdateTime));
+            _loopToken = new object();
+            System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(UpdateTime), _loopToken);
+            Unloaded += (s, e) => _loopToken = null;
+            Loaded += (s, e) =>
+            {
+                if (_continue && _loopToken == null)
+                {
+                    _loopToken = new object();
+                    System.Threading.ThreadPool.QueueUserWorkItem(new System.Threading.WaitCallback(UpdateTime), _loopToken);
+                }
+            };
         }
 
         private void UpdateTime(object status)
         {
-            while (_continue)
+            while (_continue && status == _loopToken)
             {
                 // The displayed time refreshes about once per second, after the first one-second
                 // wait.
