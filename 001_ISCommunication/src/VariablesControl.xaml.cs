@@ -51,9 +51,10 @@ namespace IS.Communication
                 DebugOnly.NotImplemented();
             }
 
-            // A layout is added each time Variables changes. Its fields bind to data item
-            // properties by Name.
-            xdg.FieldLayouts.Add(fl);
+            // A layout is added each time Variables changes to a handled type. Its fields bind to
+            // data item properties by Name.
+            if (fl != null)
+                xdg.FieldLayouts.Add(fl);
             xdg.ContextMenuVisibility = Visibility.Collapsed;
         }
 
