@@ -98,7 +98,7 @@ namespace IS.Communication
             }
 
             Variable variable = e.Cell.Record.DataItem as Variable;
-            if (variable == null)
+            if (variable == null || e.Cell.Value == null)
             {
                 return;
             }
