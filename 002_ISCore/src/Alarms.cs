@@ -110,7 +110,7 @@ namespace IS.Core
                 // the name is unique again.
                 foreach (var var in this)
                 {
-                    if (NumName(var.Name) > 1)
+                    if (NumName(var.Name) > 1 || string.IsNullOrEmpty(var.Name))
                     {
                         var.HasError = true;
                     }
