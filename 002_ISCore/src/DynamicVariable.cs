@@ -178,12 +178,12 @@ namespace IS.Core
         {
             // MinScale and MaxScale are written with the current culture, and Deserialize parses
             // them the same way, so a file saved under one decimal separator may not load under
-            // another. GroupName is not escaped, unlike Name.
+            // another. GroupName is escaped the same way as Name.
             sb.AppendLine(string.Format("<DynamicVariable ID=\"{0}\" Name=\"{1}\" Tag=\"{2}\" GroupName=\"{3}\" MinScale=\"{4}\" MaxScale=\"{5}\" Color=\"{6}\" Style=\"{7}\" />"
                 , this.ID
                 , Injection.ChangeSpecialCharacters(this.Name, true)
                 , Tag == null ? string.Empty : this.Tag.ID.ToString()
-                , this.GroupName
+                , Injection.ChangeSpecialCharacters(this.GroupName, true)
                 , this.MinScale
                 , this.MaxScale
                 , this.ColorString
@@ -203,7 +203,7 @@ namespace IS.Core
             if (att != null) this.Tag = this.Tags.GetTag(att.Value);
 
             att = node.Attributes.GetNamedItem("GroupName");
-            if (att != null) this.GroupName = att.Value;
+            if (att != null) this.GroupName = Injection.ChangeSpecialCharacters(att.Value, false);
 
             att = node.Attributes.GetNamedItem("MinScale");
             if (att != null) MinScale = double.Parse(att.Value);
