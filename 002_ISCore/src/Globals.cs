@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text;
 using System.Xml;
 using System.IO;
+using System.Globalization;
 
 namespace IS.Core
 {
@@ -857,10 +858,9 @@ namespace IS.Core
 							{
 								double versionNumber = 0;
 								// Only subkey names that parse as numbers count as versions.
-								// Parsing uses the current culture, so a name such as "10.0" may
-								// parse differently on machines that use a comma as the decimal
-								// separator.
-								if (double.TryParse(item, out versionNumber) && !versionList.Contains(versionNumber))
+								// Parsing uses the invariant culture, so a name such as "10.0"
+								// parses the same on every machine.
+								if (double.TryParse(item, NumberStyles.Float, CultureInfo.InvariantCulture, out versionNumber) && !versionList.Contains(versionNumber))
 								{
 									versionList.Add(versionNumber);
 								}
@@ -880,7 +880,7 @@ namespace IS.Core
 							foreach (var item in strings)
 							{
 								double versionNumber = 0;
-								if (double.TryParse(item, out versionNumber) && !versionList.Contains(versionNumber))
+								if (double.TryParse(item, NumberStyles.Float, CultureInfo.InvariantCulture, out versionNumber) && !versionList.Contains(versionNumber))
 								{
 									versionList.Add(versionNumber);
 								}
@@ -912,8 +912,7 @@ namespace IS.Core
 		#region Implements IISSerializable
 		/// <summary>
 		/// Placeholders are not in attribute order; {14} is ConnectionType and {30} is written as a
-		/// constant true. Only CasePath and CaseName escape "&amp;"; other text values are written
-		/// as they are.
+		/// constant true. Text values are escaped before they are written.
 		/// </summary>
 		public void Serialize(StringBuilder sb)
 		{
@@ -923,15 +922,15 @@ namespace IS.Core
 				HysysVisible,
 				RefreshTimeValues,
 				this.Acceleration,
-				this.DesiredRealTimeFactorUnits,
-				this.GraphicXAxisUnits,
-				this.LanguageID,
+				ReplaceSpecialCharacter(this.DesiredRealTimeFactorUnits),
+				ReplaceSpecialCharacter(this.GraphicXAxisUnits),
+				ReplaceSpecialCharacter(this.LanguageID),
 				(int)OPCServerType,
-				this.OPCServerName,
-				this.OPCIPAddress,
-				this.OPCGroup,
+				ReplaceSpecialCharacter(this.OPCServerName),
+				ReplaceSpecialCharacter(this.OPCIPAddress),
+				ReplaceSpecialCharacter(this.OPCGroup),
 				this.OPCGroupRate,
-				this.SimulationDataTableName,
+				ReplaceSpecialCharacter(this.SimulationDataTableName),
 				(int)this.ConnectionType,
 				this.LeaveHysysOpened,
 				this.SimulationTimeTag.HasValue ? this.SimulationTimeTag.Value.ToString() : "",
@@ -940,25 +939,25 @@ namespace IS.Core
 				this.StartOpcServerAutomatically,
 				this.ExecuteStepByStep,
 				this.ExecuteStepByStep_Steps,
-				this.OPCSnapshotID,
+				ReplaceSpecialCharacter(this.OPCSnapshotID),
 				this.ExecuteStepByStep_Running,
 				this.ExecuteStepByStep_Speed,
 				this.CloseSimitProject,
-				this.AlarmSoundFileCritical,
-				this.AlarmSoundFileWarning,
+				ReplaceSpecialCharacter(this.AlarmSoundFileCritical),
+				ReplaceSpecialCharacter(this.AlarmSoundFileWarning),
 				this.DisableAlarmSound,
 				this.HighlightMouseOver,
                 true ,
-				this.HysysVersion,
+				ReplaceSpecialCharacter(this.HysysVersion),
                 this.Tooltip,
                 this.EditWindow,
-                this.DeltaV_Workstation,            
+                ReplaceSpecialCharacter(this.DeltaV_Workstation),
                 this.OpenFacePlate,
-                this.HostName,
-                this.HostPort,
-                this.OPCUAServerAddress,
-                this.External_Module_Name,
-                this.Simi_File
+                ReplaceSpecialCharacter(this.HostName),
+                ReplaceSpecialCharacter(this.HostPort),
+                ReplaceSpecialCharacter(this.OPCUAServerAddress),
+                ReplaceSpecialCharacter(this.External_Module_Name),
+                ReplaceSpecialCharacter(this.Simi_File)
                 ));
 		}
 
@@ -1266,8 +1265,7 @@ namespace IS.Core
 		#endregion
 
 		/// <summary>
-		/// Escapes only "&amp;". Quotes, "&lt;" and "&gt;" are left unchanged inside the attribute
-		/// value.
+		/// Escapes "&amp;", quotes, "&lt;" and "&gt;" for use inside the attribute value.
 		/// </summary>
 		private string ReplaceSpecialCharacter(string path)
 		{
@@ -1277,6 +1275,8 @@ namespace IS.Core
 				{
 					path = path.Replace("&", "&amp;");
 				}
+
+				path = path.Replace("\"", "&quot;").Replace("<", "&lt;").Replace(">", "&gt;");
 			}
 
 			return path;
