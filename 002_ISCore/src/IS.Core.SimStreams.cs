@@ -119,7 +119,7 @@ namespace IS.Core
                 // on the other.
                 foreach (var sim in this)
                 {
-                    if (NumName(sim.Name) > 1)
+                    if (NumName(sim.Name) > 1 || string.IsNullOrEmpty(sim.Name))
                     {
                         sim.HasError = true;
                     }
