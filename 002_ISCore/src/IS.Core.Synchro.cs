@@ -64,9 +64,9 @@ namespace IS.Core
 
         public void Serialize(StringBuilder sb)
         {
-            // Path is written without escaping, and IsMaster is written as True or False, which
+            // Path is written XML-escaped, and IsMaster is written as True or False, which
             // bool.Parse reads back.
-            sb.AppendLine(string.Format(@"<Synchro Path=""{0}"" IsMaster=""{1}"" />", Path, IsMaster));
+            sb.AppendLine(string.Format(@"<Synchro Path=""{0}"" IsMaster=""{1}"" />", System.Security.SecurityElement.Escape(Path), IsMaster));
         }
 
         /// <summary>
