@@ -47,9 +47,9 @@ namespace IS.Core
 
                 if (fItems.Count() > 0)
                 {
-                    // An entry with no SubGroupID becomes the group node itself, so its header and
+                    // A copy of an entry with no SubGroupID becomes the group node, so its header and
                     // command represent the whole group; only the first such entry is used.
-                    item = fItems.First();
+                    item = fItems.First().Clone();
                 }
 
                 items.Add(item);
@@ -89,8 +89,8 @@ namespace IS.Core
                 // this lookup cannot miss.
                 groups[mi.GroupID][mi.SubGroupID].Add(mi);
 
-                // Group nodes taken from real entries are shared, so leaves are added to the
-                // Children of objects also held in _menuItems; repeated calls add them again.
+                // Group nodes taken from real entries are copies, so leaves are added to fresh
+                // Children lists and are not kept in _menuItems between calls.
                 var group = items.FirstOrDefault(i => string.Equals(i.GroupID, mi.GroupID));
 
                 if (group == null)
