@@ -439,6 +439,7 @@ namespace IS.Core
                             user.Password = currentUser.Password;
                             user.IsDirty = false;
                             user.Status = currentUser.Status;
+                            currentUser.IsDirty = false;
                             return Save(loadRoles);
                         }
                     }
@@ -478,6 +479,8 @@ namespace IS.Core
                 if (UserRoles == null || UserRoles.Count == 0)
                     return false;
 
+                if (!ReferenceEquals(us, UserRoles))
+                    return true;
 
                 foreach (Role role in UserRoles)
                 {
