@@ -8,6 +8,7 @@ namespace IS.Core
     using System.Xml.Serialization;
     using System.Globalization;
     using System.Text;
+    using System.Security;
     using System.Windows;
 
     /// <summary>
@@ -25,13 +26,13 @@ namespace IS.Core
         {
             foreach (var section in ps)
             {
-                sb.AppendLine(string.Format("<Params Section=\"{0}\">", section.section));
+                sb.AppendLine(string.Format("<Params Section=\"{0}\">", SecurityElement.Escape(section.section)));
                 foreach (var p in section.paramss)
                 {
-                    // Values are written without escaping, while Deserialize decodes them through
+                    // Values are written with XML escaping only, while Deserialize decodes them through
                     // Injection.ChangeSpecialCharacters, so any encoding has to be applied before
                     // values are stored here.
-                    sb.AppendLine(string.Format("<Param Name=\"{0}\" Description=\"{1}\" Value=\"{2}\" Type=\"{3}\"/>", p.name, p.description, p.value, p.type));
+                    sb.AppendLine(string.Format("<Param Name=\"{0}\" Description=\"{1}\" Value=\"{2}\" Type=\"{3}\"/>", SecurityElement.Escape(p.name), SecurityElement.Escape(p.description), SecurityElement.Escape(p.value), p.type));
                 }
                 sb.AppendLine("</Params>");
             }
