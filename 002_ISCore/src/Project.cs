@@ -757,8 +757,10 @@ namespace IS.Core
     /// </summary>
     public static string ProjectConnectionType(string commmunicationPath)
     {
-      // This project is never disposed here, so its temp folder is not removed by this call.
+      // The project is disposed before returning, so its temp folder is removed by this call.
       var project = LoadFromZip(commmunicationPath);
+      try
+      {
 
       switch (project.ProjectType)
       {
@@ -804,6 +806,11 @@ namespace IS.Core
           return "CommunicationManager";
         default:
           throw new NotImplementedException();
+      }
+      }
+      finally
+      {
+        project.Dispose();
       }
       return "";
     }
