@@ -265,11 +265,10 @@ namespace IS.Core
 
     public void Serialize(System.Text.StringBuilder sb)
     {
-      // Only Name has special characters escaped; the other text attributes are written as they
-      // are.
+      // Name, StreamTableName, StreamType and Tooltip have special characters escaped.
       sb.AppendLine(string.Format(
         "<Stream ID=\"{0}\" Name=\"{1}\" StreamTableName=\"{2}\" StreamType=\"{3}\" NumDecimals=\"{4}\" Historify=\"{5}\" PI_IsPartOf=\"{6}\" PI_Type=\"{7}\" Tooltip=\"{8}\"/>",
-        ID, Injection.ChangeSpecialCharacters(Name, true), StreamTableName, StreamType, NumDecimals.ToString(System.Globalization.CultureInfo.InvariantCulture), Historify, PI_IsPartOf, (int)PI_Type, Tooltip)
+        ID, Injection.ChangeSpecialCharacters(Name, true), Injection.ChangeSpecialCharacters(StreamTableName ?? "", true), Injection.ChangeSpecialCharacters(StreamType ?? "", true), NumDecimals.ToString(System.Globalization.CultureInfo.InvariantCulture), Historify, PI_IsPartOf, (int)PI_Type, Injection.ChangeSpecialCharacters(Tooltip ?? "", true))
         );
     }
 
@@ -310,7 +309,7 @@ namespace IS.Core
 
       buffer = node.Attributes.GetNamedItem("Tooltip");
       if (buffer != null)
-        Tooltip = buffer.Value;
+        Tooltip = Injection.ChangeSpecialCharacters(buffer.Value, false);
     }
 
     /// <summary>
