@@ -17,7 +17,7 @@ namespace IS.Core
     {
         public StaticVariable()
         {
-            Points = new StaticPoints();
+            _Points = new StaticPoints();
             PropertyChanged += StaticVariable_PropertyChanged;
             // Forwards point list changes as Points and PointsString changes, so bound views
             // refresh when points are added or removed.
@@ -37,10 +37,11 @@ namespace IS.Core
             set
             {
                 if (_Points == value) return;
-                // Assigning a new collection does not move the CollectionChanged handler from the
-                // constructor, so later edits to the new list raise no Points or PointsString
-                // notifications.
+                // Assigning a new collection moves the CollectionChanged handler to it, so later
+                // edits to the new list raise Points and PointsString notifications.
+                if (_Points != null) _Points.CollectionChanged -= Points_CollectionChanged;
                 _Points = value;
+                if (_Points != null) _Points.CollectionChanged += Points_CollectionChanged;
                 OnChange("Points");
                 OnChange("PointsString");
             }
