@@ -78,7 +78,7 @@ namespace IS.OpcServer
         }
         /// <summary>
         /// Makes sure exactly one service process is running. With none or several, every instance
-        /// is killed and the Windows service is started again. Any failure here is swallowed, so
+        /// is killed and the Windows service is started again. Any failure here is logged, and
         /// the workers may never start.
         /// </summary>
         public void StartDAService()
@@ -99,11 +99,16 @@ namespace IS.OpcServer
                 // to come up before the first poll.
                 ThreadPool.QueueUserWorkItem(FinishStartingServer);
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                Logs.CurrentLog.AddNew(string.Format("OPC Server service could not be started. Message: '{0}'.", ex.Message), LogType.ERROR);
+            }
         }
         private void FinishStartingServer(object state)
         {
             Thread.Sleep(1000);
+            if (this._stopThreads)
+                return;
             InitWorkers();
         }
         /// <summary>
@@ -112,6 +117,8 @@ namespace IS.OpcServer
         /// </summary>
         private void OpenChannel()
         {
+            if (this._stopThreads)
+                return;
             var channelFactory = new ChannelFactory<IServerAccessChn>("DAServerAccess");
             _opc_server_access = channelFactory.CreateChannel();
         }
@@ -314,10 +321,13 @@ namespace IS.OpcServer
             catch (Exception) { }
         }
         /// <summary>
-        /// Clears the channel and then terminates the service processes.
+        /// Stops the workers, clears the channel and then terminates the service processes.
         /// </summary>
         public override void Dispose()
         {
+            this._stopThreads = true;
+            if (worker != null)
+                worker.Dispose();
             base.Dispose();
             if (_fake_opc_connection != null)
             {
