@@ -66,7 +66,7 @@ namespace IS.OpcServer
         }
         /// <summary>
         /// With no service process or more than one, all of them are killed and the service is
-        /// restarted. Exceptions are swallowed.
+        /// restarted. Exceptions are logged and not rethrown.
         /// </summary>
         public void StartUAService()
         {
@@ -84,7 +84,10 @@ namespace IS.OpcServer
                 OpenChannel();
                 ThreadPool.QueueUserWorkItem(FinishStartingServer);
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                Logs.CurrentLog.AddNew(string.Format("OPC UA service start error. Message: '{0}'.", ex.Message), LogType.ERROR);
+            }
         }
         private void FinishStartingServer(object state)
         {
