@@ -541,9 +541,7 @@ namespace IS.Controls
             // copy shares the same Tag objects rather than copying them, so both faceplates point
             // at the same process tags.
             FacePlate_Controller c = CreateInstance(parent);
-            // Only tag links are copied here: SP, SP2, OP, PV, alarm limits, tuning, Mode and the
-            // four status tags. Mode2, IncludeCascadeMode and the OP and PV minimum and maximum
-            // keep their defaults of null, false and zero on the clone.
+            // Tag links, the OP and PV ranges and the cascade mode flag are all copied here.
             c.SP = SP;
             c.SP2 = SP2;
             c.OP = OP;
@@ -557,6 +555,12 @@ namespace IS.Controls
             c.TI = TI;
             c.TD = TD;
             c.Mode = Mode;
+            c.Mode2 = Mode2;
+            c.IncludeCascadeMode = IncludeCascadeMode;
+            c.OPMinimum = OPMinimum;
+            c.OPMaximum = OPMaximum;
+            c.PVMinimum = PVMinimum;
+            c.PVMaximum = PVMaximum;
             c.LStatus = LStatus;
             c.LLStatus = LLStatus;
             c.HStatus = HStatus;
