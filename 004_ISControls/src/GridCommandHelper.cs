@@ -23,6 +23,8 @@ namespace IS.Controls
     /// </summary>
     public static class GridCommandHelper
     {
+        private static bool lastCopyFailed;
+
         internal static bool CanCopy(ISXamDataGrid xdg)
         {
             if (xdg.HasSelection)
@@ -234,6 +236,7 @@ namespace IS.Controls
             // The clipboard is a shared OS resource, and SetDataObject can throw COMException
             // while another process holds it open. One retry is made and any second failure is
             // swallowed, so a copy can silently leave the clipboard empty.
+            lastCopyFailed = false;
             try
             {
                 Clipboard.SetDataObject(dataObj, true);
@@ -242,7 +245,7 @@ namespace IS.Controls
             {
                 try
                 { Clipboard.SetDataObject(dataObj, true); }
-                catch { }
+                catch { lastCopyFailed = true; }
             }
         }
         /// <summary>
@@ -254,6 +257,7 @@ namespace IS.Controls
         {
             string headerText = string.Empty;
             string bodyText = string.Empty;
+            bool isFirstLine = true;
 
             foreach (Field item in ((DataPresenterBase)xdg).SelectedItems.Fields)//column include Unbound data
             {
@@ -280,9 +284,10 @@ namespace IS.Controls
             // selection spans all rows.
             foreach (Record item in ((DataPresenterBase)xdg).Records)
             {
-                if (string.IsNullOrEmpty(bodyText))
+                if (isFirstLine)
                 {
                     bodyText = GetSameRecordCellsContent(xdg, item, ((DataPresenterBase)xdg).SelectedItems.Fields);
+                    isFirstLine = false;
                 }
                 else
                 {
@@ -769,6 +774,7 @@ namespace IS.Controls
 
             ISXamDataGrid.ItemType itemType = xdg.GridItemType;
             int idxInsert = 0;
+            int addedCount = 0;
             if (isInsert == true)
             {
                 // Uses the grid Index of the last record in selection order, which is the index in
@@ -798,7 +804,8 @@ namespace IS.Controls
                             Tag newAddedTag = itemSource.AddNew(string.IsNullOrEmpty(tags[i].Name));
                             if (isInsert == true)
                             {
-                                itemSource.Move(itemSource.IndexOf(newAddedTag), idxInsert + i + 1);
+                                itemSource.Move(itemSource.IndexOf(newAddedTag), idxInsert + addedCount + 1);
+                                addedCount++;
                             }
                             DoPasteTag(newAddedTag, tags[i]);
                         }
@@ -840,7 +847,8 @@ namespace IS.Controls
                             Alarm alarm = itemSource.AddNew(string.IsNullOrEmpty(alarms[i].Name));
                             if (isInsert == true)
                             {
-                                itemSource.Move(itemSource.IndexOf(alarm), idxInsert + i + 1);
+                                itemSource.Move(itemSource.IndexOf(alarm), idxInsert + addedCount + 1);
+                                addedCount++;
                             }
                             DoPasteAlarm(alarm, alarms[i]);
                         }
@@ -1318,12 +1326,16 @@ namespace IS.Controls
         }
 
         /// <summary>
-        /// Copies before clearing, so the clipboard holds the values as they were. A failed
-        /// clipboard write is swallowed in DoCopy, so the clear still happens.
+        /// Copies before clearing, so the clipboard holds the values as they were. If the
+        /// clipboard write fails, nothing is cleared.
         /// </summary>
         internal static void DoCut(ISXamDataGrid xdg)
         {
             DoCopy(xdg);
+            if (lastCopyFailed)
+            {
+                return;
+            }
             DoClear(xdg);
         }
 
