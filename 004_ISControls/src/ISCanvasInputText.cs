@@ -219,6 +219,7 @@ namespace IS.Controls
             t.Foreground = this.Foreground;
             t.Background = Background;
             t.Tag = Tag;
+            t.HysysTag = HysysTag;
             t.Format = Format;
             t.FontSize = FontSize;
             t.IsReadOnly = IsReadOnly;
@@ -244,6 +245,7 @@ namespace IS.Controls
             t.Foreground = this.Foreground;
             t.Background = Background;
             t.Tag = Tag;
+            t.HysysTag = HysysTag;
             t.Format = Format;
             t.FontSize = FontSize;
             t.IsReadOnly = IsReadOnly;
