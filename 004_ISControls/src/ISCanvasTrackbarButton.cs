@@ -184,6 +184,7 @@ namespace IS.Controls
             t.Minimum = Minimum;
             t.Maximum = Maximum;
             t.Tag = Tag;
+            t.HysysTag = HysysTag;
             return t;
         }
 
@@ -207,6 +208,7 @@ namespace IS.Controls
             t.Minimum = Minimum;
             t.Maximum = Maximum;
             t.Tag = Tag;
+            t.HysysTag = HysysTag;
             return t;
         }
 
