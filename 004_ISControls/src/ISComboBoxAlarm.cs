@@ -109,10 +109,12 @@ namespace IS.Controls {
         }
 
         /// <summary>
-        /// This handler does not check for a missing PART_FilterBox.
+        /// This handler skips focusing when PART_FilterBox is missing.
         /// </summary>
         private void _popup_Opened(object sender, EventArgs e) {
-            _filterBox.Focus();
+            if (_filterBox != null) {
+                _filterBox.Focus();
+            }
         }
 
         private void ISComboBoxAlarm_DropDownOpened(object sender, EventArgs e) {
