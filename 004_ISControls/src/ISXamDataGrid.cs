@@ -433,7 +433,7 @@ namespace IS.Controls
             _defaultContextMenu.Items.Add(new MenuItem()
             {
                 Header = AOTResource.MODULE_EDITOR_CONTEXTMENU_SELECTALL,//@@Res
-                InputGestureText = "global::System.Environment.NewLine",
+                InputGestureText = "Ctrl+A",
                 Command = SelectAllCommand,
                 CommandTarget = this
             });
@@ -441,7 +441,7 @@ namespace IS.Controls
             _defaultContextMenu.Items.Add(new MenuItem()
             {
                 Header = AOTResource.MODULE_EDITOR_CONTEXTMENU_SELECTCOLUMN,//@@Res
-                InputGestureText = "global::System.Environment.NewLine",
+                InputGestureText = string.Empty,
                 Command = SelectColumnCommand,
                 CommandTarget = this
             });
@@ -450,7 +450,7 @@ namespace IS.Controls
             _defaultContextMenu.Items.Add(new MenuItem()
             {
                 Header = AOTResource.MODULE_EDITOR_CONTEXTMENU_CUT,//@@Res
-                InputGestureText = "global::System.Environment.NewLine",
+                InputGestureText = "Ctrl+X",
                 Command = CutCommand,
                 CommandTarget = this,
                 Icon = GetContextItemIcon("Cut16.ico")
@@ -458,7 +458,7 @@ namespace IS.Controls
             _defaultContextMenu.Items.Add(new MenuItem()
             {
                 Header = AOTResource.MODULE_EDITOR_CONTEXTMENU_COPY,//@@Res
-                InputGestureText = "global::System.Environment.NewLine",
+                InputGestureText = "Ctrl+C",
                 Command = CopyCommand,
                 CommandTarget = this,
                 Icon = GetContextItemIcon("Copy16.ico")
@@ -466,7 +466,7 @@ namespace IS.Controls
             _defaultContextMenu.Items.Add(new MenuItem()
             {
                 Header = AOTResource.MODULE_EDITOR_CONTEXTMENU_PASTE,//@@Res
-                InputGestureText = "global::System.Environment.NewLine",
+                InputGestureText = "Ctrl+V",
                 Command = PasteCommand,
                 CommandTarget = this,
                 Icon = GetContextItemIcon("Paste16.ico")
@@ -474,7 +474,7 @@ namespace IS.Controls
             _defaultContextMenu.Items.Add(new MenuItem()
             {
                 Header = AOTResource.MODULE_EDITOR_CONTEXTMENU_DELETE,//@@Res
-                InputGestureText = "global::System.Environment.NewLine",
+                InputGestureText = "Del",
                 Command = ApplicationCommands.Delete,
                 CommandTarget = this,
                 Icon = GetContextItemIcon("Delete16.ico")
@@ -484,7 +484,7 @@ namespace IS.Controls
             _defaultContextMenu.Items.Add(new MenuItem()
             {
                 Header = AOTResource.MODULE_EDITOR_CONTEXTMENU_CLEAR,//@@Res
-                InputGestureText = "global::System.Environment.NewLine",
+                InputGestureText = string.Empty,
                 Command = ClearCommand,
                 CommandTarget = this,
                 Icon = GetContextItemIcon("Clear16.ico")
