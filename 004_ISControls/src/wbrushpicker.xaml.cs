@@ -105,8 +105,8 @@ namespace IS.Controls
         #region ImageBrush
 
         /// <summary>
-        /// Full path of the image behind the current brush. SetBrush and SelectImage_Click set it,
-        /// and CreateImageBrush repoints it at the project copy.
+        /// Full path of the image behind the current brush. SetBrush, SelectImage_Click and a gallery
+        /// pick set it, and CreateImageBrush repoints it at the project copy.
         /// </summary>
         private string _Path { get; set; }
 
@@ -415,7 +415,8 @@ namespace IS.Controls
             #region FB 9095
             // A picked image replaces any earlier gallery pick, so Ok_Click must not copy that
             // one.
-            _needCopyToProject = false;
+            if (isImageChanged)
+                _needCopyToProject = false;
             try
             {
                 string savePath = this.ImagesPath;
@@ -437,6 +438,7 @@ namespace IS.Controls
                         {
                             SaveToGallery(savePath);
                             this.CreateBrush(savePath);
+                            this._Path = savePath;
                         }
                         return;
                     }
@@ -451,7 +453,10 @@ namespace IS.Controls
                     }
                     // Later stretch and alignment changes rebuild from the project copy and pass
                     // the prefix test.
-                    this._Path = savePath;
+                    if (isImageChanged)
+                        this._Path = savePath;
+                    else
+                        savePath = this._Path;
                 }
                 else
                 {
@@ -544,6 +549,7 @@ namespace IS.Controls
                 // are the same type, so this cast matches the items added in LoadGalleryImages.
                 var image = this.Cast((sender as ListBox).SelectedItem, new { Name = "", file = "" });
                 CreateBrush(image.file);
+                this._Path = image.file;
                 _needCopyToProject = true;
             }
             catch (Exception ex)
