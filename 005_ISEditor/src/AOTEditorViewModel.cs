@@ -365,6 +365,9 @@ namespace IS.Editor
             }
             catch (Exception ex)
             {
+                var message = string.Format("Error trying save file {0}.", _LastFileOpened);
+                MessageBox.Show(message, AOTResource.PROGRAM_NAME, MessageBoxButton.OK, MessageBoxImage.Hand);
+                Logs.CurrentLog.AddNew(message, LogType.Error);
                 Injection.WriteLine(ex);
             }
             finally
@@ -634,13 +637,14 @@ namespace IS.Editor
                 // the temp folder is still held open; one retry follows after a 2.5 second wait.
                 // If the retry throws too, that exception reaches the caller, since it is not
                 // covered by the catch blocks below. Any other exception from the first attempt is
-                // only logged, so the caller cannot tell a failed package from a successful one.
+                // logged and then passed on to the caller.
                 System.Threading.Thread.Sleep(2500);
                 Compression.ZipDirectory(Project.TempFolderPath, file);
             }
             catch (Exception ex)
             {
                 Injection.WriteLine(ex);
+                throw;
             }
         }
 
