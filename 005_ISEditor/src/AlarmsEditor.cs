@@ -60,12 +60,16 @@ namespace IS.Editor
         }
 
         /// <summary>
-        /// Marks every alarm that shares its name with another; it never clears HasError, so alarms
-        /// that are no longer duplicates stay marked.
+        /// Marks every alarm that shares its name with another and clears HasError on alarms
+        /// whose names are set and unique (ignoring case, as the name check in Alarms counts).
         /// </summary>
         public void Validate()
         {
             List<string> duplications = this.GroupBy(t => t.Name).Where(g => g.Count() > 1).Select(g => g.First()).Select(g => g.Name).ToList();
+            foreach (Alarm alarm in this.Where(a => !string.IsNullOrEmpty(a.Name) && this.Count(o => string.Equals(o.Name, a.Name, StringComparison.InvariantCultureIgnoreCase)) == 1))
+            {
+                alarm.HasError = false;
+            }
             if (duplications.Count > 0)
             {
                 foreach (var duplication in duplications)
