@@ -1282,11 +1282,9 @@ namespace IS.Editor
             PART_PropertyExpander.Content = null;
             this.PART_ISEditorPropertyGrid.Visibility = Visibility.Collapsed;
 
-            // Registered at class level, so a double-click on any ISEditorCanvas in the
-            // application reaches every EditorControl. Each instance created registers one more
-            // handler.
-            System.Windows.EventManager.RegisterClassHandler(typeof(ISEditorCanvas), 
-                ISEditorCanvas.CanvasDoubleClickedEvent, 
+            // Registered on this instance, so only a double-click on a canvas inside this
+            // EditorControl reaches it.
+            this.AddHandler(ISEditorCanvas.CanvasDoubleClickedEvent, 
                 new EventHandler<CanvasDoubleClickedEventArgs>(OnCanvasDoubleClicked));
         }
         #region Internal Event handler（pvt）
@@ -1336,9 +1334,8 @@ namespace IS.Editor
             FacePlate_Custom facePlateCustomValue = args.FacePlateCustomValue as FacePlate_Custom;
             if (facePlateCustomValue != null)
             {
-                // Project is dereferenced without a null check. A faceplate request before any
-                // project is loaded throws here.
-                if (!this.Project.ProjectID.Equals(args.ProjectID))
+                // A faceplate request before any project is loaded is ignored.
+                if (this.Project == null || !this.Project.ProjectID.Equals(args.ProjectID))
                 {
                     return;
                 }
@@ -1795,11 +1792,10 @@ namespace IS.Editor
                     if (e.AddedItems.Count > 0)
                     {
                         ISBrowserItem item = e.AddedItems[0] as ISBrowserItem;
-                        if (item == null || !(item.Control is IISCanvasControl))
+                        if (item == null || !(item.Control is IISCanvasControl) || CurrentCanvas == null)
                         {
                             return;
                         }
-                        // CurrentCanvas is not null-checked.
                         CurrentCanvas.CurrentSelectedShape = item.Control;
                     }
                 }
