@@ -38,6 +38,16 @@ namespace IS.Editor
 
         private void ReSetHYSYSCaseConnection()
         {
+            if (simCase != null)
+            {
+                try { iNvOkAtIoN.Invoke(simCase, "Close", false); }
+                catch (Exception) { }
+            }
+            if (appHysys != null)
+            {
+                try { iNvOkAtIoN.Invoke(appHysys, "Quit"); }
+                catch (Exception) { }
+            }
             appHysys = null;
             simCase = null;
             module_name = String.Empty;
