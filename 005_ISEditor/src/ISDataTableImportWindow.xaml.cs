@@ -69,9 +69,11 @@ namespace IS.Editor
 
     private void workerThread_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
     {
-      // If the worker threw, reading e.Result throws here and the dialog never opens; a result of
-      // the wrong type gives a null DataTables and an empty grid.
-      DataTables = e.Result as List<DataTableClass>;
+      // If the worker threw, the error is logged and the dialog opens with an empty grid; a result
+      // of the wrong type gives a null DataTables and an empty grid.
+      if (e.Error != null)
+        Logs.CurrentLog.AddNew(string.Format("{0,-6} {1,-8}", module_name, e.Error.ToString()), LogType.Error | LogType.Status | LogType.Production);
+      DataTables = e.Error == null ? e.Result as List<DataTableClass> : null;
 
       // The dialog only opens after loading finishes, so EstablishCommunication returns at once
       // and the caller is not blocked while the case is read.
