@@ -146,7 +146,7 @@ namespace IS.Editor
 		Injection.Serialize(this.Background, imagesPath),
                 this.HysysTag == null ? "" : this.HysysTag.ID.ToString(),
                 ((int)this.ActionType).ToString(),
-                this.ActionParameters,
+                Injection.ChangeSpecialCharacters(this.ActionParameters, true),
                 this.Curve == null ? "" : this.Curve.ID.ToString(),
                 Injection.ChangeSpecialCharacters(this.Text, true),
                 this.Screen == null ? "" : this.Screen.ID.ToString(),
