@@ -146,7 +146,7 @@ namespace IS.Editor
                 Injection.Serialize(this.Fill, imagesPath),
                 Injection.Serialize(this.Stroke, imagesPath),
                 ((int)this.ActionType).ToString(),
-                this.ActionParameters,
+                Injection.ChangeSpecialCharacters(this.ActionParameters, true),
                 (this.CenterX).ToString(CultureInfo.InvariantCulture),
                 (this.CenterY).ToString(CultureInfo.InvariantCulture),
                 (this.Angle).ToString(CultureInfo.InvariantCulture),
