@@ -178,7 +178,7 @@ namespace IS.Editor
                 (this.HysysTag == null) ? "" : this.HysysTag.ID.ToString(),
                 Injection.ChangeSpecialCharacters(this.ShapeName, true),
                 Injection.Serialize(this.FacePlateBackground, imagesPath),
-                this.ControllerDescription
+                Injection.ChangeSpecialCharacters(this.ControllerDescription, true)
             }));
             // The order matters: the faceplate elements must come after the opening tag and before
             // the closing tag.
