@@ -13,6 +13,7 @@ using IS.Helper;
 using Unity;
 using IS.Core;
 using System.Text;
+using System.Security;
 
 namespace IS.Editor
 {
@@ -174,13 +175,13 @@ namespace IS.Editor
                     // OnFillColour
                     Injection.Serialize(this.OnFillColour, tempFolderPath),
                     // OnText
-                    this.OnText,
+                    SecurityElement.Escape(this.OnText),
                     // OffActionValue
                     this.OffActionValue.ToString(CultureInfo.InvariantCulture),
                     // OffFillColour
                     Injection.Serialize(this.OffFillColour, tempFolderPath),
                     // OffText
-                    this.OffText,
+                    SecurityElement.Escape(this.OffText),
                     // Text
                     Injection.ChangeSpecialCharacters(this.Text, true),
                     // FontAutoSize
