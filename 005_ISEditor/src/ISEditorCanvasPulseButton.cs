@@ -174,13 +174,13 @@ namespace IS.Editor
                     // OnFillColour
                     Injection.Serialize(this.OnFillColour, tempFolderPath),
                     // OnText
-                    this.OnText,
+                    System.Security.SecurityElement.Escape(this.OnText),
                     // OffActionValue
                     this.OffActionValue.ToString(CultureInfo.InvariantCulture),
                     // OffFillColour
                     Injection.Serialize(this.OffFillColour, tempFolderPath),
                     // OffText
-                    this.OffText,
+                    System.Security.SecurityElement.Escape(this.OffText),
                     // Text
                     Injection.ChangeSpecialCharacters(this.Text, true),
                     // FontAutoSize
