@@ -316,6 +316,7 @@ namespace IS.Editor
                 // cast.
                 foreach (Variable item in CurrentMap.StaticVariables)
                 {
+                    item.PropertyChanged -= new PropertyChangedEventHandler(sv_PropertyChanged);
                     item.PropertyChanged += new PropertyChangedEventHandler(sv_PropertyChanged);
                 }
 
@@ -342,6 +343,7 @@ namespace IS.Editor
             {
                 if (Object is StaticVariable)
                 {
+                    (Object as StaticVariable).PropertyChanged -= new PropertyChangedEventHandler(sv_PropertyChanged);
                     (Object as StaticVariable).PropertyChanged += new PropertyChangedEventHandler(sv_PropertyChanged);
                 }
             }
@@ -1740,6 +1742,7 @@ namespace IS.Editor
                 {
                     if (Object is StaticVariable)
                     {
+                        (Object as StaticVariable).PropertyChanged -= new PropertyChangedEventHandler(sv_PropertyChanged);
                         (Object as StaticVariable).PropertyChanged += new PropertyChangedEventHandler(sv_PropertyChanged);
                     }
                 }
