@@ -1024,6 +1024,7 @@ namespace IS.Editor
             // A null selection, such as after the list is reset, changes nothing.
             if (e.NewValue != null)
             {
+                Project.Globals.External_Module_Name = ((EnumDisplayHelper)e.NewValue).Display;
                 this.Project.Globals.ConnectionType = (ConnectionTypes)((EnumDisplayHelper)e.NewValue).Value;
 
                 if ((Project.Globals.ConnectionType == ConnectionTypes.Hysys)
@@ -1594,9 +1595,9 @@ namespace IS.Editor
             }
             catch
             {
-                // When the command throws, e.Result stays unset. The completion handler then skips
-                // the visibility step and its finally block re-enables the button.
-                IsEnabledSelCaseButton = true;
+                // When the command throws, e.Result is set to false. The completion handler then
+                // skips the visibility step and its finally block re-enables the button.
+                e.Result = false;
             }
         }
 
@@ -1832,9 +1833,19 @@ namespace IS.Editor
                     continue;
 
                 // Load the assembly file
-                Assembly asm = Assembly.LoadFile(file);
+                Assembly asm;
+                Type[] exportedTypes;
+                try
+                {
+                    asm = Assembly.LoadFile(file);
+                    exportedTypes = asm.GetExportedTypes();
+                }
+                catch (Exception)
+                {
+                    continue;
+                }
                 // GetExportedTypes returns public types only. Each one is tried as a driver.
-                foreach (var t in asm.GetExportedTypes())
+                foreach (var t in exportedTypes)
                 {
                     try
                     {
