@@ -307,6 +307,8 @@ namespace IS.Editor
                 if (ss == null)
                     return;
 
+                (ss as SynchroEditor).EditProjectCase = false;
+
                 // No file is linked yet, so there is nothing to open. Only the message is shown;
                 // which button the user picks does not matter.
                 if (String.IsNullOrEmpty(ss.Path))
@@ -409,17 +411,18 @@ namespace IS.Editor
                         return;
                     }
 
-                    // The new entry is added before the copy. If the copy then fails (for example,
-                    // a file with that name is already in the folder), the exception is only
-                    // logged and the entry is left without a path.
-                    Synchro newSynchro = Project.Synchros.AddNew();
+                    // The copy is made before the new entry is added. If the copy fails (for
+                    // example, a file with that name is already in the folder), no entry is added.
                     if (!System.IO.Directory.Exists(Project.TempFolderCommunicationsPath))
                     {
                         System.IO.Directory.CreateDirectory(Project.TempFolderCommunicationsPath);
                     }
-                    // If the new entry already has a path, the stale copy is removed so the file
-                    // copied below takes its place.
-                    if (!string.IsNullOrEmpty(newSynchro.Path))
+                    string path = System.IO.Path.Combine(Project.TempFolderCommunicationsPath, fi.Name);
+                    System.IO.File.Copy(dlg.FileName, path);
+                    Synchro newSynchro = Project.Synchros.AddNew();
+                    // If the new entry already has another path, the stale copy is removed so the
+                    // file copied above takes its place.
+                    if (!string.IsNullOrEmpty(newSynchro.Path) && newSynchro.Path != fi.Name)
                     {
                         string tagPath = System.IO.Path.Combine(Project.TempFolderCommunicationsPath, newSynchro.Path);
                         if (System.IO.File.Exists(tagPath))
@@ -427,14 +430,17 @@ namespace IS.Editor
                             System.IO.File.Delete(tagPath);
                         }
                     }
-                    string path = System.IO.Path.Combine(Project.TempFolderCommunicationsPath, fi.Name);
-                    System.IO.File.Copy(dlg.FileName, path);
                     newSynchro.Path = fi.Name;
                 }
                 catch (Exception ex)
                 {
-                    // Failures are logged only; the user is not told.
+                    // Failures are logged and shown to the user.
                     Injection.WriteLine(ex);
+                    MessageBox.Show(
+                        ex.Message,
+                        AOTResource.PROGRAM_NAME,
+                        MessageBoxButton.OK,
+                        MessageBoxImage.Exclamation);
                 }
             }
         }
