@@ -699,8 +699,8 @@ namespace IS.Editor
 
 		/// <summary>
 		/// Parses tag rows from text and returns how many rows were applied. A row is split on
-		/// tabs, or on commas when it has no tab or contains any comma. A row needs at least four
-		/// parts to count. For example, "T1,a,b,V" is one row with four parts, so it returns 1. Tag
+		/// tabs, or on commas when it has fewer than four tab parts. A row needs at least four parts after any
+		/// leading ID to count. For example, "T1,a,b,V" is one row with four parts, so it returns 1. Tag
 		/// updates are batched between BeginUpdate and EndUpdate, and the finally block runs
 		/// EndUpdate even when parsing throws.
 		/// </summary>
@@ -716,11 +716,10 @@ namespace IS.Editor
                 for (int i = 0; i < strArray.Length; i++)
                 {
                     string str = strArray[i];
-                    // Clipboard-style grid text is tab-separated. A row that contains any comma is
-                    // re-split on commas, so a tab row whose tooltip holds a comma is split on
-                    // commas instead.
+                    // Clipboard-style grid text is tab-separated. A row with fewer than four tab
+                    // parts is re-split on commas.
                     string[] parts = str.Split(new[] { "\t" }, StringSplitOptions.None);
-                    if (parts.Length == 1 || str.Contains(","))
+                    if (parts.Length < number)
                     {
                         parts = str.Split(new[] { "," }, StringSplitOptions.None);
                     }
@@ -729,7 +728,6 @@ namespace IS.Editor
                     // "\r\n", are skipped and not counted.
                     if (parts.Length >= number)
                     {
-                        num++;
                         Core.Tag tag = null;
 
                         Guid tagId = Guid.Empty;
@@ -755,6 +753,11 @@ namespace IS.Editor
                         {
                             bIsGuid = false;
                         }
+                        if (parts.Length < nStartIndex + number)
+                        {
+                            continue;
+                        }
+                        num++;
                         // An all-zero Guid is not used as an identity. The row is then matched by
                         // name, but nStartIndex stays 1, so the Guid text is not read as the name.
                         if (tagId == Guid.Empty)
