@@ -162,9 +162,8 @@ namespace IS.Editor
 
         public override ISTableRow Clone(ISTableRows parent)
         {
-            // ReadOnly is written by Serialize but not copied here, so a clone gets the
-            // constructor's value.
-            return new ISEditorTableRow(parent){Tag=this.Tag, Units=this.Units, Name=this.Name};
+            // ReadOnly is written by Serialize and is copied here along with the other values.
+            return new ISEditorTableRow(parent){Tag=this.Tag, Units=this.Units, Name=this.Name, ReadOnly=this.ReadOnly};
         }
 
         public override void Serialize(StringBuilder sb)
