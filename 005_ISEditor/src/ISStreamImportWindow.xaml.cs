@@ -67,9 +67,17 @@ namespace IS.Editor
 
         private void workerThread_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // An exception in the worker makes this read throw, and ShowDialog is then never
-            // reached.
-            Streams = e.Result as List<SimStreamClass>; 
+            // An exception in the worker is logged, and the dialog then opens with an empty
+            // list.
+            if (e.Error != null)
+            {
+                Injection.WriteLine(e.Error);
+                Streams = new List<SimStreamClass>();
+            }
+            else
+            {
+                Streams = e.Result as List<SimStreamClass>;
+            }
 
             // The dialog opens only once the boundary streams have been read, so the caller
             // returns before the window appears.
