@@ -534,10 +534,11 @@ namespace IS.Runtime
                     break;
 
                 // args is serialized ActionLogVariables. The sequencer always uses the single
-                // Communication, even when a Synchro is loaded. Any earlier _Sequencer is replaced
-                // without being disposed.
+                // Communication, even when a Synchro is loaded. Any earlier _Sequencer is unhooked
+                // and disposed before it is replaced.
                 case "CreateNewSequence":
                     {
+                        DestroySequence();
                         ActionLogVariables variables = ActionLogVariables.Deserialize(args.ToString());
                         _Sequencer = new Sequencer(Communication, variables);
                         _Sequencer.Finished += _Sequencer_Finished;
@@ -547,10 +548,12 @@ namespace IS.Runtime
 
 
                 // When a Synchro exists, the sequence runs through the manager, otherwise through
-                // the single link. Any earlier _Sequencer is replaced without being disposed.
+                // the single link. Any earlier _Sequencer is unhooked and disposed before it is
+                // replaced.
                 case "StartSequence":
                     {
                         string sequencePath = args.ToString();
+                        DestroySequence();
 
                         if (Synchro != null)
                         {
@@ -830,8 +833,8 @@ namespace IS.Runtime
                     }
                     break;
 
-                // Parameter is a string[] of tag IDs. With a Synchro, each member link overwrites
-                // the result, so only the last non-null member's values are returned.
+                // Parameter is a string[] of tag IDs. With a Synchro, each tag takes its value
+                // from the first member link that reports a non-empty one.
                 case "GetVariableValues":
                     var getVariableValueParams = args as CommandGeneralParameter;
                     var tagIDs = getVariableValueParams.Parameter as string[];
@@ -842,8 +845,16 @@ namespace IS.Runtime
                     {
                         foreach (CommunicationBase cs in csGVVs)
                         {
-                            if (cs != null)
-                                jsonResult = GetTagValueJarray(cs.Variables, tagIDs);
+                            if (cs == null)
+                                continue;
+                            var part = GetTagValueJarray(cs.Variables, tagIDs);
+                            for (int i = 0; i < part.Count; i++)
+                            {
+                                if (i >= jsonResult.Count)
+                                    jsonResult.Add(part[i]);
+                                else if (((JObject)jsonResult[i]).Properties().First().Value.ToString() == string.Empty)
+                                    jsonResult[i] = part[i];
+                            }
                         }
                     }
                     else
@@ -1403,6 +1414,7 @@ namespace IS.Runtime
         {
             if (_Sequencer != null)
             {
+                _Sequencer.Finished -= _Sequencer_Finished;
                 _Sequencer.Dispose();
                 _Sequencer = null;
             }
