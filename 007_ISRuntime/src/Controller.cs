@@ -186,7 +186,7 @@ namespace IS.Runtime
             if (this.FacePlate == null || base.CustomFacePlate == null)
                 return;
 
-            // ControllerDescription is written without escaping, unlike Header, Footer and
+            // ControllerDescription is escaped like Header, Footer and
             // ShapeName.
             sb.AppendLine(string.Format("<Controller Width=\"{0}\" Height=\"{1}\" X=\"{2}\" Y=\"{3}\" ShapeName=\"{9}\" Fill=\"{4}\"  Stroke=\"{5}\" Header=\"{6}\" Footer=\"{7}\" Tag=\"{8}\" FacePlateBackground=\"{10}\" ControllerDescription=\"{11}\">",
                                                (this.Width / width).ToString(CultureInfo.InvariantCulture),
@@ -200,7 +200,7 @@ namespace IS.Runtime
                                                this.HysysTag == null ? "" : this.HysysTag.ID.ToString(),
                                                this.ShapeName.ChangeSpecialCharacters(true),
                                                IS.Helper.Injection.Serialize(this.FacePlateBackground, tempFolder),
-                                               this.ControllerDescription));
+                                               this.ControllerDescription == null ? "" : this.ControllerDescription.ChangeSpecialCharacters(true)));
 
             this.FacePlate.Serialize(sb);
             CustomFacePlateSerialize(sb, base.CustomFacePlate);
