@@ -23,6 +23,7 @@ namespace IS.Runtime
     public class ISRuntimeCanvasTrackbarButton : ISCanvasTrackbarButton, IISCanvasShapeSetter
     {
         private readonly List<string> PropertyNames = new List<string> { "Width", "Height", "X", "Y", "HysysTag", "Minimum", "Maximum", "ShapeName", "TickFrequency" };
+        private bool updatingFromVariable;
 
         #region Constructor
         /// <summary>
@@ -40,6 +41,7 @@ namespace IS.Runtime
         /// </summary>
         void ISRuntimeCanvasTrackbarButton_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
+            if (updatingFromVariable) return;
             (this.HysysTag as Variable).Value_ToSave = this.Value;
         }
 
@@ -49,7 +51,15 @@ namespace IS.Runtime
             // moves the slider.
             if (e.PropertyName == "Value" && this.HysysTag is Variable)
             {
-                this.Value = (this.HysysTag as Variable).Value.ConvertTo<double>();
+                updatingFromVariable = true;
+                try
+                {
+                    this.Value = (this.HysysTag as Variable).Value.ConvertTo<double>();
+                }
+                finally
+                {
+                    updatingFromVariable = false;
+                }
             }
         }
 
