@@ -127,9 +127,10 @@ namespace IS.Runtime
 
                     double number = double.NaN;
 
-                    // The write happens only when ActionParameters parses as a double under the
-                    // current culture. Otherwise the click does nothing, and no message is logged.
-                    if ((this.HysysTag as IS.Communication.Variable) != null && Double.TryParse(this.ActionParameters, out number))
+                    // The write happens only when ActionParameters parses as a double, first under
+                    // the invariant culture and then under the current culture. Otherwise the click
+                    // does nothing, and no message is logged.
+                    if ((this.HysysTag as IS.Communication.Variable) != null && (Double.TryParse(this.ActionParameters, NumberStyles.Float, CultureInfo.InvariantCulture, out number) || Double.TryParse(this.ActionParameters, out number)))
                         (this.HysysTag as IS.Communication.Variable).Value_ToSave = number;
                     break;
 
