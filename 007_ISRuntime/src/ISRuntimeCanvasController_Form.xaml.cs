@@ -145,8 +145,7 @@ namespace IS.Runtime
                 return;
             }
 
-            // Only Manual unlocks the output; Cascade matches no case and leaves the controls as
-            // they were.
+            // Only Manual unlocks the output.
             switch (CurrentMode)
             {
                 case ControllerModeTypes.Manual:
@@ -156,6 +155,7 @@ namespace IS.Runtime
 
                 case ControllerModeTypes.Auto:
                 case ControllerModeTypes.Off:
+                case ControllerModeTypes.Cascade:
                     PART_Controller.PART_Slider_OP.IsEnabled = false;
                     PART_Controller.PART_Text_OP.IsReadOnly = true;
                     break;
@@ -166,6 +166,15 @@ namespace IS.Runtime
         #region IDisposable
         public void Dispose()
         {
+            if (Element != null && Element.FacePlate != null)
+            {
+                if (Element.FacePlate.Mode is Variable)
+                    (Element.FacePlate.Mode as Variable).PropertyChanged -= Mode_PropertyChanged;
+
+                if (Element.FacePlate.Mode2 is Variable)
+                    (Element.FacePlate.Mode2 as Variable).PropertyChanged -= Mode_PropertyChanged;
+            }
+
             Element = null;
         }
         #endregion
