@@ -31,7 +31,7 @@ namespace IS.Runtime
         /// attribute; see OnPropertyChanged.
         /// </summary>
         private readonly List<string> PropertyNames = new List<string> { "Width","Height","Foreground","Background","HysysTag","Format","FontSize","IsReadOnly","ShapeName",
-                "FontFamily", "TextAlign"};
+                "FontFamily", "TextAlign", "X", "Y"};
         #endregion
 
         #region Constructors
@@ -122,7 +122,10 @@ namespace IS.Runtime
             if (e.Key == Key.Escape)
             {
                 UndoValue();
+                LostFocus -= ISRuntimeCanvasInputText_LostFocus;
                 Canvas.Focus();
+                LostFocus += ISRuntimeCanvasInputText_LostFocus;
+                isediting = false;
             }
             else if (e.Key == Key.Return)
             {
