@@ -115,7 +115,7 @@ namespace IS.Runtime
 
                 _grid.Children.Add(l);
                 Grid.SetColumn(l, 0);
-                Grid.SetRow(l, (i + 1) * 2);
+                Grid.SetRow(l, (Columns.Count > 1 ? i + 1 : i) * 2);
 
                 var ui = new TextBox { Tag = tableRow.Tag, FontWeight = FontWeights.Normal,
                   Style = TryFindResource("TextBoxChangeNotificationStyleTemplate") as Style
@@ -140,7 +140,7 @@ namespace IS.Runtime
 
                 _grid.Children.Add(ui);
                 Grid.SetColumn(ui, 2);
-                Grid.SetRow(ui, (i + 1) * 2);
+                Grid.SetRow(ui, (Columns.Count > 1 ? i + 1 : i) * 2);
             }
         }
 
