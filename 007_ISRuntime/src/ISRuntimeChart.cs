@@ -555,7 +555,7 @@ namespace IS.Runtime
                         else
                         {
                             if (xAxis.AxisAnnotator is DateTimeAxisAnnotator)
-                                xAxis.AxisAnnotator = new LogarithmicAxisAnnotator();
+                                xAxis.AxisAnnotator = new LinearAxisAnnotator();
                             if (OperationPointX != null && !String.IsNullOrEmpty(OperationPointX.Name))
                             {
                                 xAxis.Title = OperationPointX.Name;
@@ -564,7 +564,7 @@ namespace IS.Runtime
                             {
                                 xAxis.Title = "X axis";
                             }
-                            xAxis.DataType = PlotAxisDataType.Logarithmic;
+                            xAxis.DataType = PlotAxisDataType.Linear;
                         }
 
                         xAxis.DataLabelFormatString = base.XFormat;
@@ -573,7 +573,7 @@ namespace IS.Runtime
                         xAxis.ZoomRange.ValueChanged += ZoomRange_ValueChanged;
 
                         var yAxis = base.graph.Axes.GetAxis(PlotAxisID.AxisLeft);
-                        yAxis.DataType = PlotAxisDataType.Logarithmic;
+                        yAxis.DataType = PlotAxisDataType.Linear;
                         yAxis.Title = seriesConfiguration.Axis.AxisLabel;
                         this.SetYAxisDataRange(yAxis, axis.MinScale, axis.MaxScale);
 
