@@ -34,6 +34,8 @@ namespace IS.Runtime
 
         private double _ExpanderHeight;
 
+        private volatile bool isMapChartShown;
+
         public Guid ID { get; set; }
 
         /// <summary>
@@ -190,6 +192,7 @@ namespace IS.Runtime
             else
             {
                 PART_Chart.Visibility = Visibility.Visible;
+                isMapChartShown = true;
                 PART_Chart.Initialize(communication, (MapCurve)curve, BackgroundChart);
                 xmZoombar.Visibility = Visibility.Collapsed;
             }
@@ -283,7 +286,7 @@ namespace IS.Runtime
         void confExpander_Expanded(object sender, RoutedEventArgs e)
         {
             // The 5 matches the splitter height and the footer's top margin.
-            chartBorder.Height = mainGrd.ActualHeight - _ExpanderHeight - gridFooter.ActualHeight - 5;
+            chartBorder.Height = Math.Max(0, mainGrd.ActualHeight - _ExpanderHeight - gridFooter.ActualHeight - 5);
         }
 
         void confExpander_Collapsed(object sender, RoutedEventArgs e)
@@ -329,7 +332,7 @@ namespace IS.Runtime
                     previewPlot.ToDoReader();
                 }
             }
-            else if (PART_Chart.Visibility == Visibility.Visible)
+            else if (isMapChartShown)
             {
                 PART_Chart.ToDoReader();
             }
