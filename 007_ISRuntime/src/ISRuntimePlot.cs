@@ -383,7 +383,7 @@ namespace IS.Runtime
                         max = (_curve as MapCurve).OperationMaxScale;
                     }
 
-                    SeriesConfiguration seriesConfiguration = new SeriesConfiguration(_SeriesConfigurations.Count + 1, "Operation Point", axisConfiguration, min, max, new SolidColorBrush(Colors.Red), OperationPointX, OperationPointY);
+                    SeriesConfiguration seriesConfiguration = new SeriesConfiguration(_variables.Count + 1, "Operation Point", axisConfiguration, min, max, new SolidColorBrush(Colors.Red), OperationPointX, OperationPointY);
                     seriesConfiguration.PropertyChanged += new PropertyChangedEventHandler(seriesConfiguration_PropertyChanged);
 
                     if ((_curve as MapCurve).IsReadLastSettingForYAxis)
@@ -725,7 +725,7 @@ namespace IS.Runtime
 
                                         // The matched series must have a chart series; a null
                                         // result makes this line throw into the empty catch.
-                                        SeriesConfiguration otherSeriesOnCurrentAxis = _SeriesConfigurations.Where(s => s.ID != series.ID && !(s.Axis.ID == axisConfig.ID)).FirstOrDefault();
+                                        SeriesConfiguration otherSeriesOnCurrentAxis = _SeriesConfigurations.Where(s => s.ID != series.ID && s.Axis.ID == series.Axis.ID).FirstOrDefault();
 
                                         (series.Series as SplineSeries).YAxis = (otherSeriesOnCurrentAxis.Series as SplineSeries).YAxis;
                                         break;
