@@ -14,12 +14,29 @@ namespace IS.Runtime
 {
     public class ISRuntimePreviewPlot : ISRuntimePlot
     {
+        private static readonly List<WeakReference> _previewPlots = new List<WeakReference>();
+
+        static ISRuntimePreviewPlot()
+        {
+            System.Windows.EventManager.RegisterClassHandler(typeof(ISRuntimeChartWindow), ISRuntimeChartWindow.SeriesConfigChangedEvent, new EventHandler<ConfigChangedEventArgs>(OnAnySeriesConfigChanged));
+        }
+
+        private static void OnAnySeriesConfigChanged(object sender, ConfigChangedEventArgs e)
+        {
+            _previewPlots.RemoveAll(w => !w.IsAlive);
+            foreach (var w in _previewPlots.ToList())
+            {
+                var plot = w.Target as ISRuntimePreviewPlot;
+                if (plot != null)
+                    plot.OnSeriesConfigChanged(sender, e);
+            }
+        }
+
         public ISRuntimePreviewPlot()
         {
-            // Registers a class handler, so it fires for series configuration events from every
-            // chart window, not just one. A new registration is added for each preview plot that
-            // is created.
-            System.Windows.EventManager.RegisterClassHandler(typeof(ISRuntimeChartWindow), ISRuntimeChartWindow.SeriesConfigChangedEvent, new EventHandler<ConfigChangedEventArgs>(OnSeriesConfigChanged));
+            // A class handler, registered once, fires for series configuration events from every
+            // chart window, not just one. Each preview plot is reached through a weak reference.
+            _previewPlots.Add(new WeakReference(this));
             ContextMenuEnable = false;
         }
 
@@ -55,7 +72,7 @@ namespace IS.Runtime
                                 break;
                             // Assumes the chart has been prepared. If it has not, YAxis is null
                             // and this throws.
-                            axis.YAxis.MinimumValue = d;
+                            (series.Series as SplineSeries).YAxis.MinimumValue = d;
                         }
 
                         else if (e.PropertyName == "MaxScale")
@@ -67,7 +84,7 @@ namespace IS.Runtime
                             double d;
                             if (!double.TryParse(e.ChangeValue.ToString(), out d))
                                 break;
-                            axis.YAxis.MaximumValue = d;
+                            (series.Series as SplineSeries).YAxis.MaximumValue = d;
                         }
                         // Series IDs are treated as unique, so only the first matching series is
                         // handled.
