@@ -330,6 +330,7 @@ namespace IS.Runtime
                 {
                     Traza(string.Format(string.Format("{0} File not found.", file), IS.Helper.LogType.Error), LogType.Debug);
 
+                    Mouse.OverrideCursor = null;
                     return;
                 }
             }
@@ -355,12 +356,14 @@ namespace IS.Runtime
                 {
                     //We show the error message
                     IS.Helper.Logs.CurrentLog.AddNew(string.Format("{0} not found.", file), IS.Helper.LogType.Error);
+                    Mouse.OverrideCursor = null;
                     return;
                 }
 
                 if (ViewModel == null)
                 {
                     IS.Helper.Logs.CurrentLog.AddNew("ViewModel is empty.", IS.Helper.LogType.Error);
+                    Mouse.OverrideCursor = null;
                     return;
                 }
 
