@@ -17,6 +17,7 @@ using System.Threading;
 using System.IO;
 using System.Windows.Controls;
 using System.ComponentModel;
+using System.Windows.Threading;
 
 namespace IS.Runtime
 {
@@ -192,7 +193,7 @@ namespace IS.Runtime
             {
                 // Only data records that wrap an AlarmVariable are touched. Any other record is
                 // skipped by the null check.
-                var alarm = (r as DataRecord).DataItem as AlarmVariable;
+                var alarm = r is DataRecord ? ((DataRecord)r).DataItem as AlarmVariable : null;
                 if (alarm != null)
                     alarm.IsSelected = false;
             }
@@ -494,7 +495,7 @@ namespace IS.Runtime
                 // sound can keep going for up to about a second before the final stop().
                 while (_continueMakingNoise)
                 {
-                    Thread.Sleep(1000);
+                    pumpFor(TimeSpan.FromSeconds(1));
 
                     // Order matters here. The global disable flag wins over any active alarm, and
                     // a count of zero silences whatever is playing.
@@ -651,6 +652,18 @@ namespace IS.Runtime
         private void playerWarning_MediaEnded(object sender, EventArgs e)
         {
             playWarning();
+        }
+
+        /// <summary>
+        /// Waits for the given interval while processing this thread's dispatcher queue, so the
+        /// players' events are delivered.
+        /// </summary>
+        private static void pumpFor(TimeSpan interval)
+        {
+            DispatcherFrame frame = new DispatcherFrame();
+            DispatcherTimer timer = new DispatcherTimer(interval, DispatcherPriority.Normal, (s, a) => frame.Continue = false, System.Windows.Threading.Dispatcher.CurrentDispatcher);
+            System.Windows.Threading.Dispatcher.PushFrame(frame);
+            timer.Stop();
         }
 
         #endregion
