@@ -22,6 +22,8 @@ namespace IS.Runtime
             DependencyProperty.Register("Source", typeof(CollectionViewSource), typeof(wLastAlarms));
         public CollectionViewSource Source { get { return (CollectionViewSource)GetValue(SourceProperty); } set { SetValue(SourceProperty, value); } }
 
+        private volatile bool closed;
+
         /// <summary>
         /// Small always-on-top list over the given LastAlarms collection, refreshed every 1200 ms.
         /// </summary>
@@ -38,8 +40,8 @@ namespace IS.Runtime
 
             Topmost = true;
 
-            // The refresh loop runs for the life of the process; closing the window does not stop
-            // it.
+            // The refresh loop runs until the window is closed.
+            Closed += (s, e) => closed = true;
             var task = System.Threading.Tasks.Task.Factory.StartNew(() =>
             {
                 Refresh(1200);
@@ -47,11 +49,11 @@ namespace IS.Runtime
         }
 
         /// <summary>
-        /// Queues a refresh on the UI dispatcher, then sleeps ms; it never returns.
+        /// Queues a refresh on the UI dispatcher, then sleeps ms; it returns once the window is closed.
         /// </summary>
         private void Refresh(Int32 ms)
         {
-            while (true)
+            while (!closed)
             {
                 // BeginInvoke is needed because lbAlarms may only be touched on the UI thread.
                 Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => { this.btRefresh_Click(this, null); }));
