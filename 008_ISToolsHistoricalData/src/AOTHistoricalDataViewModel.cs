@@ -243,11 +243,11 @@ namespace IS.Tools.HistoricalData
                                         continue;
                                     }
                                     // A file is listed only if it has a line starting with "1:";
-                                    // the text after that prefix becomes its display name.
+                                    // it is listed under its file name without the extension.
                                     string name = GetName(file);
                                     if (!string.IsNullOrEmpty(name))
                                     {
-                                        newfolder.AddNewFile(name, file);
+                                        newfolder.AddNewFile(Path.GetFileNameWithoutExtension(file), file);
                                     }
                                 }
                                 if (newfolder.Files.Count == 0)
@@ -278,7 +278,7 @@ namespace IS.Tools.HistoricalData
             {
                 JObject fileobject = new JObject();
                 fileobject.Add("type", "file");
-                folderobject.Add(file.Name, fileobject);
+                folderobject[file.Name] = fileobject;
             }
             return folderobject;
         }
@@ -293,7 +293,7 @@ namespace IS.Tools.HistoricalData
             {
                 string filename = e.FullPath;
                 FileInfo fi = new FileInfo(filename);
-                // Unlike the scan, the name here is the file name, not the "1:" line.
+                // As in the scan, the name here is the file name without the extension.
                 string name = Path.GetFileNameWithoutExtension(e.FullPath);
                 File newfile = new File
                 {
