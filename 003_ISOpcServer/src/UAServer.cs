@@ -92,10 +92,14 @@ namespace IS.OpcServer
         private void FinishStartingServer(object state)
         {
             Thread.Sleep(1000);
+            if (this._stopThreads)
+                return;
             InitWorkers();
         }
         private void OpenChannel()
         {
+            if (this._stopThreads)
+                return;
             var channelFactory = new ChannelFactory<IServerAccessChn>("UAServerAccess");
             _opc_server_access = channelFactory.CreateChannel();
         }
@@ -291,6 +295,9 @@ namespace IS.OpcServer
         }
         public override void Dispose()
         {
+            this._stopThreads = true;
+            if (worker != null)
+                worker.Dispose();
             base.Dispose();
             _opc_server_access = null;
             KillAllServers();
