@@ -399,6 +399,7 @@ namespace IS.Controls
             clone.Header = this.Header;
             clone.Footer = this.Footer;
             clone.Tag = this.Tag;
+            clone.HysysTag = this.HysysTag;
             clone.ControllerDescription = this.ControllerDescription;
             // Each panel is cloned with the new controller as its owner. Sharing this instance's
             // panels would tie the copy's detail views to the original.
@@ -429,6 +430,7 @@ namespace IS.Controls
             clone.Header = this.Header;
             clone.Footer = this.Footer;
             clone.Tag = this.Tag;
+            clone.HysysTag = this.HysysTag;
             clone.ControllerDescription = this.ControllerDescription;
             clone.FacePlate = this.FacePlate.Clone(clone);
             clone.CustomFacePlate = this.CustomFacePlate.Clone(clone);
