@@ -333,8 +333,8 @@ namespace IS.Controls
             return new ISCanvasLabelText();
         }
         /// <summary>
-        /// Clone keeps the same canvas. HysysTag, ShapeName, FontFamily and TextAlign are not
-        /// copied. Brushes are assigned by reference rather than duplicated.
+        /// Clone keeps the same canvas. ShapeName, FontFamily and TextAlign are not copied.
+        /// Brushes are assigned by reference rather than duplicated.
         /// </summary>
         public UIElement Clone()
         {
@@ -348,6 +348,7 @@ namespace IS.Controls
             ctrl.Foreground = Foreground;
             ctrl.Background = Background;
             ctrl.Tag = this.Tag;
+            ctrl.HysysTag = this.HysysTag;
 
             ctrl.Format = Format;
             ctrl.Text = Text;
@@ -379,6 +380,7 @@ namespace IS.Controls
             ctrl.Foreground = Foreground;
             ctrl.Background = Background;
             ctrl.Tag = this.Tag;
+            ctrl.HysysTag = this.HysysTag;
 
             ctrl.Format = Format;
             ctrl.Text = Text;
