@@ -305,8 +305,8 @@ namespace IS.Controls
 		}
 
 		/// <summary>
-		/// Copies the properties below onto a fresh instance. ShapeName, HysysTag, HysysTag2,
-		/// WindowUndock, FontFamily and DataItem are not copied; the copy keeps the constructor
+		/// Copies the properties below onto a fresh instance. ShapeName, WindowUndock,
+		/// FontFamily and DataItem are not copied; the copy keeps the constructor
 		/// defaults for these. Curve and Screen are shared references, not duplicated.
 		/// </summary>
 		public UIElement Clone()
@@ -322,6 +322,8 @@ namespace IS.Controls
 			CloneObj.Background = Background;
 
 			CloneObj.Tag = Tag;
+			CloneObj.HysysTag = HysysTag;
+			CloneObj.HysysTag2 = HysysTag2;
 			// ActionType is set before Curve because changing the type to anything other than
 			// Graphic clears Curve; the reverse order would wipe the copied curve.
 			CloneObj.ActionType = ActionType;
@@ -351,6 +353,8 @@ namespace IS.Controls
 			CloneObj.Background = Background;
 
 			CloneObj.Tag = Tag;
+			CloneObj.HysysTag = HysysTag;
+			CloneObj.HysysTag2 = HysysTag2;
 			CloneObj.ActionType = ActionType;
 			CloneObj.ActionParameters = ActionParameters;
 			CloneObj.Curve = Curve;
