@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -43,6 +44,34 @@ namespace IS.Tests.OpcServer
             {
                 AppDomain.Unload(domain);
                 File.Delete(config);
+            }
+        }
+
+        /// <summary>
+        /// This domain's configuration names no endpoint, so opening the channel fails at start.
+        /// </summary>
+        [Fact]
+        public void AServiceStartThatFailsIsLogged()
+        {
+            var communication = new CommunicationBase(null) { Name = "Plant", Variables = new Variables() };
+            communication.Variables.Add(new Variable { ID = Guid.NewGuid(), Name = "TI-1", HysysVar = "a", Value = 5.0, Status = VariableStatus.Read });
+            string exe = Path.GetTempFileName();
+            var log = new StringWriter();
+            var listener = new TextWriterTraceListener(log);
+            Trace.Listeners.Add(listener);
+            try
+            {
+                new Server(exe, communication, "", "", "", "", true).StartDAService();
+                new UAServer(exe, communication, true).StartUAService();
+                listener.Flush();
+
+                Assert.Contains("OPC Server service could not be started", log.ToString());
+                Assert.Contains("OPC UA service start error", log.ToString());
+            }
+            finally
+            {
+                Trace.Listeners.Remove(listener);
+                File.Delete(exe);
             }
         }
 
