@@ -27,6 +27,13 @@ namespace IS.Editor
         #region Common Methods
         private void ReSetACMCaseConnection()
         {            
+            if (this.appACM != null)
+            {
+                try { this.appACM.CloseDocument(false); }
+                catch (Exception) { }
+                try { this.appACM.Quit(); }
+                catch (Exception) { }
+            }
             this.appACM = null;            
             this.module_name = string.Empty;
             this.ACMDataTables = null;
