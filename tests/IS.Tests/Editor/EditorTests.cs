@@ -81,6 +81,35 @@ namespace IS.Tests.Editor
         }
 
         [Fact]
+        public void AlarmCheckClearsTheFlagOfAnAlarmWhoseNameIsUniqueAgain()
+        {
+            var project = NewProject<Project>(ConnectionTypes.OPC);
+            var alarms = new AlarmsEditor(project);
+            foreach (var name in new[] { "HI-1", "HI-1", "pt-1", "PT-1", "" })
+            {
+                alarms.Add(new Alarm(project.Tags) { Name = name, HasError = true });
+            }
+            alarms.Validate();
+
+            alarms[1].Name = "LO-1";
+            alarms.Validate();
+
+            // A blank name and names that differ only in case stay flagged.
+            Assert.Equal(new[] { false, false, true, true, true }, alarms.Select(a => a.HasError));
+        }
+
+        [Fact]
+        public void CopiedTableRowStaysReadOnly()
+        {
+            var row = new ISEditorTableRow(null) { Name = "Feed", Units = 2, ReadOnly = true };
+
+            var copy = row.Clone(null);
+
+            Assert.True(copy.ReadOnly);
+            Assert.Equal("Feed", copy.Name);
+        }
+
+        [Fact]
         public void NewCaseFileReplacesTheCaseFilesInTheTempFolder()
         {
             var project = NewProject<ProjectEditor>(ConnectionTypes.Hysys);
