@@ -390,8 +390,8 @@ namespace IS.Runtime
             }
 
             // Placeholder numbers do not follow attribute order; {14} through {17} are the later
-            // additions. Keep the argument list in numeric order. Text and ShapeName are escaped,
-            // but FontFamily and ActionParameters are written as they are.
+            // additions. Keep the argument list in numeric order. Text, ShapeName and
+            // ActionParameters are escaped, but FontFamily is written as it is.
             sb.AppendLine(string.Format("<ActionButton Width=\"{0}\" Height=\"{1}\" X=\"{2}\" Y=\"{3}\" ShapeName=\"{14}\" Foreground=\"{4}\" Background=\"{5}\" Tag=\"{6}\" Tag2=\"{16}\" ActionType=\"{7}\" ActionParameters=\"{8}\" Curve=\"{9}\" Content=\"{10}\" Screen=\"{11}\" FontAutoSize=\"{12}\" FontSize=\"{13}\" FontFamily=\"{15}\"  WindowUndock=\"{17}\" />",
                                                       (this.Width / width).ToString(CultureInfo.InvariantCulture),
                                                       (this.Height / height).ToString(CultureInfo.InvariantCulture),
@@ -401,7 +401,7 @@ namespace IS.Runtime
                                                       IS.Helper.Injection.Serialize(this.Background, tempFolder),
                                                       this.HysysTag == null ? "" : this.HysysTag.ID.ToString(),
                                                       ((int)this.ActionType).ToString(),
-                                                      this.ActionParameters,
+                                                      this.ActionParameters.ChangeSpecialCharacters(true),
                                                       this.Curve == null ? "" : this.Curve.ID.ToString(),
                                                       this.Text.ChangeSpecialCharacters(true),
                                                       this.Screen == null ? "" : this.Screen.ID.ToString(),
