@@ -292,7 +292,7 @@ namespace IS.Runtime
         void confExpander_Collapsed(object sender, RoutedEventArgs e)
         {
             // A fixed 29 is subtracted in place of the expander height.
-            chartBorder.Height = mainGrd.ActualHeight - gridFooter.ActualHeight - 5 - 29;
+            chartBorder.Height = Math.Max(0, mainGrd.ActualHeight - gridFooter.ActualHeight - 5 - 29);
         }
 
         void gridFooter_SizeChanged(object sender, SizeChangedEventArgs e)
