@@ -202,7 +202,7 @@ namespace IS.Runtime
             {
                 for (int i = 0; i < e.NewSelection.Records.Count; i++)
                 {
-                    var alarm = ((e.NewSelection.Records[i] as DataRecord).DataItem as AlarmVariable);
+                    var alarm = e.NewSelection.Records[i] is DataRecord ? ((DataRecord)e.NewSelection.Records[i]).DataItem as AlarmVariable : null;
                     if (alarm != null)
                         alarm.IsSelected = true;
                 }
