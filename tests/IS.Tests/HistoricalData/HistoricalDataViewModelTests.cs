@@ -89,6 +89,39 @@ namespace IS.Tests.HistoricalData
         }
 
         [Fact]
+        public void TagWhoseNameIsNoFileNameIsListedUnderItsFileAndRead()
+        {
+            ApplicationSessionInformation.SessionInformationFolderPath = Path.Combine(_SessionPath, "S1");
+            var flow = new Variable { ID = Guid.NewGuid(), Name = "FIC:101/PV", PAR1 = "U1", HysysVar = "FIC101.PV", Value = 12.5, Historify = true };
+            var communication = new CommunicationBase(null) { Name = "Plant1", Variables = new Variables() };
+            communication.Variables.Add(flow);
+            var history = new HistoricalDataManager(communication) { HistoricalDataRecordEvery = 3600000, Historify = true };
+            history.Record();
+            history.Dispose();
+
+            _ViewModel.RunCommand("InitializeFolder", null);
+
+            Assert.Contains("1:FIC:101/PV", Read(Assert.Single(Listed())));
+        }
+
+        [Fact]
+        public void HistoryListIsGivenAfterAListedFileIsWrittenAgain()
+        {
+            var path = Write("Plant1", "FIC-101.txt", "1:FIC-101\n100:202601011200000000,12.5\n");
+            _ViewModel.RunCommand("InitializeFolder", null);
+
+            System.IO.File.Delete(path);
+            Write("Plant1", "FIC-101.txt", "1:FIC-101\n100:202601011300000000,13.5\n");
+            var watch = Stopwatch.StartNew();
+            while (Listed().Length < 2 && watch.Elapsed < TimeSpan.FromSeconds(30))
+                Thread.Sleep(50);
+
+            var list = new CommandGeneralParameter();
+            _ViewModel.RunCommand("GetHistoryList", list);
+            Assert.Equal("file", (string)((JObject)list.Result)["S1"]["Plant1"]["FIC-101"]["type"]);
+        }
+
+        [Fact]
         public void FileWithoutNameLineIsNotListedAndItsEmptyGroupIsDropped()
         {
             Write("Plant1", "FIC-101.txt", "1:FIC-101\n100:202601011200000000,12.5\n");
