@@ -894,10 +894,10 @@ namespace IS.Core
                 }
 
                 // Re-checks all tags so fixing one duplicate clears its partner. A blank name
-                // alone does not set the error in this sweep.
+                // keeps its error in this sweep.
                 foreach (var t in this)
                 {
-                    if (t.LowLimit > t.HighLimit || NumName(t.Name) > 1)
+                    if (t.LowLimit > t.HighLimit || NumName(t.Name) > 1 || string.IsNullOrEmpty(t.Name))
                     {
                         t.HasError = true;
                     }
