@@ -120,6 +120,60 @@ namespace IS.Tests.Core
         }
 
         [Fact]
+        public void TextWithSpecialCharactersIsWrittenAndReadBack()
+        {
+            var synchros = new Synchros();
+            synchros.AddNew().Path = @"C:\R&D\unit.zip";
+            var parameters = new Params();
+            var section = new section_param { section = "Main & \"1\"" };
+            section.paramss.Add(new param { name = "Gain", description = "P < 1", value = "a & b" });
+            parameters.ps.Add(section);
+            var tags = new Tags();
+            tags.AddNew().Tooltip = "Tank \"A\" & B";
+            var streams = new SimStreams();
+            streams.AddNew().Tooltip = "Feed & recycle";
+            var globals = new Globals();
+            globals.OPCGroup = "Group \"A\" <1>";
+
+            var readSynchros = new Synchros();
+            readSynchros.Deserialize(Parse("Synchros", synchros.Serialize));
+            var readParams = new Params();
+            readParams.Deserialize(Parse("SectionsParams", parameters.Serialize));
+            var readTags = new Tags();
+            readTags.Deserialize(Parse("Tags", tags.Serialize));
+            var readStreams = new SimStreams();
+            readStreams.Deserialize(Parse("SimStreams", streams.Serialize));
+            var readGlobals = new Globals();
+            readGlobals.Deserialize(Parse("Globals", globals.Serialize));
+
+            Assert.Equal(@"C:\R&D\unit.zip", readSynchros.Single().Path);
+            Assert.Equal("Main & \"1\"", readParams.ps.Single().section);
+            Assert.Equal("P < 1", readParams.ps.Single().paramss.Single().description);
+            Assert.Equal("a & b", readParams.ps.Single().paramss.Single().value);
+            Assert.Equal("Tank \"A\" & B", readTags.Single().Tooltip);
+            Assert.Equal("Feed & recycle", readStreams.Single().Tooltip);
+            Assert.Equal("Group \"A\" <1>", readGlobals.OPCGroup);
+        }
+
+        [Fact]
+        public void ActionAndTransitionTagNamesWithSpecialCharactersStayWellFormed()
+        {
+            var tags = new Tags();
+            var tag = tags.AddNew();
+            tag.Name = "R&D <1>";
+            var actions = new Actions();
+            actions.AddNew().ActionTag = tag;
+            var transitions = new Transitions();
+            transitions.AddNew().TransitionTag = tag;
+
+            var action = Parse("Action", actions.Serialize).FirstChild.FirstChild;
+            var transition = Parse("Transition", transitions.Serialize).FirstChild.FirstChild;
+
+            Assert.Equal("R&D <1>", action.Attributes["TagName"].Value);
+            Assert.Equal("R&D <1>", transition.Attributes["TagName"].Value);
+        }
+
+        [Fact]
         public void GlobalsAreWrittenAndReadBack()
         {
             var globals = new Globals();

@@ -117,6 +117,22 @@ namespace IS.Tests.Core
         }
 
         [Fact]
+        public void BlankTagNameStaysFlaggedWhenAnotherTagIsRenamed()
+        {
+            var tags = new Tags();
+            var blank = tags.AddNew();
+            tags.AddNew().Name = "PT-1";
+
+            Assert.True(blank.HasError);
+
+            var renamed = tags.AddNew();
+            renamed.Name = "PT-2";
+            renamed.Name = "";
+
+            Assert.True(renamed.HasError);
+        }
+
+        [Fact]
         public void OverridingADuplicateTagKeepsItsId()
         {
             var tags = new Tags();
