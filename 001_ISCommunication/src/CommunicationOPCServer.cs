@@ -115,8 +115,12 @@ namespace IS.Communication
 
                         tries++;
                         Thread.Sleep(new TimeSpan(0, 0, 0, 0, 100));
+                        // Giving up here keeps the old channel, so the next cycle's call fails and
+                        // tries again, but the failure is reported, not a connection.
                         if (tries > 100) {
-                            break;
+                            error = true;
+                            Traza(string.Format("OpenChannel error after '{0}' tries.", tries), LogType.ERROR);
+                            return;
                         }
                         // A try counts whether IsRunning returns false or throws.
                         var channel = factory.CreateChannel(endpoint);
