@@ -443,9 +443,14 @@ namespace IS.Communication
                     if (v.Value_ToSave != null) {
                         // A pending value that converts to -32768 is dropped, not applied.
                         // The value is rounded, so values such as -32768.4 are dropped too. A
-                        // non-numeric pending value throws and ends the whole write phase through
-                        // the general catch.
-                        if (Math.Round(Convert.ToDouble(v.Value_ToSave)) == -32768) {
+                        // non-numeric pending value is not the drop marker and is applied.
+                        bool drop;
+                        try {
+                            drop = Math.Round(Convert.ToDouble(v.Value_ToSave)) == -32768;
+                        } catch (Exception) {
+                            drop = false;
+                        }
+                        if (drop) {
                             v.Value_ToSave = null;
                         } else {
                             v.Value = v.Value_ToSave;
