@@ -144,6 +144,61 @@ namespace IS.Tests.Communication
         }
 
         [Fact]
+        public void XmlSequenceWithoutAStartActionFinishesAtOnce()
+        {
+            string path = Path.Combine(_Folder, "sequence.xml");
+            File.WriteAllText(path, "<Sequence><Controls/></Sequence>");
+
+            RunToEnd(new Sequencer(NewCommunication(), path));
+        }
+
+        /// <summary>
+        /// A snapshot entry whose variable is gone is passed over; the entries after it are restored.
+        /// </summary>
+        [Fact]
+        public void OpcUaServerSnapshotSkipsAVariableItNoLongerHas()
+        {
+            var saved = new CommunicationOPCUAServer(null) { Name = "Plant", Variables = new Variables() };
+            saved.Variables.Add(NewVariable("GONE", 1.0));
+            saved.Variables.Add(NewVariable("FI-1", 3.25));
+            Assert.True(saved.SaveSnapshot(_Folder, "snap", "1"));
+
+            var flow = NewVariable("FI-1", 9.0);
+            var server = new CommunicationOPCUAServer(null) { Name = "Plant", Variables = new Variables() };
+            server.Variables.Add(flow);
+            server.LoadSnapshot(Path.Combine(_Folder, "snap@@Unit2.opc"));
+
+            Assert.Equal(3.25, flow.Value);
+        }
+
+        /// <summary>
+        /// Pending values beyond Int32 or not numeric (text typed before the first read) are not the
+        /// -32768 drop marker: they, and the values after them, are taken on the same write pass.
+        /// </summary>
+        [Fact]
+        public void OpcServersTakeEveryPendingValueOnAWritePass()
+        {
+            foreach (CommunicationBase server in new CommunicationBase[] { new CommunicationOPCServer(null), new CommunicationOPCUAServer(null) })
+            {
+                var flow = NewVariable("FI-1", 0.0);
+                var pressure = NewVariable("PI-1", 0.0);
+                var level = NewVariable("LI-1", 0.0);
+                server.Variables = new Variables();
+                server.Variables.Add(flow);
+                server.Variables.Add(pressure);
+                server.Variables.Add(level);
+                flow.Value_ToSave = 1e10;
+                pressure.Value_ToSave = "12.5 bar";
+                level.Value_ToSave = 2.5;
+
+                server.Writer(null, CancellationToken.None);
+
+                Assert.Equal(new object[] { 1e10, "12.5 bar", 2.5 }, new[] { flow.Value, pressure.Value, level.Value });
+                Assert.Null(pressure.Value_ToSave);
+            }
+        }
+
+        [Fact]
         public void HistoricalDataIsWrittenInTheHistoryViewersLayout()
         {
             ApplicationSessionInformation.SessionInformationFolderPath = Path.Combine(_Folder, "Session1");
