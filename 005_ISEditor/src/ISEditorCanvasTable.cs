@@ -200,7 +200,7 @@ namespace IS.Editor
                 });
 
             // Headers are only built when at least two columns exist; with fewer, no header rows
-            // are added yet data rows still start at grid row 2.
+            // are added and data rows start at grid row 0.
             if (Columns.Count > 1)
             {
                 _grid.RowDefinitions.Add(new RowDefinition()
@@ -256,7 +256,7 @@ namespace IS.Editor
             }
 
             // Data rows start after the header and its spacer: row n sits at grid row (n + 1) * 2,
-            // so n = 0 goes to row 2 and n = 3 to row 8.
+            // so n = 0 goes to row 2 and n = 3 to row 8; without headers it sits at n * 2.
             for (int n = 0; n < Rows.Count; n++)
             {
                 _grid.RowDefinitions.Add(new RowDefinition()
@@ -278,7 +278,7 @@ namespace IS.Editor
                 };
                 _grid.Children.Add(rn);
                 Grid.SetColumn(rn, 0);
-                Grid.SetRow(rn, (n + 1) * 2);
+                Grid.SetRow(rn, (Columns.Count > 1 ? n + 1 : n) * 2);
 
                 // Shows only the tag name as read-only text; a row with no tag shows an empty box.
                 var rt = new TextBox()
@@ -290,7 +290,7 @@ namespace IS.Editor
                 };
                 _grid.Children.Add(rt);
                 Grid.SetColumn(rt, 2);
-                Grid.SetRow(rt, (n + 1) * 2);
+                Grid.SetRow(rt, (Columns.Count > 1 ? n + 1 : n) * 2);
             }
         }
 
