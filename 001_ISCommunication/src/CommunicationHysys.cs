@@ -48,7 +48,7 @@ namespace IS.Communication
             {
                 string version = project.Globals.HysysVersion;
                 if (!string.IsNullOrEmpty(version) && !version.StartsWith(".")) version = "." + version;
-                appHysys = iNvOkAtIoN.GetInstance(string.Format("HYSYS.Application.NewInstance{0}", version));
+                appHysys = Invocation.GetInstance(string.Format("HYSYS.Application.NewInstance{0}", version));
                 if (appHysys == null)
                 {
                     Traza("HYSYS could not be started.", LogType.ERROR);

@@ -53,17 +53,17 @@ namespace IS.Communication
         {
             try
             {
-                appVMG = iNvOkAtIoN.GetInstance("VMGApp.VMGSim");
+                appVMG = Invocation.GetInstance("VMGApp.VMGSim");
                 
                 visible = project.Globals.HysysVisible;
-                iNvOkAtIoN.Set(appVMG, "Visible", visible);
+                Invocation.Set(appVMG, "Visible", visible);
 
                 Traza("Connection established.", LogType.DEBUG);
                 Traza("trying to open VMGSim project ....", LogType.DEBUG);
                 Thread.Sleep(500);
 
                 string aspenProjectPath = Path.Combine(project.TempFolderPath, project.Globals.CaseName);
-                var recalled = iNvOkAtIoN.Invoke(appVMG, "Recall", new object[] { aspenProjectPath });
+                var recalled = Invocation.Invoke(appVMG, "Recall", new object[] { aspenProjectPath });
                 // Recall returning null is the only sign that the case did not open. Exceptions
                 // are logged by the catch and also lead to false.
                 if (recalled == null)
@@ -76,24 +76,24 @@ namespace IS.Communication
                     Traza("project was opened ok.", LogType.DEBUG);
                 }
 
-                engine = iNvOkAtIoN.Get(appVMG, "MainEngine", typeof (object));
+                engine = Invocation.Get(appVMG, "MainEngine", typeof (object));
 
                 // Any non-zero Acceleration turns on real-time pacing. Zero lets the integrator
                 // run as fast as it can.
                 if(project.Globals.Acceleration != 0)
                 {
-                    iNvOkAtIoN.Invoke(engine, "eval", "/Integrator.RealTime = 1");
+                    Invocation.Invoke(engine, "eval", "/Integrator.RealTime = 1");
                 }
                 else
                 {
-                    iNvOkAtIoN.Invoke(engine, "eval", "/Integrator.RealTime = 0");
+                    Invocation.Invoke(engine, "eval", "/Integrator.RealTime = 0");
                 }
 
                 // The OPC link inside the simulator is connected before
                 // base.EstablishCommunication, which opens the OPC client side. The 2s sleep gives
                 // the server time to come up.
-                iNvOkAtIoN.Invoke(engine, "eval", "/OPCSrvConn.Connect = 1");
-                iNvOkAtIoN.Invoke(engine, "eval", "/OPCSrvConn.AutoConnect = 1");
+                Invocation.Invoke(engine, "eval", "/OPCSrvConn.Connect = 1");
+                Invocation.Invoke(engine, "eval", "/OPCSrvConn.AutoConnect = 1");
                 Thread.Sleep(2000);
 
                 if (!base.EstablishCommunication(project))
@@ -114,7 +114,7 @@ namespace IS.Communication
         public override void StopIntegrator()
         {
             _integratorRunning = false;
-            iNvOkAtIoN.Invoke(engine, "eval", "/Integrator.IntegRun = 0");
+            Invocation.Invoke(engine, "eval", "/Integrator.IntegRun = 0");
 
             // In manager mode only the integrator flag and the simulator's IntegRun are changed.
             // No cycle task was started, so ts is not touched.
@@ -128,7 +128,7 @@ namespace IS.Communication
         public override void SetSpeed(double speed)
         {
             base.SetSpeed(speed);
-            iNvOkAtIoN.Invoke(engine, "eval", String.Format("/Integrator.RtScale = {0}", speed));
+            Invocation.Invoke(engine, "eval", String.Format("/Integrator.RtScale = {0}", speed));
             Traza(String.Format("Set speed changed to {0} sucessfully.", speed), LogType.DEBUG);
         }
 
@@ -157,7 +157,7 @@ namespace IS.Communication
                 {
                     // The simulator starts integrating from inside the cycle task, right before
                     // the first read.
-                    iNvOkAtIoN.Invoke(engine, "eval", "/Integrator.IntegRun = 1");
+                    Invocation.Invoke(engine, "eval", "/Integrator.IntegRun = 1");
 
                     while (true)
                     {
@@ -278,7 +278,7 @@ namespace IS.Communication
                 // The worker thread is captured so a COM call that hangs can be aborted after 5s.
                 // Thread.Abort works on .NET Framework 4.7.
                 threadToMake = Thread.CurrentThread;
-                iNvOkAtIoN.Set(appVMG, "Visible", visible);
+                Invocation.Set(appVMG, "Visible", visible);
             });
             bool isSafe = t.Wait(5 * 1000); // 5s Timeout
             if (!isSafe)
@@ -294,7 +294,7 @@ namespace IS.Communication
             // LoadSnapshot_FindRightFile depends on this pattern to find a snapshot saved under
             // another connection name.
             string fileName = Path.Combine(folder_path, string.Format("{0}@@{1}@@{2}.vmp", name, snapshotID, Injection.MakePathSafe(Name)));
-            iNvOkAtIoN.Invoke(appVMG, "SaveAs", new object[] { fileName });
+            Invocation.Invoke(appVMG, "SaveAs", new object[] { fileName });
             Traza(string.Format("Snapshot {0} Saved.", fileName), LogType.DEBUG);
         }
 
@@ -303,7 +303,7 @@ namespace IS.Communication
             string fileName = Path.Combine(folder_path, string.Format("{0}@@{1}@@{2}.vmp", name, snapshotID, Injection.MakePathSafe(Name)));
             // The path is put into the eval expression without quotes, so the engine receives it
             // exactly as written.
-            iNvOkAtIoN.Invoke(engine, "eval", string.Format("/Snapshots.Dyn_SaveAs = {0}", fileName));
+            Invocation.Invoke(engine, "eval", string.Format("/Snapshots.Dyn_SaveAs = {0}", fileName));
             Traza(string.Format("Snapshot {0} Saved.", fileName), LogType.DEBUG);
             return true;
         }
@@ -322,7 +322,7 @@ namespace IS.Communication
                 return;
             }
 
-            var recalled = iNvOkAtIoN.Invoke(appVMG, "Recall", new object[] { path });
+            var recalled = Invocation.Invoke(appVMG, "Recall", new object[] { path });
             if (recalled == null)
             {
                 Traza("Error to try to open snapshot.", LogType.ERROR);
@@ -331,8 +331,8 @@ namespace IS.Communication
 
             // After Recall the OPC link is connected again before the 1s sleep and the read, so
             // the current values come from the loaded case.
-            iNvOkAtIoN.Invoke(engine, "eval", "/OPCSrvConn.Connect = 1");
-            iNvOkAtIoN.Invoke(engine, "eval", "/OPCSrvConn.AutoConnect = 1");
+            Invocation.Invoke(engine, "eval", "/OPCSrvConn.Connect = 1");
+            Invocation.Invoke(engine, "eval", "/OPCSrvConn.AutoConnect = 1");
             Thread.Sleep(1000);
             // Reading right after the load refreshes the values from the restored state. The token
             // is never cancelled, so this read has no timeout.
@@ -357,7 +357,7 @@ namespace IS.Communication
             // This restores the snapshot through the engine's dynamic snapshot, unlike
             // LoadSnapshot2, which recalls the whole case. Because of that, the OPC link is not
             // connected again here.
-            iNvOkAtIoN.Invoke(engine, "eval", string.Format("/Snapshots.Dyn_Recall = {0}", path));
+            Invocation.Invoke(engine, "eval", string.Format("/Snapshots.Dyn_Recall = {0}", path));
             Reader(null, token);
             Traza(string.Format("Snapshot {0} Loaded.", path), LogType.DEBUG);
         }
@@ -374,10 +374,10 @@ namespace IS.Communication
             {
                 // The OPC link is dropped before ShutDown. The 500ms sleep lets the disconnect
                 // settle before the application closes.
-                iNvOkAtIoN.Invoke(engine, "eval", "/OPCSrvConn.Connect = 0");
-                iNvOkAtIoN.Invoke(engine, "eval", "/OPCSrvConn.Disconnect = 1");
+                Invocation.Invoke(engine, "eval", "/OPCSrvConn.Connect = 0");
+                Invocation.Invoke(engine, "eval", "/OPCSrvConn.Disconnect = 1");
                 Thread.Sleep(500);
-                iNvOkAtIoN.Invoke(appVMG, "ShutDown");
+                Invocation.Invoke(appVMG, "ShutDown");
                 base.Dispose();
             }
             catch (Exception e)

@@ -82,11 +82,11 @@ namespace IS.Editor
                 {
                     // The versioned ProgID is the base name, a space, then the internal version
                     // string.
-                    this.appACM = iNvOkAtIoN.GetInstance(string.Format("{0} {1}",appProgID,progID_internal_version));
+                    this.appACM = Invocation.GetInstance(string.Format("{0} {1}",appProgID,progID_internal_version));
                 }
                 else
                 {
-                    this.appACM = iNvOkAtIoN.GetInstance(appProgID);
+                    this.appACM = Invocation.GetInstance(appProgID);
                 }
                 
                 if (this.appACM == null)

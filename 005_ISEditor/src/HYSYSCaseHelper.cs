@@ -28,7 +28,7 @@ namespace IS.Editor
             get
             {
                 return
-                    iNvOkAtIoN.Get(appHysys, "SimulationCases", typeof(object));
+                    Invocation.Get(appHysys, "SimulationCases", typeof(object));
             }
         }
 
@@ -40,12 +40,12 @@ namespace IS.Editor
         {
             if (simCase != null)
             {
-                try { iNvOkAtIoN.Invoke(simCase, "Close", false); }
+                try { Invocation.Invoke(simCase, "Close", false); }
                 catch (Exception) { }
             }
             if (appHysys != null)
             {
-                try { iNvOkAtIoN.Invoke(appHysys, "Quit"); }
+                try { Invocation.Invoke(appHysys, "Quit"); }
                 catch (Exception) { }
             }
             appHysys = null;
@@ -85,12 +85,12 @@ namespace IS.Editor
                 if (_project.Globals.IsHysysRuntime)
                 {
                     appHysys =
-                        iNvOkAtIoN.GetInstance(string.Format("HYSYS.Application.NewInstance.Runtime{0}", hysysVersion));
+                        Invocation.GetInstance(string.Format("HYSYS.Application.NewInstance.Runtime{0}", hysysVersion));
                 }
                 else
                 {
                     appHysys =
-                        iNvOkAtIoN.GetInstance(string.Format("HYSYS.Application.NewInstance{0}", hysysVersion));
+                        Invocation.GetInstance(string.Format("HYSYS.Application.NewInstance{0}", hysysVersion));
                 }
 
 
@@ -157,7 +157,7 @@ namespace IS.Editor
                 Traza("Trying to open hysys project ....", LogType.Info);
 
                 var path = Path.Combine(_project.TempFolderPath, _project.Globals.CaseName);
-                simCase = iNvOkAtIoN.Invoke(__HysCases, "Open", path);
+                simCase = Invocation.Invoke(__HysCases, "Open", path);
 
                 if (simCase == null)
                 {
@@ -170,11 +170,11 @@ namespace IS.Editor
                 Logs.CurrentLog.ApplicationStatus.UpdateStatus(status);
                 Traza(status, LogType.Info);
 
-                HYSYSDataTables = iNvOkAtIoN.Get(simCase, "DataTables", typeof(object));
+                HYSYSDataTables = Invocation.Get(simCase, "DataTables", typeof(object));
 
                 if (HYSYSDataTables != null)
                 {
-                    string[] _names = iNvOkAtIoN.Get(HYSYSDataTables, "Names", typeof(object)) as string[];
+                    string[] _names = Invocation.Get(HYSYSDataTables, "Names", typeof(object)) as string[];
                     lista = new List<DataTableClass>();
                     // Empty or null table names are skipped; if Names does not return a string
                     // array the cast gives null and the loop throws, which the catch turns into an
@@ -214,7 +214,7 @@ namespace IS.Editor
                 {
                     // Returns null when no tables were read yet, that is before
                     // GetDataTablesFromCase succeeded, or when the lookup throws.
-                    return iNvOkAtIoN.Get(HYSYSDataTables, "Item", dataTableName);
+                    return Invocation.Get(HYSYSDataTables, "Item", dataTableName);
                 }
                 else
                 {
@@ -235,7 +235,7 @@ namespace IS.Editor
                 // exception from the lookup yields null.
                 if (HYSYSDataTables != null)
                 {
-                    return iNvOkAtIoN.Get(HYSYSStreams, "Item", dataTableName);
+                    return Invocation.Get(HYSYSStreams, "Item", dataTableName);
                 }
                 else
                 {
@@ -274,7 +274,7 @@ namespace IS.Editor
                 Traza("Trying to open hysys project ....", LogType.Info);
 
                 var path = Path.Combine(_project.TempFolderPath, _project.Globals.CaseName);
-                simCase = iNvOkAtIoN.Invoke(__HysCases, "Open", path);
+                simCase = Invocation.Invoke(__HysCases, "Open", path);
 
                 if (simCase == null)
                 {
@@ -312,7 +312,7 @@ namespace IS.Editor
             {
                 if (this.IsCaseDirty)
                 {
-                    iNvOkAtIoN.Invoke(simCase, "Save");
+                    Invocation.Invoke(simCase, "Save");
                 }
 
                 // The flag is cleared even when nothing was saved, so a second SaveCase call does
@@ -338,8 +338,8 @@ namespace IS.Editor
             {
                 // The false argument is passed to Close so the case closes without being saved
                 // here; save beforehand with SaveCase if changes must be kept.
-                iNvOkAtIoN.Invoke(simCase, "Close", false);
-                iNvOkAtIoN.Invoke(appHysys, "Quit");
+                Invocation.Invoke(simCase, "Close", false);
+                Invocation.Invoke(appHysys, "Quit");
 
                 IsCaseDirty = false;
             }
@@ -357,8 +357,8 @@ namespace IS.Editor
         {
             // Both the application and the case are set; either call fails if the simulator was
             // not launched first, since this method has no catch.
-            iNvOkAtIoN.Set(appHysys, "Visible", visible);
-            iNvOkAtIoN.Set(simCase, "Visible", visible);
+            Invocation.Set(appHysys, "Visible", visible);
+            Invocation.Set(simCase, "Visible", visible);
         }
 
         /// <summary>
@@ -373,7 +373,7 @@ namespace IS.Editor
             {
                 try
                 {
-                    iNvOkAtIoN.Invoke(simCase, "Close", false);
+                    Invocation.Invoke(simCase, "Close", false);
                 }
                 catch (Exception) { }
             }
@@ -382,7 +382,7 @@ namespace IS.Editor
             {
                 try
                 {
-                    iNvOkAtIoN.Invoke(appHysys, "Quit");
+                    Invocation.Invoke(appHysys, "Quit");
                     // The hard kill runs only after Quit returned without throwing, and only when
                     // KillHysys is set.
                     if (_project.Globals.KillHysys) KillProcess();
@@ -431,7 +431,7 @@ namespace IS.Editor
                 Traza("Trying to open hysys project ....", LogType.Info);
 
                 var path = Path.Combine(_project.TempFolderPath, _project.Globals.CaseName);
-                simCase = iNvOkAtIoN.Invoke(__HysCases, "Open", path);
+                simCase = Invocation.Invoke(__HysCases, "Open", path);
 
                 if (simCase == null)
                 {
@@ -444,7 +444,7 @@ namespace IS.Editor
                 Logs.CurrentLog.ApplicationStatus.UpdateStatus(status);
                 Traza(status, LogType.Info);
 
-                dynamic flowsheet = iNvOkAtIoN.Get(simCase, "Flowsheet", typeof(object));
+                dynamic flowsheet = Invocation.Get(simCase, "Flowsheet", typeof(object));
                 if (flowsheet != null)
                 {
                     dynamic strms = flowsheet.Streams;

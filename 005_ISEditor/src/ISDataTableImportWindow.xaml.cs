@@ -107,7 +107,7 @@ namespace IS.Editor
             object oCase = _SimulatorHelper.GetCaseDataTable(dtc.Name);
             if (oCase != null)
             {
-              object[] arr = iNvOkAtIoN.Invoke(oCase, "GetAllVarDefinitions", new object[] { }) as object[];
+              object[] arr = Invocation.Invoke(oCase, "GetAllVarDefinitions", new object[] { }) as object[];
               if (arr != null)
               {
                 for (int index = 0; index < arr.Length; ++index)
@@ -115,12 +115,12 @@ namespace IS.Editor
                   object variable = arr[index];
                   if (variable != null)
                   {
-                    string tag = (string)iNvOkAtIoN.Get(variable, "Tag", typeof(string));
-                    string description = (string)iNvOkAtIoN.Get(variable, "Description", typeof(string));
-                    string unit = (string)iNvOkAtIoN.Get(variable, "Units", typeof(string));
+                    string tag = (string)Invocation.Get(variable, "Tag", typeof(string));
+                    string description = (string)Invocation.Get(variable, "Description", typeof(string));
+                    string unit = (string)Invocation.Get(variable, "Units", typeof(string));
                     // An accessMode of 1 marks the tag as master; any other value imports it as a
                     // non-master tag.
-                    int accessMode = (int)iNvOkAtIoN.Get(variable, "accessMode", typeof(int));
+                    int accessMode = (int)Invocation.Get(variable, "accessMode", typeof(int));
                     // The variable tag is passed both as the edit name and as the description
                     // argument, so duplicate checks compare the tag with itself.
                     CreateTag(tag, dtc.Name, tag, description, unit, accessMode == 1);

@@ -1,5 +1,5 @@
 // Stand-in for the automation objects of the simulator that CommunicationVMGSim reaches by the
-// ProgID "VMGApp.VMGSim" (late-bound through iNvOkAtIoN). Its engine holds the object properties
+// ProgID "VMGApp.VMGSim" (late-bound through Invocation). Its engine holds the object properties
 // set with eval("/Object.Property = value"). A case or snapshot file holds such assignments, one a
 // line; Recall and "/Snapshots.Dyn_Recall" apply a file's lines, "/Snapshots.Dyn_SaveAs" writes all
 // properties to a file. The simulator's values are those of the OPC DA servers on this machine

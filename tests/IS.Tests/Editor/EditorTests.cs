@@ -175,9 +175,9 @@ namespace IS.Tests.Editor
 
             Assert.Equal(new[] { "Feeds", "Products" }, helper.GetDataTablesFromCase(project).Select(t => t.Name));
             // Read as the data table import window reads the variables of a chosen table.
-            var variables = (object[])iNvOkAtIoN.Invoke(helper.GetCaseDataTable("Feeds"), "GetAllVarDefinitions", new object[] { });
+            var variables = (object[])Invocation.Invoke(helper.GetCaseDataTable("Feeds"), "GetAllVarDefinitions", new object[] { });
             Assert.Equal(new[] { "FI-1 Feed flow kg/h 3", "TI-1 Feed temperature C 1" }, variables.Select(v => string.Join(" ",
-                iNvOkAtIoN.Get(v, "Tag", typeof(string)), iNvOkAtIoN.Get(v, "Description", typeof(string)), iNvOkAtIoN.Get(v, "Units", typeof(string)), (int)iNvOkAtIoN.Get(v, "accessMode", typeof(int)))));
+                Invocation.Get(v, "Tag", typeof(string)), Invocation.Get(v, "Description", typeof(string)), Invocation.Get(v, "Units", typeof(string)), (int)Invocation.Get(v, "accessMode", typeof(int)))));
             Assert.Null(helper.GetCaseDataTable("Spare"));
             helper.CloseCase();
         }

@@ -9,7 +9,7 @@ namespace IS.Helper
     /// Late-bound calls on automation objects created by ProgID. Where the machine has no COM
     /// class for the ProgID, a class of the loaded program marked [ProgId] with it is created.
     /// </summary>
-    public static class iNvOkAtIoN
+    public static class Invocation
     {
         public static object GetInstance(string progId)
         {
@@ -61,13 +61,13 @@ namespace IS.Helper
     }
 
     /// <summary>
-    /// Finds the automation object for a ProgID (see iNvOkAtIoN.GetInstance).
+    /// Finds the automation object for a ProgID (see Invocation.GetInstance).
     /// </summary>
     public static class InstanceLocator
     {
         public static object GetInstance(string progId)
         {
-            return iNvOkAtIoN.GetInstance(progId);
+            return Invocation.GetInstance(progId);
         }
     }
 }
