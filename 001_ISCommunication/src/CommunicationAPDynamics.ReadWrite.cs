@@ -1,3 +1,5 @@
+using AspenTech.AspenOperatorTraining;
+using IS.Core;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
