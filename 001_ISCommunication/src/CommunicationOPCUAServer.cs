@@ -179,7 +179,7 @@ namespace IS.Communication
                     {
                         short tag_access = 1;
                         // Access is never below 1. A numeric Status above 1 replaces it.
-                        if ((short)(int)item.Value.Status > tag_access)
+                        if ((short)item.Value.Status > tag_access)
                         {
                             tag_access = (short)item.Value.Status;
                         }
@@ -417,7 +417,7 @@ namespace IS.Communication
                         bool discard;
                         try
                         {
-                            discard = (int)Convert.ToInt32(item.Value_ToSave) == -32768;
+                            discard = Convert.ToInt32(item.Value_ToSave) == -32768;
                         }
                         catch (Exception)
                         {
@@ -452,7 +452,7 @@ namespace IS.Communication
                             }
 
                             short tag_access = 1;
-                            if ((short)(int)item.Value.Status > tag_access)
+                            if ((short)item.Value.Status > tag_access)
                             {
                                 tag_access = (short)item.Value.Status;
                             }
