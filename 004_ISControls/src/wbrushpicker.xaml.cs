@@ -161,7 +161,6 @@ namespace IS.Controls
                 MessageBox.Show("Filename must be the same.", AspenTech.AspenOperatorTraining.Localization.AOTResource.PROGRAM_NAME, MessageBoxButton.OK, MessageBoxImage.Exclamation);
                 return;
             }
-            //FB 9535
             if (File.Exists(path))
             {
                 // Brushes already built keep the pixels decoded when they were loaded, so they do
@@ -412,7 +411,7 @@ namespace IS.Controls
             // A null, empty or missing path leaves SelectedBrush unchanged.
             if (!File.Exists(this._Path))
                 return;
-            #region FB 9095
+            #region Copy to project
             // A picked image replaces any earlier gallery pick, so Ok_Click must not copy that
             // one.
             if (isImageChanged)
@@ -566,7 +565,7 @@ namespace IS.Controls
             // "Custom", image brushes too.
             _HistoryColors.Insert(0, new ColourItem(this.SelectedBrush, "Custom"));
 
-            #region FB 9095
+            #region Copy to project
 
             // A same-named project file is kept and the copy gets a time suffix. The brush is then
             // rebuilt so the returned brush points inside the project.
