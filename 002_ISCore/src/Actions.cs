@@ -53,7 +53,7 @@ namespace IS.Core
                 sb.AppendLine(string.Format("<IAction Tag=\"{0}\" TagValue=\"{1}\" TagName=\"{2}\" />",
                     action.ActionTag != null ? action.ActionTag.ID.ToString() : null,
                     action.ActionTagValue.HasValue ? action.ActionTagValue.Value.ToString(System.Globalization.CultureInfo.InvariantCulture) : null,
-                    action.ActionTag != null ? System.Security.SecurityElement.Escape(action.ActionTag.Name) : null));
+                    action.ActionTag != null ? Injection.ChangeSpecialCharacters(action.ActionTag.Name, true) : null));
             }
             sb.AppendLine("</IActions>");
         }

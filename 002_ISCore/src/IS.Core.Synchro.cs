@@ -66,7 +66,7 @@ namespace IS.Core
         {
             // Path is written XML-escaped, and IsMaster is written as True or False, which
             // bool.Parse reads back.
-            sb.AppendLine(string.Format(@"<Synchro Path=""{0}"" IsMaster=""{1}"" />", System.Security.SecurityElement.Escape(Path), IsMaster));
+            sb.AppendLine(string.Format(@"<Synchro Path=""{0}"" IsMaster=""{1}"" />", Injection.ChangeSpecialCharacters(Path, true), IsMaster));
         }
 
         /// <summary>

@@ -8,7 +8,6 @@ namespace IS.Core
     using System.Xml.Serialization;
     using System.Globalization;
     using System.Text;
-    using System.Security;
     using System.Windows;
 
     /// <summary>
@@ -26,13 +25,13 @@ namespace IS.Core
         {
             foreach (var section in ps)
             {
-                sb.AppendLine(string.Format("<Params Section=\"{0}\">", SecurityElement.Escape(section.section)));
+                sb.AppendLine(string.Format("<Params Section=\"{0}\">", Injection.ChangeSpecialCharacters(section.section, true)));
                 foreach (var p in section.paramss)
                 {
                     // Values are written with XML escaping only, while Deserialize decodes them through
                     // Injection.ChangeSpecialCharacters, so any encoding has to be applied before
                     // values are stored here.
-                    sb.AppendLine(string.Format("<Param Name=\"{0}\" Description=\"{1}\" Value=\"{2}\" Type=\"{3}\"/>", SecurityElement.Escape(p.name), SecurityElement.Escape(p.description), SecurityElement.Escape(p.value), p.type));
+                    sb.AppendLine(string.Format("<Param Name=\"{0}\" Description=\"{1}\" Value=\"{2}\" Type=\"{3}\"/>", Injection.ChangeSpecialCharacters(p.name, true), Injection.ChangeSpecialCharacters(p.description, true), Injection.ChangeSpecialCharacters(p.value, true), p.type));
                 }
                 sb.AppendLine("</Params>");
             }

@@ -60,7 +60,7 @@ namespace IS.Core
             foreach (var state in this)
             {
                 sb.AppendLine(string.Format("<ITransition Tag=\"{0}\" TagValue=\"{1}\" LogicCondition=\"{2}\" Condition=\"{3}\" TagName=\"{4}\" />", (state.TransitionTag != null) ? state.TransitionTag.ID.ToString() : null, (state.TransitionTagValue.HasValue) ? state.TransitionTagValue.Value.ToString(CultureInfo.InvariantCulture) :
-                    null, (int)state.TransitionLogicCondition, (int)state.TransitionCondition, (state.TransitionTag != null) ? System.Security.SecurityElement.Escape(state.TransitionTag.Name) : null));
+                    null, (int)state.TransitionLogicCondition, (int)state.TransitionCondition, (state.TransitionTag != null) ? Injection.ChangeSpecialCharacters(state.TransitionTag.Name, true) : null));
             }
             sb.AppendLine("</ITransitions>");
         }

@@ -13,7 +13,6 @@ using IS.Helper;
 using Unity;
 using IS.Core;
 using System.Text;
-using System.Security;
 
 namespace IS.Editor
 {
@@ -175,13 +174,13 @@ namespace IS.Editor
                     // OnFillColour
                     Injection.Serialize(this.OnFillColour, tempFolderPath),
                     // OnText
-                    SecurityElement.Escape(this.OnText),
+                    Injection.ChangeSpecialCharacters(this.OnText, true),
                     // OffActionValue
                     this.OffActionValue.ToString(CultureInfo.InvariantCulture),
                     // OffFillColour
                     Injection.Serialize(this.OffFillColour, tempFolderPath),
                     // OffText
-                    SecurityElement.Escape(this.OffText),
+                    Injection.ChangeSpecialCharacters(this.OffText, true),
                     // Text
                     Injection.ChangeSpecialCharacters(this.Text, true),
                     // FontAutoSize

@@ -174,13 +174,13 @@ namespace IS.Editor
                     // OnFillColour
                     Injection.Serialize(this.OnFillColour, tempFolderPath),
                     // OnText
-                    System.Security.SecurityElement.Escape(this.OnText),
+                    Injection.ChangeSpecialCharacters(this.OnText, true),
                     // OffActionValue
                     this.OffActionValue.ToString(CultureInfo.InvariantCulture),
                     // OffFillColour
                     Injection.Serialize(this.OffFillColour, tempFolderPath),
                     // OffText
-                    System.Security.SecurityElement.Escape(this.OffText),
+                    Injection.ChangeSpecialCharacters(this.OffText, true),
                     // Text
                     Injection.ChangeSpecialCharacters(this.Text, true),
                     // FontAutoSize

@@ -293,7 +293,7 @@ namespace IS.Runtime
         public void Serialize(StringBuilder sb)
         {
             sb.AppendLine(string.Format("<Window ID=\"{4}\" Header=\"{0}\" Background=\"{1}\" MenuEnabled=\"{2}\" TraceWindow=\"{3}\" WindowWidth=\"{5}\" WindowHeight=\"{6}\" MainWindow=\"{7}\" VisibleWindow=\"{8}\" >",
-                    System.Security.SecurityElement.Escape(Convert.ToString(this.Header)), Injection.Serialize(this.CanvasBackground, Project.TempFolderImagesPath),
+                    Injection.ChangeSpecialCharacters(Convert.ToString(this.Header), true), Injection.Serialize(this.CanvasBackground, Project.TempFolderImagesPath),
                     this.MenuEnabled, this.TraceWindow, ID, this.WindowWidth, this.WindowHeight, this.MainWindow, this.VisibleWindow));
             _Canvas.Serialize(sb);
             sb.AppendLine("</Window>");
