@@ -200,7 +200,7 @@ namespace IS.Runtime
                                                this.HysysTag == null ? "" : this.HysysTag.ID.ToString(),
                                                this.ShapeName.ChangeSpecialCharacters(true),
                                                IS.Helper.Injection.Serialize(this.FacePlateBackground, tempFolder),
-                                               this.ControllerDescription == null ? "" : this.ControllerDescription.ChangeSpecialCharacters(true)));
+                                               this.ControllerDescription.ChangeSpecialCharacters(true)));
 
             this.FacePlate.Serialize(sb);
             CustomFacePlateSerialize(sb, base.CustomFacePlate);

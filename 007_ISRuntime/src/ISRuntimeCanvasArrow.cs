@@ -145,7 +145,7 @@ namespace IS.Runtime
                                             this.Fill.Serialize(backgroundImagePath),
                                             this.Stroke.Serialize(backgroundImagePath),
                                             ((int)this.ActionType).ToString(),
-                                            this.ActionParameters == null ? null : this.ActionParameters.ChangeSpecialCharacters(true),
+                                            this.ActionParameters.ChangeSpecialCharacters(true),
                                             this.CenterX.ToString(System.Globalization.CultureInfo.InvariantCulture),
                                             this.CenterY.ToString(System.Globalization.CultureInfo.InvariantCulture),
                                             this.Angle.ToString(System.Globalization.CultureInfo.InvariantCulture),
