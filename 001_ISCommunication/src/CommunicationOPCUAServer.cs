@@ -114,10 +114,10 @@ namespace IS.Communication
                             Traza(string.Format("OpenChannel error after '{0}' tries.", reintentos), LogType.ERROR);
                             return;
                         }
-                        IServerAccessChn _opc_hysys = factory.CreateChannel(ep);
-                        if (_opc_hysys.IsRunning())
+                        IServerAccessChn channel = factory.CreateChannel(ep);
+                        if (channel.IsRunning())
                         {
-                            _opc_server_access = _opc_hysys;
+                            _opc_server_access = channel;
                             break;
                         }
                     }
