@@ -699,10 +699,10 @@ namespace IS.Editor
 
 		/// <summary>
 		/// Parses tag rows from text and returns how many rows were applied. A row is split on
-		/// tabs, or on commas when it has fewer than four tab parts. A row needs at least four parts after any
-		/// leading ID to count. For example, "T1,a,b,V" is one row with four parts, so it returns 1. Tag
-		/// updates are batched between BeginUpdate and EndUpdate, and the finally block runs
-		/// EndUpdate even when parsing throws.
+		/// tabs, or on commas when it has fewer than four tab parts. A row needs at least four
+		/// parts after any leading ID to count. For example, "T1,a,b,V" is one row with four parts,
+		/// so it returns 1. Tag updates are batched between BeginUpdate and EndUpdate, and the
+		/// finally block runs EndUpdate even when parsing throws.
 		/// </summary>
 		public int FromCSV(string text)
 		{
