@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 using System.Windows;
@@ -74,7 +75,7 @@ namespace IS.Core
             {
                 using (FileStream fs = new FileStream(UserManagementFile, FileMode.Open))
                 {
-                    BinaryFormatter bf = new BinaryFormatter();
+                    BinaryFormatter bf = new BinaryFormatter { Binder = new UserRolesBinder() };
 
                     ObservableCollection<Role> roles = bf.Deserialize(fs) as ObservableCollection<Role>;
 
@@ -545,6 +546,37 @@ namespace IS.Core
                 throw e;
             }
 
+        }
+
+        /// <summary>
+        /// The users file lies in a folder that every user of the machine may write: only the
+        /// types that the roles are saved with are read from it.
+        /// </summary>
+        private sealed class UserRolesBinder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName);
+                if (!IsUserRolesType(type))
+                    throw new SerializationException(string.Format("Type {0} is not part of the user roles.", typeName));
+                return type;
+            }
+
+            private static bool IsUserRolesType(Type type)
+            {
+                if (type == null)
+                    return false;
+                if (type.IsArray)
+                    return IsUserRolesType(type.GetElementType());
+                if (type == typeof(Role) || type == typeof(User) || type.IsEnum || type.IsPrimitive || type == typeof(string) || type == typeof(Guid))
+                    return true;
+                // Lists, observable collections and the monitor nested in them, of the types above.
+                Type definition = type.IsGenericType ? type.GetGenericTypeDefinition() : null;
+                if (definition != null && definition.IsNested)
+                    definition = definition.DeclaringType;
+                return (definition == typeof(List<>) || definition == typeof(ObservableCollection<>))
+                    && type.GetGenericArguments().All(IsUserRolesType);
+            }
         }
         #endregion
     }
