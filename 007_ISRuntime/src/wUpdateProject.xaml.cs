@@ -148,13 +148,13 @@ namespace IS.Runtime
                 this._SaveABBIC = value;
                 if (this._SaveABBIC)
                 {
-                    // Builds the ID from the counter as it stands now, with an "IC" prefix when
-                    // set.
-                    this.SnapshotID = "IC" + snapshotIDCounter.ToString();
+                    // Builds the ID from the number this dialog took, one below the counter, with
+                    // an "IC" prefix when set.
+                    this.SnapshotID = "IC" + (snapshotIDCounter - 1).ToString();
                 }
                 else
                 {
-                    this.SnapshotID = snapshotIDCounter.ToString();
+                    this.SnapshotID = (snapshotIDCounter - 1).ToString();
                 }
             }
         }
