@@ -293,6 +293,8 @@ namespace IS.Controls
             button.Text = Text;
             button.FontAutoSize = FontAutoSize;
             button.FontSize = FontSize;
+            button.Period = Period;
+            button.TriggerTag = TriggerTag;
             return button;
         }
         /// <summary>
@@ -328,6 +330,8 @@ namespace IS.Controls
             button.Text = Text;
             button.FontAutoSize = FontAutoSize;
             button.FontSize = FontSize;
+            button.Period = Period;
+            button.TriggerTag = TriggerTag;
             return button;
         }
 
