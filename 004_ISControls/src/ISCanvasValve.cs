@@ -352,6 +352,7 @@ namespace IS.Controls
             var _Grid = new Grid();
             _Grid.Children.Add(_Polygon);
             _Grid.Children.Add(_Ellipse);
+            _Grid.Children.Add(_Label);
 
 			// Replacing Child drops the previous polygon and ellipse with their bindings. That is
 			// why RedoValve can run again on every orientation change without stacking shapes.
