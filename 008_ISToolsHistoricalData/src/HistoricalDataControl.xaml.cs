@@ -171,9 +171,10 @@ namespace IS.Tools.HistoricalData
                         // after the first colon, so it may itself contain colons.
                         string line = sr.ReadLine().Trim();
                         if (string.IsNullOrEmpty(line) || line.StartsWith("//")) continue;
-                        // A line with no colon or a non-numeric id throws here and aborts the
-                        // whole load.
-                        int lineID = int.Parse(line.Substring(0, line.IndexOf(":")));
+                        // A line with no colon or a non-numeric id, such as a last line still
+                        // being written, is skipped.
+                        int lineID;
+                        if (line.IndexOf(":") < 0 || !int.TryParse(line.Substring(0, line.IndexOf(":")), out lineID)) continue;
                         line = line.Substring(line.IndexOf(":") + 1);
                         switch (lineID)
                         {
