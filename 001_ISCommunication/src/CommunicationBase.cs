@@ -486,7 +486,7 @@ namespace IS.Communication
                     FileInfo fi = new FileInfo(project.Globals.CaseFile);
                     // The extension text is removed from the file name, so a case file "Plant.hsc"
                     // gives the name "Plant".
-                    this.Name = fi.Name.Replace(fi.Extension, "");
+                    this.Name = Path.GetFileNameWithoutExtension(fi.Name);
                 }
                 else
                 {
