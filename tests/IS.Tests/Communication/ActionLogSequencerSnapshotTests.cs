@@ -2,8 +2,10 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Threading;
 using IS.Communication;
+using IS.Core;
 using IS.Helper;
 using Xunit;
 using Variable = IS.Communication.Variable;
@@ -121,6 +123,25 @@ namespace IS.Tests.Communication
             Assert.Null(findRightFile("run.opc", "opc"));
             Assert.Null(findRightFile("run@@x", ""));
             Assert.Equal("a@@b@@c@@d", findRightFile("a@@b@@c@@d", "opc"));
+        }
+
+        /// <summary>
+        /// A case file without an extension names the link; when that name's snapshot folder is
+        /// there from an earlier session, this session gets a folder of its own.
+        /// </summary>
+        [Fact]
+        public void CaseWithoutAnExtensionGetsASnapshotFolderOfItsOwn()
+        {
+            ApplicationSessionInformation.APDynamicsSnapshotsFolderPath = Path.Combine(_Folder, "Snapshots");
+            Directory.CreateDirectory(Path.Combine(_Folder, "Snapshots", "plant"));
+            var project = (Project)FormatterServices.GetUninitializedObject(typeof(Project));
+            project.Globals = new Globals { ConnectionType = ConnectionTypes.OPC, CasePath = _Folder, CaseName = "plant" };
+            project.Tags = new Tags();
+            project.Alarms = new Alarms(project);
+
+            var communication = new CommunicationBase(project, false);
+
+            Assert.Equal(Path.Combine(_Folder, "Snapshots", "plant-1", "Manual"), communication.SnapshotPath_Manual);
         }
 
         [Fact]
