@@ -349,11 +349,12 @@ namespace IS.Communication
 				else
 				{
 					Traza($"Couldn't save snapshot with SIMIT. SIMIT returned result: '{result}' and error message: '{errormessage}'.", LogType.FATAL);
+					return false;
 				}
 
 				// The file name joins name, snapshot ID and a path-safe module name with "@@". The
 				// file body holds only the ID, and the server keeps the snapshot itself. The file
-				// is written even when SimCreateSnapshot fails.
+				// is written only when SimCreateSnapshot succeeds.
 				using (StreamWriter file = new StreamWriter(System.IO.Path.Combine(folder_path, string.Format("{0}@@{1}@@{2}.sst", name, snapshotID, IS.Helper.Injection.MakePathSafe(this.Name)))))
 				{
 					file.Write(snapshotID);
