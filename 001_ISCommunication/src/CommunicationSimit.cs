@@ -690,13 +690,12 @@ namespace IS.Communication
 				case ControlSystemService.Proceed:
 					commandReceivedParameters = parameters;
 					doCommand();
-					break;
+					return;
 				default:
 					SIMITClient.proxy.SimCommandAnswerDoExecute(CommunicationSimit.ClientID, this.result, this.errorMessage, parameters.Service);
-					break;
+					return;
 			}
-			// Reached after every case, so a Proceed or an unmatched service sends this answer
-			// twice, and Exit sends it once.
+			// Reached after Exit only: the other cases have answered once already.
 			SIMITClient.proxy.SimCommandAnswerDoExecute(CommunicationSimit.ClientID, this.result, this.errorMessage, parameters.Service);
 		}
 
