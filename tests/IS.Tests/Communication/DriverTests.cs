@@ -15,6 +15,7 @@ using IS.Core;
 using IS.Editor;
 using IS.Helper;
 using OPCDA.NET;
+using Siemens.Simit.CS.CSAPI;
 using Xunit;
 using ConfigurationData = IS.Communication.ConfigurationData;
 using Variable = IS.Communication.Variable;
@@ -373,16 +374,25 @@ namespace IS.Tests.Communication
             }
         }
 
+        /// <summary>
+        /// A snapshot that Simit refuses (its simulation closed) is not reported saved. The project
+        /// is closed with the driver, from the initialised state a stopped run leaves.
+        /// </summary>
         [Fact]
         public void Simit_RunsAndRestoresASnapshot()
         {
             Assert.NotNull(_Simit.Value);
             var project = NewProject<Project>(ConnectionTypes.Simit, "Test.Simit", "TI-1", "FV-1");
             project.Globals.Simi_File = Path.Combine(_Folder, "plant.simit");
+            project.Globals.CloseSimitProject = true;
             var simulator = Simulator("Test.Simit", "TI-1", "FV-1");
             var driver = new CommunicationSimit(project);
             try
             {
+                var result = ControlSystemResult.OK;
+                string error = null;
+                ((IControlSystem)_Simit.Value.SingletonInstance).SimClose(CommunicationSimit.ClientID, ref result, ref error);
+                Assert.False(driver.SaveSnapshot(_Folder, "closed", "1"));
                 driver.StartIntegrator();
                 Exchanges(driver, simulator, "TI-1", "FV-1");
                 SnapshotRestores(driver, simulator, "TI-1");
