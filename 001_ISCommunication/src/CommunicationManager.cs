@@ -1347,12 +1347,13 @@ namespace IS.Communication
                 }
             }
 
+            bool saved = true;
             foreach (var item in this)
             {
-                item.SaveSnapshot(path, string.IsNullOrEmpty(name) ? fecha : name, ss);
+                saved &= item.SaveSnapshot(path, string.IsNullOrEmpty(name) ? fecha : name, ss);
             }
 
-            return true;
+            return saved;
         }
 
         public void LoadSnapshot_FINISH()
