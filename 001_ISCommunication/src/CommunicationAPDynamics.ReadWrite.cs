@@ -158,8 +158,15 @@ namespace IS.Communication
                         Traza("Writer cancelled by timeout.", LogType.DEBUG);
                         return;
                     }
-                    PreparaValoresAEnviar(dataTable, Values, Actions);
-                    EnviaAHysys(Values, dataTable.Key);
+                    List<ActionLogVariableDate> tableActions = new List<ActionLogVariableDate>();
+                    PreparaValoresAEnviar(dataTable, Values, tableActions);
+                    // Pending values are cleared, and their actions logged, only once the table
+                    // has taken them; otherwise they are sent again on the next cycle.
+                    if (EnviaAHysys(Values, dataTable.Key))
+                    {
+                        Actions.AddRange(tableActions);
+                        dataTable.Value.ForEach(v => v.Value_ToSave = null);
+                    }
                     // Values is shared across tables and must be emptied so each flowsheet gets
                     // only its own values.
                     Values.Clear();
@@ -183,13 +190,11 @@ namespace IS.Communication
             foreach (Variable v in dataTable.Value)
             {
                 double value = double.NaN;
-                // A pending operator value is consumed once and then cleared, so it is not resent
-                // on the next cycle.
+                // A pending operator value stays pending until the writer has sent it.
                 if (v.Value_ToSave != null)
                 {
                     value = Injection.ConvertTo<double>(v.Value_ToSave);
                     v.Value_ToSave = value;
-                    v.Value_ToSave = null;
                 }
                 // Constants always send their default, even over a pending value.
                 if (v.IsConstant)
@@ -212,17 +217,17 @@ namespace IS.Communication
             }
         }
 
-        protected void EnviaAHysys(List<dynamic> values, string DatatableKey)
+        protected bool EnviaAHysys(List<dynamic> values, string DatatableKey)
         {
             if (values.Count > 0)
             {
                 object[] allDefinitions = BuscarDatatable(DatatableKey) as object[];
-                if (allDefinitions == null) return;
+                if (allDefinitions == null) return false;
                 // A length mismatch skips the write, because values are applied by position.
                 if (allDefinitions.Length != values.Count)
                 {
                     Traza("Check variables, The count of values is incorrect.", LogType.ERROR);
-                    return;
+                    return false;
                 }
                 try
                 {
@@ -231,8 +236,10 @@ namespace IS.Communication
                 catch (Exception ex)
                 {
                     Injection.WriteLine(ex);
+                    return false;
                 }
             }
+            return true;
         }
 
         public override void ExecuteNextStep()
