@@ -287,8 +287,9 @@ namespace IS.Tests.Communication
         }
 
         /// <summary>
-        /// The case's process data table holds a computed TI1 and a fixed FV1. With the simulator
-        /// left open, the read/write loop is still cancelled with the driver.
+        /// The case's process data table holds a computed TI1 and a fixed FV1. A value set while
+        /// the case is closed in the simulator is written once it is open again. With the
+        /// simulator left open, the read/write loop is still cancelled with the driver.
         /// </summary>
         [Fact]
         public void AcmAd_RunsRestoresASnapshot_AndItsLoopEndsWithIt()
@@ -317,10 +318,16 @@ namespace IS.Tests.Communication
                 driver.LoadSnapshot(Path.Combine(_Folder, "snap@@1@@x"));
                 Assert.Equal(5.0, Var(driver, "TI1").Value);
                 Assert.False(driver.IsIntegratorRunning);
+                string document = app.ActiveDocument;
+                app.CloseDocument(false);
+                Var(driver, "FV1").Value_ToSave = 4.0;
+                driver.Writer(null, CancellationToken.None);
+                app.OpenDocument(document);
 
                 driver.StartIntegrator();
                 value("B1.T").Value = 7;
                 WaitFor(() => Equals(Var(driver, "TI1").Value, 7.0), "TI1 read again");
+                WaitFor(() => value("B1.F").Value == 4.0, "FV1 written once the case is open");
             }
             finally
             {
