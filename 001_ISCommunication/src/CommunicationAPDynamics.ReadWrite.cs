@@ -272,12 +272,11 @@ namespace IS.Communication
             try
             {
                 ACMSnapshotManager.Dispose();
-                if (appACM == null) return;
             }
             catch (Exception) { }
-            // The simulator is closed only when it is not meant to stay open. Each stage has its
-            // own try so a failure does not stop the next one.
-            if (_Project != null && _Project.Globals != null && !_Project.Globals.LeaveHysysOpened)
+            // The simulator is closed only when there is one and it is not meant to stay open.
+            // Each stage has its own try so a failure does not stop the next one.
+            if (appACM != null && _Project != null && _Project.Globals != null && !_Project.Globals.LeaveHysysOpened)
             {
                 try
                 {
