@@ -149,11 +149,12 @@ namespace IS.Communication
         #region Dispose
 
         /// <summary>
-        /// Clears the communication reference first, then disposes each snapshot before emptying
-        /// the list.
+        /// Stops the recorder job and clears the communication reference first, then disposes each
+        /// snapshot before emptying the list.
         /// </summary>
         public override void Dispose()
         {
+            worker.Dispose();
             Communication = null;
             foreach (var item in this)
             {
