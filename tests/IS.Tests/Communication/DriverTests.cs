@@ -289,7 +289,8 @@ namespace IS.Tests.Communication
         /// <summary>
         /// The case's process data table holds a computed TI1 and a fixed FV1. A value set while
         /// the case is closed in the simulator is written once it is open again. With the
-        /// simulator left open, the read/write loop is still cancelled with the driver.
+        /// simulator left open, the read/write loop and the snapshot recorder still end with the
+        /// driver.
         /// </summary>
         [Fact]
         public void AcmAd_RunsRestoresASnapshot_AndItsLoopEndsWithIt()
@@ -335,6 +336,8 @@ namespace IS.Tests.Communication
             }
             var loop = (CancellationTokenSource)typeof(CommunicationAPDynamics).GetField("_integratorLoop", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(driver);
             Assert.True(loop.IsCancellationRequested);
+            var recorder = typeof(APDynamicsSnapshotManager).GetField("worker", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(driver.ACMSnapshotManager);
+            Assert.True(((CancellationTokenSource)typeof(JobPool).GetField("_Cancel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(recorder)).IsCancellationRequested);
         }
 
         /// <summary>
