@@ -441,10 +441,18 @@ namespace IS.Communication
                         }
                         if ((v.Status == VariableStatus.ReadWrite || v.Status == VariableStatus.Write) && v.Value_ToSave != null)
                         {
-                            var node = session.ReadNode(v.OPCUA_NodeId);
-                            var valueN = session.MakeWriteValue((Opc.Ua.VariableNode)node, v.Value_ToSave);
-                            session.WriteAttribute(valueN);
-                            v.Value_ToSave = null;
+                            try
+                            {
+                                var node = session.ReadNode(v.OPCUA_NodeId);
+                                var valueN = session.MakeWriteValue((Opc.Ua.VariableNode)node, v.Value_ToSave);
+                                session.WriteAttribute(valueN);
+                                v.Value_ToSave = null;
+                            }
+                            catch (Exception exc)
+                            {
+                                v.StatusError = exc.Message;
+                                Traza(exc);
+                            }
 
                         }
                     }
