@@ -602,6 +602,13 @@ namespace IS.Communication
 			if (_heartbeatTimer != null)
 				_heartbeatTimer.Dispose();
 
+			// Without a connection there is no project to close and no client to disconnect.
+			if (client == null)
+			{
+				base.Dispose();
+				return;
+			}
+
 			// The project is brought to NoSimulation before it is closed. Close errors are logged
 			// or ignored so that disconnect still runs.
 			if (_Project.Globals.CloseSimitProject)
