@@ -416,6 +416,21 @@ namespace IS.Tests.Communication
         }
 
         /// <summary>
+        /// With no Simit service at its address when the program has just started (no channel
+        /// yet), the driver is left unconnected and is still disposed.
+        /// </summary>
+        [Fact]
+        public void Simit_WithoutAService_IsStillDisposed()
+        {
+            SIMITClient.proxy = null;
+            var project = NewProject<Project>(ConnectionTypes.Simit, "Test.SimitGone", "TI-1");
+            project.Globals.OPCIPAddress = "127.0.0.2";
+            var driver = new CommunicationSimit(project);
+            Assert.False(driver._isLoadSuccess);
+            driver.Dispose();
+        }
+
+        /// <summary>
         /// A VMGSim project as the editor's globals page leaves it (case file chosen, OPC address
         /// and server name typed), saved and opened: it runs its own cycle only (the OPC base starts
         /// none), and a snapshot restores.
