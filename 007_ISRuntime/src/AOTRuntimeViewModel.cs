@@ -592,8 +592,7 @@ namespace IS.Runtime
                         var communication = GetDataObject("Communication") as CommunicationBase;
                         if (communication != null)
                         {
-                            communication.SaveSnapshot(filename, comment, id);
-                            saveSnapshotParams.Results.Add(true);
+                            saveSnapshotParams.Results.Add(communication.SaveSnapshot(filename, comment, id));
                         }
                         else
                         {
