@@ -128,5 +128,16 @@ namespace IS.Runtime
         {
 
         }
+
+        public override void Dispose()
+        {
+            base.Dispose();
+
+            // The tags outlive the screen, so their handlers are removed with the shape.
+            if (this.HysysTag is Variable)
+            {
+                (this.HysysTag as Variable).PropertyChanged -= variable_PropertyChanged;
+            }
+        }
     }
 }

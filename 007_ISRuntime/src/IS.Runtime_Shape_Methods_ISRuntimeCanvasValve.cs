@@ -94,6 +94,31 @@ namespace IS.Runtime
         public void SetAlarms(AlarmVariables alarms)
         {
         }
+        public override void Dispose()
+        {
+            base.Dispose();
+
+            // The tags outlive the screen, so their handlers are removed with the shape.
+            if (this.FacePlate != null)
+            {
+                if (this.FacePlate.OpenCloseAction is Variable)
+                {
+                    (this.FacePlate.OpenCloseAction as Variable).PropertyChanged -= ISRuntimeCanvasValve_PropertyChanged;
+                }
+                if (this.FacePlate.OpenPercent is Variable)
+                {
+                    (this.FacePlate.OpenPercent as Variable).PropertyChanged -= ISRuntimeCanvasValve_PropertyChanged;
+                }
+                if (this.FacePlate.FailPosition is Variable)
+                {
+                    (this.FacePlate.FailPosition as Variable).PropertyChanged -= ISRuntimeCanvasValve_PropertyChanged;
+                }
+                if (this.StatusTag is Variable)
+                {
+                    (this.StatusTag as Variable).PropertyChanged -= ISRuntimeCanvasValve_PropertyChanged;
+                }
+            }
+        }
         /// <summary>
         /// Picks the valve colour. With no fail position variable, a status tag above StatusValue
         /// means open; without a status tag, any action or open percent above 0 means open. With a

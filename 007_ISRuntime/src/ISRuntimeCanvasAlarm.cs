@@ -77,6 +77,21 @@ namespace IS.Runtime
 
         }
 
+        public override void Dispose()
+        {
+            base.Dispose();
+
+            // The tags outlive the screen, so their handlers are removed with the shape.
+            if (AlarmTag is Variable)
+            {
+                (AlarmTag as Variable).PropertyChanged -= ISRuntimeCanvasAlarm_PropertyChanged;
+            }
+            if (AlarmTag2 is Variable)
+            {
+                (AlarmTag2 as Variable).PropertyChanged -= ISRuntimeCanvasAlarm_PropertyChanged;
+            }
+        }
+
         void ISRuntimeCanvasAlarm_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             Variable variable = null;

@@ -140,6 +140,17 @@ namespace IS.Runtime
 
         #endregion OBTENCION DE ALARMAS
 
+        public override void Dispose()
+        {
+            base.Dispose();
+
+            // The tags outlive the screen, so their handlers are removed with the shape.
+            if (this.LevelTag is Variable)
+            {
+                (this.LevelTag as Variable).PropertyChanged -= ISRuntimeCanvasLevel_PropertyChanged;
+            }
+        }
+
         void ISRuntimeCanvasLevel_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             if (!(this.LevelTag is Variable)) return;

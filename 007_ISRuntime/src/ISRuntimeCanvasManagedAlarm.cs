@@ -69,6 +69,17 @@ namespace IS.Runtime
                 ISRuntimeCanvasManagedAlarm_PropertyChanged(null, new PropertyChangedEventArgs("Status"));
         }
 
+        public override void Dispose()
+        {
+            base.Dispose();
+
+            // The live alarm outlives the screen, so its handler is removed with the shape.
+            if (Alarm is AlarmVariable)
+            {
+                (Alarm as AlarmVariable).PropertyChanged -= ISRuntimeCanvasManagedAlarm_PropertyChanged;
+            }
+        }
+
         /// <summary>
         /// Only Status changes repaint; other property changes are ignored.
         /// </summary>

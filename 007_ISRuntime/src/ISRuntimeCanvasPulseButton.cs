@@ -106,6 +106,16 @@ namespace IS.Runtime
         public override void Dispose()
         {
             base.Dispose();
+
+            // The status tags outlive the screen, so their handlers are removed with the button.
+            if (this.StatusTag is Variable)
+            {
+                (this.StatusTag as Variable).PropertyChanged -= ISRuntimeCanvasPulseButton_PropertyChanged;
+            }
+            if (this.StatusTag2 is Variable)
+            {
+                (this.StatusTag2 as Variable).PropertyChanged -= ISRuntimeCanvasPulseButton_PropertyChanged;
+            }
         }
 
         void ISRuntimeCanvasPulseButton_PropertyChanged(object sender, PropertyChangedEventArgs e)
