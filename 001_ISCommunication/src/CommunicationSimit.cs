@@ -180,10 +180,8 @@ namespace IS.Communication
 		public override void SetSpeed(double speed)
 		{
 			base.SetSpeed(speed);
-			// This inverse value is replaced by the plain speed at the next assignment whenever a
-			// connected client exists. The inverse remains only when no client is set. For
-			// example, speed 2 stores 0.5 until a connected client overwrites it with 2.
-			speed_simit = 1.0d / speed;
+			// Kept even without a connected client, so a later run uses the requested speed.
+			speed_simit = speed;
 
 			if (client == null)
 				return;
